@@ -1,0 +1,6 @@
+namespace JaldaFen.ProceedureDialog
+{
+	public partial class CommonExchangeMethods
+	{
+	}
+}
