@@ -230,7 +230,7 @@ namespace TelviVio
 
 
         /// <summary>
-        /// Set by CheckAccessToServer. It is SPSite when the URL opens through the server object
+        /// Set by CheckAccessToServer. It is SPSiteConnection when the URL opens through the server object
         /// model on this machine, and ClientContext when that fails with "could not be found".
         /// </summary>
         private object FirstSiteConnectionType_locker = new object();
@@ -538,11 +538,11 @@ namespace TelviVio
                     }
                     if (IsFirstSiteShouldBeChecked)
                     {
-                        FirstSiteConnectionType = ConnectionTypes.SPSite;
+                        FirstSiteConnectionType = ConnectionTypes.SPSiteConnection;
                     }
                     else
                     {
-                        SecondSiteConnectionType = ConnectionTypes.SPSite;
+                        SecondSiteConnectionType = ConnectionTypes.SPSiteConnection;
                     }
                     // On the server object model path both checks run. The client check's return
                     // value is dropped, but it still fills in the credentials and the generic flag
@@ -731,7 +731,7 @@ namespace TelviVio
                                                       CurrentInfo.IsImportTypeOfOperation is true");
                         }
                     }
-                    else if (CurrentInfo.SourceOperationType == OperationTypes.Lib)
+                    else if (CurrentInfo.SourceOperationType == OperationTypes.DocumentLibrary)
                     {
                         if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.CSV)
                         {
@@ -771,7 +771,7 @@ namespace TelviVio
             // The allowed IfExistsAction values depend on the target type. Libraries accept
             // "Append unique id" and lists accept "Try Add". The match is exact and
             // case-sensitive. Any other target type is rejected.
-            if (CurrentInfo.TargetOperationType == OperationTypes.Lib)
+            if (CurrentInfo.TargetOperationType == OperationTypes.DocumentLibrary)
             {
                 List<string> AvaibleIfExistialsActions = new List<string>();
                 AvaibleIfExistialsActions.Add("Overwrite");
@@ -1040,7 +1040,7 @@ namespace TelviVio
                                 IsFirstSiteHasGenericType, FirstSiteConnectionType, CurrentInfo, ConsoleInputData.isErrorsSkipMode);
                             switch (CurrentInfo.SourceOperationType)
                             {
-                                case OperationTypes.Lib:
+                                case OperationTypes.DocumentLibrary:
                                     if (CurrentInfo.IsImportTypeOfOperation)
                                     {
                                         FileImportProcessing.FileImportProcessingObject.ShareFilesInLib();
@@ -1068,7 +1068,7 @@ namespace TelviVio
                                 IsFirstSiteHasGenericType, FirstSiteConnectionType, CurrentInfo, ConsoleInputData.isErrorsSkipMode);
                             switch (CurrentInfo.SourceOperationType)
                             {
-                                case OperationTypes.Lib:
+                                case OperationTypes.DocumentLibrary:
                                     if (CurrentInfo.IsImportTypeOfOperation)
                                     {
                                         FileImportProcessing.FileImportProcessingObject.ShareFilesInLib();
@@ -1108,7 +1108,7 @@ namespace TelviVio
                             FirstSiteConnectionType, SecondSiteConnectionType, CurrentInfo, ConsoleInputData.isErrorsSkipMode);
                         switch (COperation)
                         {
-                            case OperationTypes.Lib:
+                            case OperationTypes.DocumentLibrary:
                                 ListToListProcessing.ListToListProcessingObject.LibToLibProcess();
                                 break;
                             case OperationTypes.List:

@@ -1,5 +1,4 @@
 using JaldaFen.ProceedureDialog;
-using JaldaFen.ProceedureDialog.WorkflowConfigration;
 using Microsoft.SharePoint;
 using System.DirectoryServices.AccountManagement;
 using Microsoft.SharePoint.Client;

@@ -9,7 +9,7 @@ namespace JaldaFen.ProceedureDialog {
     /// <summary>
     /// Interaction logic for AuthorizationInfoConfiguration.xaml
     /// </summary>
-    public partial class AuthorizationInfoConfiguration : UserControl, IProceedureInitializableComponent {
+    public partial class AuthorizationInfoConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent {
         public AuthorizationInfoConfiguration() {
             InitializeComponent();
 

@@ -10,12 +10,9 @@ using System.Web;
 using System.Security;
 using System.Linq.Expressions;
 using System.Windows.Documents;
-using JaldaFen.ProceedureDialog.UserControls;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using System.Windows;
-using JaldaFen.ProceedureDialog.Delegates;
-using JaldaFen.ProceedureDialog.Interfaces;
 namespace JaldaFen.ProceedureDialog {
     using System;
     using System.Collections.Generic;

@@ -234,6 +234,10 @@ namespace JaldaFen.ProceedureDialog
                                 // Existing values of unique-enforced fields are cached once per
                                 // field name, with one entry per existing item in OrigCollection
                                 // order.
+                                if (OrigList.ContentTypes[h].Fields[k].EnforceUniqueValues == true)
+                                {
+                                    UniqueColumns[OrigList.ContentTypes[h].Id.ToString()].Add(OrigList.ContentTypes[h].Fields[k].InternalName);
+                                }
                                 if (OrigList.ContentTypes[h].Fields[k].EnforceUniqueValues == true && UniqueValues.Keys.ToList().IndexOf(OrigList.ContentTypes[h].Fields[k].InternalName) < 0)
                                 {
                                     UniqueValues.Add(OrigList.ContentTypes[h].Fields[k].InternalName, new List<string>());
@@ -256,10 +260,13 @@ namespace JaldaFen.ProceedureDialog
                         k1 = ColumnNames.IndexOf(CurrentInfo.TargetColumns[k]);
                         if (CurrentInfo.TargetColumns[k] != "Attachments" && (k1 < 0 || OrigList.Fields[ColumnKeys[k1]].Type.ToString() != CurrentInfo.FieldTypes[k].ToString()))
                         {
-                            CurDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                            if (IsConsoleMode == false)
                             {
-                                Progress.SyncMessage = "The field set from the List Associations page differs from the set retrived from the SharePoint server";
-                            }));
+                                CurDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                                {
+                                    Progress.SyncMessage = "The field set from the List Associations page differs from the set retrived from the SharePoint server";
+                                }));
+                            }
                             throw new Exception("The field set from the List Associations page differs from the set retrived from the SharePoint server");
                         }
                     }
@@ -437,10 +444,10 @@ namespace JaldaFen.ProceedureDialog
                                             int l = UniqueColumns[con.ToString()].IndexOf(sgh.FieldInternalName);
                                             if (l >= 0)
                                             {
-                                                int l1 = UniqueValues[sgh.FieldInternalName][l].IndexOf(sgh.FieldItem);
+                                                int l1 = UniqueValues[sgh.FieldInternalName].IndexOf(sgh.FieldItem);
                                                 if (l1 >= 0)
                                                 {
-                                                    if (CurrentInfo.IfExistsAction != "Overwrite" || l1 != p || UniqueValues[sgh.FieldInternalName][l].IndexOf(sgh.FieldItem, l1 + 1) >= 0)
+                                                    if (CurrentInfo.IfExistsAction != "Overwrite" || l1 != p || UniqueValues[sgh.FieldInternalName].IndexOf(sgh.FieldItem, l1 + 1) >= 0)
                                                     {
                                                         HasUniqueConflict = true;
                                                         break;
@@ -695,7 +702,7 @@ namespace JaldaFen.ProceedureDialog
                             Progress.SyncMessage = "Totally, " + SkippedItemsCount + " items were skipped";
                         }));
                     }
-                    LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Request has been generated in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                    LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Request has been generated in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                     #region Sending unshared calls to the SharePoint server
                     // If no method was added, everything after this point is skipped: sending,
                     // permissions, attachments, workflows, re-enabling events and the final
@@ -765,7 +772,7 @@ namespace JaldaFen.ProceedureDialog
                                 }
                             }
                         }
-                        string message = "The request was sent to the sharepoint server successfully in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds";
+                        string message = "The request was sent to the sharepoint server successfully in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds";
                         LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + message);
                         if (IsConsoleMode)
                         {
@@ -1169,7 +1176,7 @@ namespace JaldaFen.ProceedureDialog
                                         if (HasSomeAttachment == true)
                                         {
                                             WithAttachmentNum++;
-                                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "All attachments to Item N '" + (ListItemIDToInputItemIDDictionary[ListItemID] + 1) + "' ID '" + ListItemID + "' was added successfully in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "All attachments to Item N '" + (ListItemIDToInputItemIDDictionary[ListItemID] + 1) + "' ID '" + ListItemID + "' was added successfully in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                                         }
                                         else
                                         {
@@ -1306,11 +1313,11 @@ namespace JaldaFen.ProceedureDialog
                         }
                         if (WithoutAttachmentsItemsNum == 0)
                         {
-                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Attachments successfully added in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Attachments successfully added in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                         }
                         else
                         {
-                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Attachments added with error in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Attachments added with error in " + (System.DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                         }
 
                         #endregion

@@ -3,14 +3,12 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.Client.WebParts;
 using Microsoft.SharePoint.Client.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 
 using Microsoft.SharePoint;
 using System.Windows.Forms.Integration;
-using Microsoft.SharePoint.Client.EventReceivers;
 using System.Windows.Threading;
 
 namespace JaldaFen.ProceedureDialog
@@ -18,7 +16,7 @@ namespace JaldaFen.ProceedureDialog
     public partial class CommonExchangeMethods
     {
 
-        private bool CC_BulkQuerryGeneration(InfoForShare CurrentInfo, Dispatcher CurDispatcher, DefaultProgress Progress, bool IsConsoleMode, bool IsErrorSkipMode, ref int SkippedItems, ref int SharedErrors, ClientContext clientContext, List CurList, ListItemCollection listItems, List<ListItemData> list, bool isDiscussionBoardTemplate, bool isReplyMode, ref bool IsAtLeastOneItemWillBeAdded, ref Dictionary<int, ExceptionHandlingScope> Scopes, ref Dictionary<int, SP_CCListItemWithId> InputListIdVSTargetListId, ref int SkippedItemsCount)
+        private bool CC_BulkQuerryGeneration(InfoForShare CurrentInfo, Dispatcher CurDispatcher, DefaultProgress Progress, bool IsConsoleMode, bool IsErrorSkipMode, ref int SkippedItems, ref int SharedErrors, ClientContext clientContext, List CurList, ListItemCollection listItems, List<ListItemData> list, bool isDiscussionBoardTemplate, bool isReplyMode, ref bool IsAtLeastOneItemWillBeAdded, ref Dictionary<int, ExceptionHandlingScope> Scopes, ref Dictionary<int, SP_CCListItemWithId> InputListIdVSTargetListId, ref int SkippedItemsCount, int InputIndexOffset)
         {
             Dictionary<string, List<string>> TargetHiddenFieldsFieldsByType = new Dictionary<string, List<string>>();
             Dictionary<string, List<string>> TargetListUniqueFieldValues = new Dictionary<string, List<string>>();
@@ -83,6 +81,7 @@ namespace JaldaFen.ProceedureDialog
                         }
                         if (CurList.ContentTypes[i].Fields[j].EnforceUniqueValues)
                         {
+                            CurrentListHiddenFieldsNaieToSet[CurList.ContentTypes[i].Id.ToString()].Add(CurList.ContentTypes[i].Fields[j].InternalName);
                             if (TargetListUniqueFieldNaie.Keys.ToList().IndexOf(CurList.ContentTypes[i].Fields[j].InternalName) < 0)
                             {
                                 TargetListUniqueFieldNaie.Add(CurList.ContentTypes[i].Fields[j].InternalName, new List<string>());
@@ -102,10 +101,13 @@ namespace JaldaFen.ProceedureDialog
                 {
                     if ((CurTargetColumnVal < 0) || (CurList.Fields[InternalNamesIndexes[CurTargetColumnVal]].FieldTypeKind.ToString() != CurrentInfo.FieldTypes[i].ToString()))
                     {
-                        CurDispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
+                        if (IsConsoleMode == false)
                         {
-                            Progress.btnOK.IsEnabled = true;
-                        }));
+                            CurDispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
+                            {
+                                Progress.btnOK.IsEnabled = true;
+                            }));
+                        }
                         throw new Exception("The field set from the List Associations page differs from the set retrived from the SharePoint server");
                     }
                 }
@@ -219,7 +221,6 @@ namespace JaldaFen.ProceedureDialog
 
                                     LogSystem.LogSystemObject.WriteLogMessage("" + DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tItem N " + (i + 1) + " was skipped by user settings.");
 
-                                    SkippedItems++;
                                     string tmpErrorsMessage = "Item was skipped by user settings.";
                                     if (tmpErrors.ErrorsMessages.IndexOf(tmpErrorsMessage) < 0)
                                     {
@@ -271,11 +272,11 @@ namespace JaldaFen.ProceedureDialog
                                         }
                                         else
                                         {
-                                            int idtCurrentFieldsNameIndex = TargetListUniqueFieldNaie[SFI.FieldInternalName][CurrentListRequiredFieldsIndex].IndexOf(SFI.FieldItem);
+                                            int idtCurrentFieldsNameIndex = TargetListUniqueFieldNaie[SFI.FieldInternalName].IndexOf(SFI.FieldItem);
                                             if (idtCurrentFieldsNameIndex < 0 ||
                                                 ((CurrentInfo.IfExistsAction == "Overwrite") &&
                                                  ((idtCurrentFieldsNameIndex == foundItemIndex) &&
-                                                  (TargetListUniqueFieldNaie[SFI.FieldInternalName][CurrentListRequiredFieldsIndex].IndexOf(SFI.FieldItem, idtCurrentFieldsNameIndex + 1) < 0)))
+                                                  (TargetListUniqueFieldNaie[SFI.FieldInternalName].IndexOf(SFI.FieldItem, idtCurrentFieldsNameIndex + 1) < 0)))
                                                 )
                                             {
                                                 continue;
@@ -408,8 +409,8 @@ namespace JaldaFen.ProceedureDialog
                                         }
                                         CurItem.Update();
 
-                                        Scopes.Add(Scopes.Count, scope);
-                                        InputListIdVSTargetListId.Add(InputListIdVSTargetListId.Count, new SP_CCListItemWithId(CurItem, CurItem.Id));
+                                        Scopes.Add(InputIndexOffset + i, scope);
+                                        InputListIdVSTargetListId.Add(InputIndexOffset + i, new SP_CCListItemWithId(CurItem, CurItem.Id));
                                         IsAtLeastOneItemWillBeAdded = true;
                                     }
                                     else if (CurrentInfo.IfExistsAction == "Try Add")
@@ -454,11 +455,11 @@ namespace JaldaFen.ProceedureDialog
                                             {
                                                 if (!isReplyMode)
                                                 {
-                                                    CurItem = Utility.CreateNewDiscussion(clientContext, CurList, tmpDiscussionTitlePart);
+                                                    CurItem = Microsoft.SharePoint.Client.Utilities.Utility.CreateNewDiscussion(clientContext, CurList, tmpDiscussionTitlePart);
                                                 }
                                                 else
                                                 {
-                                                    CurItem = Utility.CreateNewDiscussionReply(clientContext, InputListIdVSTargetListId[list[i].ItemFieldsDataRelativeParentItemId].Item);
+                                                    CurItem = Microsoft.SharePoint.Client.Utilities.Utility.CreateNewDiscussionReply(clientContext, InputListIdVSTargetListId[list[i].ItemFieldsDataRelativeParentItemId].Item);
                                                     if (list[i].ItemFieldsData[3].FieldInternalName == "ThreadIndex")
                                                     {
                                                         CurItem[list[i].ItemFieldsData[3].FieldInternalName] = list[i].ItemFieldsData[3].FieldItem;
@@ -542,8 +543,8 @@ namespace JaldaFen.ProceedureDialog
                                             }
                                         }
                                         CurItem.Update();
-                                        Scopes.Add(Scopes.Count, scope);
-                                        InputListIdVSTargetListId.Add(InputListIdVSTargetListId.Count, new SP_CCListItemWithId(CurItem, -1));
+                                        Scopes.Add(InputIndexOffset + i, scope);
+                                        InputListIdVSTargetListId.Add(InputIndexOffset + i, new SP_CCListItemWithId(CurItem, -1));
                                         IsAtLeastOneItemWillBeAdded = true;
                                     }
                                 }
@@ -589,11 +590,11 @@ namespace JaldaFen.ProceedureDialog
                                         {
                                             if (!isReplyMode)
                                             {
-                                                CurItem = Utility.CreateNewDiscussion(clientContext, CurList, tmpDiscussionTitlePart);
+                                                CurItem = Microsoft.SharePoint.Client.Utilities.Utility.CreateNewDiscussion(clientContext, CurList, tmpDiscussionTitlePart);
                                             }
                                             else
                                             {
-                                                CurItem = Utility.CreateNewDiscussionReply(clientContext, InputListIdVSTargetListId[list[i].ItemFieldsDataRelativeParentItemId].Item);
+                                                CurItem = Microsoft.SharePoint.Client.Utilities.Utility.CreateNewDiscussionReply(clientContext, InputListIdVSTargetListId[list[i].ItemFieldsDataRelativeParentItemId].Item);
                                                 if (list[i].ItemFieldsData[3].FieldInternalName == "ThreadIndex")
                                                 {
                                                     CurItem[list[i].ItemFieldsData[3].FieldInternalName] = list[i].ItemFieldsData[3].FieldItem;
@@ -677,8 +678,8 @@ namespace JaldaFen.ProceedureDialog
                                         }
                                     }
                                     CurItem.Update();
-                                    Scopes.Add(Scopes.Count, scope);
-                                    InputListIdVSTargetListId.Add(InputListIdVSTargetListId.Count, new SP_CCListItemWithId(CurItem, -1));
+                                    Scopes.Add(InputIndexOffset + i, scope);
+                                    InputListIdVSTargetListId.Add(InputIndexOffset + i, new SP_CCListItemWithId(CurItem, -1));
                                     IsAtLeastOneItemWillBeAdded = true;
                                 }
                                 clientContext.Load(CurItem);

@@ -215,7 +215,7 @@ namespace JaldaFen.ProceedureDialog
 
                 // Only discussion boards take the two-pass path further down: threads first, then
                 // replies placed into their thread folders.
-                bool IsList = LCT.ListType == SPListTemplateType.DiscussionBoard;
+                bool IsList = LCT.ListType == (int)SPListTemplateType.DiscussionBoard;
                 bool IsErrorHappend = false;
 
                 // All items are assumed to share list[0]'s field layout. The field type is checked
@@ -290,15 +290,15 @@ namespace JaldaFen.ProceedureDialog
                         }
                 }
 
-                // These dictionaries are keyed by item position. The attachment loop below reads
-                // them by 0..Count-1, so that loop relies on the keys being contiguous from 0.
+                // These dictionaries are keyed by the item's index in the input list, so skipped
+                // items leave gaps and the loops below go over the keys.
                 var IbjectsCollection = new Dictionary<int, ExceptionHandlingScope>();
                 var FinalItems = new Dictionary<int, SP_CCListItemWithId>();
                 int SkippedItemsCount = 0;
 
                 // A false result ends the method without throwing or sending anything. Permissions
                 // and attachments are then not touched.
-                if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, items, list, IsList, false, ref IsClalbackQueryGenerated, ref IbjectsCollection, ref FinalItems, ref SkippedItemsCount))
+                if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, items, list, IsList, false, ref IsClalbackQueryGenerated, ref IbjectsCollection, ref FinalItems, ref SkippedItemsCount, 0))
                     return;
 
                 if (IsList)
@@ -328,7 +328,7 @@ namespace JaldaFen.ProceedureDialog
                             ctx.Load(ReplyListItemCollection);
                             ctx.ExecuteQuery();
 
-                            if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, ReplyListItemCollection, ListItem, IsList, true, ref IsClalbackQueryGenerated, ref IbjectsCollection, ref FinalItems, ref SkippedItemsCount))
+                            if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, ReplyListItemCollection, ListItem, IsList, true, ref IsClalbackQueryGenerated, ref IbjectsCollection, ref FinalItems, ref SkippedItemsCount, i))
                                 return;
                         }
                     }
@@ -434,7 +434,7 @@ namespace JaldaFen.ProceedureDialog
 
                     int IndexOfItemInList = 0;
 
-                    for (int tempI = 0; tempI < IbjectsCollection.Count; tempI++)
+                    foreach (int tempI in IbjectsCollection.Keys)
                     {
                         LastActionTime = DateTime.Now;
                         // A ServerErrorCode of -1 means the item's scope finished without a server
@@ -606,8 +606,7 @@ namespace JaldaFen.ProceedureDialog
                                     }
                                 }
 
-                                // The source data is read by the same position tempI. This relies
-                                // on FinalItems keys and list indices staying in step.
+                                // The source data is read by the same input index tempI.
                                 foreach (StringFieldItem SFI in list[tempI].ItemFieldsData)
                                 {
 

@@ -96,7 +96,7 @@ namespace JaldaFen.ProceedureDialog
 
         public void Component_Initialize()
         {
-            MyReg registry = new MyReg(@"HarePoint\" + ProgrammInfo.ProgrammName);
+            MyReg registry = new MyReg(@"FenmeBex\" + ProgrammInfo.ProgrammName);
             // A missing registry value becomes an empty key and an empty used-key list instead of
             // null.
             string keyActive = (string)registry[@"LicenseInfo\ActiveKey"] ?? "";

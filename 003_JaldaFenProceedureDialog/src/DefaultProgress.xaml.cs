@@ -283,7 +283,7 @@ namespace JaldaFen.ProceedureDialog
                             switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.SourceOperationType)
                             {
                                 case OperationTypes.List:
-                                    if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType == FileDataContainerTypes.File)
+                                    if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType == FileDataContainerTypes.XML)
                                     {
                                         // The import file must be XML whose root carries a
                                         // TypeOfOperation attribute. If the attribute is missing,
@@ -314,7 +314,7 @@ namespace JaldaFen.ProceedureDialog
                                             // only go to an XML file container. Any other
                                             // container type aborts the whole run here with an
                                             // error.
-                                            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType != FileDataContainerTypes.File)
+                                            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType != FileDataContainerTypes.XML)
                                             {
                                                 throw new Exception("Discussion board can be exported to lists or XML file only.");
                                             }
@@ -532,6 +532,69 @@ namespace JaldaFen.ProceedureDialog
         {
             ProgressText.Text = Text;
         }
+
+        #region Names the list import code (CommonExchangeMethods) uses for this page's controls
+        /// <summary>
+        /// The status line (ProgressText), as the server-model import sets it.
+        /// </summary>
+        public string SyncMessage
+        {
+            get { return ProgressText.Text; }
+            set { updateProgressText(value); }
+        }
+
+        /// <summary>
+        /// The status line (ProgressText), as the client-model import sets its running totals.
+        /// </summary>
+        public string Message
+        {
+            get { return ProgressText.Text; }
+            set { updateProgressText(value); }
+        }
+
+        /// <summary>
+        /// The status line (ProgressText), set through Content as on a label.
+        /// </summary>
+        public StatusLine StatusLbl
+        {
+            get { return new StatusLine(this); }
+        }
+
+        /// <summary>
+        /// Hands a Content value on to the page's status line.
+        /// </summary>
+        public class StatusLine
+        {
+            private DefaultProgress Page;
+
+            public StatusLine(DefaultProgress page)
+            {
+                Page = page;
+            }
+
+            public object Content
+            {
+                get { return Page.ProgressText.Text; }
+                set { Page.updateProgressText(Convert.ToString(value)); }
+            }
+        }
+
+        /// <summary>
+        /// The page's progress bar (progressBar).
+        /// </summary>
+        public ProgressBar ProgressBar
+        {
+            get { return progressBar; }
+        }
+
+        /// <summary>
+        /// The dialog's Next button, which leads from this page on to the results.
+        /// </summary>
+        public Button btnOK
+        {
+            get { return ProceedureDialog.ProceedureDialogObject.nextButton; }
+        }
+        #endregion
         private delegate void RefreshResultDelegate(string Text, List<ShareErrorsResult> ShareErrors);
         /// <summary>
         /// This must run on the UI thread, because it touches progressBar and ProgressText.

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Security;
 using System.Windows.Media.Animation;
 
 namespace JaldaFen.ProceedureDialog
@@ -33,7 +32,7 @@ namespace JaldaFen.ProceedureDialog
         /// </summary>
         public void ResultTextChange(string Text, List<ShareErrorsResult> ShareErrors)
         {
-            InfoForShare cur_info = ProceedureDialogObject.CurrentInfo;
+            InfoForShare cur_info = ProceedureDialog.ProceedureDialogObject.CurrentInfo;
             Paragraph p = new Paragraph();
             p.Inlines.Add("Choosen settings:");
             // FirstSiteUrl is the target site for an import and the source site for an export.
@@ -50,16 +49,16 @@ namespace JaldaFen.ProceedureDialog
             // For the interactive choice the account name is read from the current Windows
             // identity here, not from a stored login, so it shows the account running this
             // process.
-            if (ProceedureDialogObject.CurrentInfo.IsFirstCurrentUserSelected)
+            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsFirstCurrentUserSelected)
             {
                 f_login = "interactive (" + System.Security.Principal.WindowsIdentity.GetCurrent().Name + ")";
             }
             else
             {
-                f_login = ProceedureDialogObject.CurrentInfo.FirstUserLogin;
+                f_login = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserLogin;
             }
 
-            if (ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
+            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
             {
                 p.Inlines.Add("\nChosen target user name: " + f_login);
             }
@@ -72,13 +71,13 @@ namespace JaldaFen.ProceedureDialog
             string sec_login = "";
             if (cur_info.DataContainerType == DataTypes.List)
             {
-                if (ProceedureDialogObject.CurrentInfo.IsSecondCurrentUserSelected)
+                if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsSecondCurrentUserSelected)
                 {
                     sec_login = "interactive (" + System.Security.Principal.WindowsIdentity.GetCurrent().Name + ")";
                 }
                 else
                 {
-                    sec_login = ProceedureDialogObject.CurrentInfo.SecondUserLogin;
+                    sec_login = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserLogin;
                 }
             }
 
@@ -661,7 +660,7 @@ namespace JaldaFen.ProceedureDialog
         public void Component_Initialize()
         {
             // Reports this page to the dialog object as soon as it is initialized.
-            ProceedureDialogObject.ReportCriticalChanges(this);
+            ProceedureDialog.ProceedureDialogObject.ReportCriticalChanges(this);
         }
 
         public string KeyText

@@ -9,7 +9,7 @@ namespace JaldaFen.ProceedureDialog
     /// <summary>
     /// Interaction logic for ExportDestinationTypeConfiguration.xaml
     /// </summary>
-    public partial class ExportDestinationTypeConfiguration : UserControl, IProceedureInitializableComponent
+    public partial class ExportDestinationTypeConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent
     {
         public ExportDestinationTypeConfiguration()
         {

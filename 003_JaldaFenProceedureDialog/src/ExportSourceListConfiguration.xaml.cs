@@ -11,7 +11,7 @@ namespace JaldaFen.ProceedureDialog
     /// <summary>
     /// Interaction logic for ExportSourceListConfiguration.xaml
     /// </summary>
-    public partial class ExportSourceListConfiguration : UserControl, IProceedureInitializableComponent
+    public partial class ExportSourceListConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent
     {
         #region ExportSourceListConfiguration constructor
         public ExportSourceListConfiguration()
@@ -145,9 +145,9 @@ namespace JaldaFen.ProceedureDialog
         /// </summary>
         public Type GetNextPageType()
         {
-            // Lists and document libraries continue to different pages; any other container type
+            // File and list destinations continue to different pages; any other container type
             // returns null.
-            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.DataContainerType == DataTypes.DocumentLibrary)
+            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.DataContainerType == DataTypes.File)
             {
                 return typeof(ProceedureDestinationFileInfoConfiguration);
             }

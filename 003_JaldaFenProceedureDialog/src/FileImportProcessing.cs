@@ -11,6 +11,8 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Workflow;
 using OnlineClaims = JaldaFen.ProceedureDialog.MsOnlineClaims;
+using ListItem = Microsoft.SharePoint.Client.ListItem;
+using ListItemCollection = Microsoft.SharePoint.Client.ListItemCollection;
 
 namespace JaldaFen.ProceedureDialog
     {
@@ -176,7 +178,7 @@ namespace JaldaFen.ProceedureDialog
             CommonFileAddedActions();
             // The seconds shown are measured from LastActionTime, which is reset after each
             // message. This gives the time spent on this file alone.
-            string message = "File \"" + SourceFileName + "\" has been processed (" + SuccessItemsNum + " of " + TotalItems + ") in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds. New name of the file - '" + NewName + "'";
+            string message = "File \"" + SourceFileName + "\" has been processed (" + SuccessItemsNum + " of " + TotalItems + ") in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds. New name of the file - '" + NewName + "'";
             if (IsConsoleMode)
                 {
                 Console.WriteLine(message);
@@ -208,7 +210,7 @@ namespace JaldaFen.ProceedureDialog
                         Progress.ProgressLogScrollViewer.ScrollToBottom();
                     }));
                 }
-            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + message+ " in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + message+ " in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
             LastActionTime = DateTime.Now;
             }
         private void FilesStatisticWritingActions()
@@ -740,9 +742,9 @@ namespace JaldaFen.ProceedureDialog
             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tSP_FillItemInfoFromXML started. File.Name = " + FileXElement.Element(System.Xml.Linq.XName.Get("Name")).Value + "; IsNewItem = " + IsNewItem);
             foreach (var Cell in FileXElement.Elements(System.Xml.Linq.XName.Get("Field", "")))
                 {
-                // A Title found at index k in SourceColumns is written to TargetColumns[k], so
+                // An InternalName found at index k in SourceColumns is written to TargetColumns[k], so
                 // both lists must stay aligned. Unmapped fields are ignored.
-                int chosenSock = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("Title", "")).Value);
+                int chosenSock = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("InternalName", "")).Value);
                 if (chosenSock >= 0)
                     {
                     item[CurrentInfo.TargetColumns[chosenSock]] = Cell.Value;
@@ -805,7 +807,7 @@ namespace JaldaFen.ProceedureDialog
             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCC_FillItemInfoFromXML started. File.Name = " + FileXElement.Element(System.Xml.Linq.XName.Get("Name")).Value + "; IsNewItem = " + IsNewItem);
             foreach (var Cell in FileXElement.Elements(System.Xml.Linq.XName.Get("Field", "")))
                 {
-                int chosenSock = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("Title", "")).Value);
+                int chosenSock = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("InternalName", "")).Value);
                 if (chosenSock >= 0)
                     {
                     item[CurrentInfo.TargetColumns[chosenSock]] = Cell.Value;
@@ -1441,7 +1443,7 @@ namespace JaldaFen.ProceedureDialog
                                     }
                                 ListCustomTemplate LCT = ListCustomTemplate.Load(DocLibExportXML.Element(System.Xml.Linq.XName.Get("XListSettings", "")));
                                 LCT.CreateList(OriginalSPWeb,CurrentInfo.TargetListName,CurrentInfo.IsPreservePermissions);
-                                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tNew Document Library has been created in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tNew Document Library has been created in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                                 LastActionTime = DateTime.Now;
                                 if (IsConsoleMode)
                                     {
@@ -1621,7 +1623,7 @@ namespace JaldaFen.ProceedureDialog
                                     }
                                 }
                             }
-                        LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in" + (DateTime.Now - start).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                        LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in" + (DateTime.Now - start).TotalSeconds.ToString("0.##") + " seconds");
                         }
                     }
                 }
@@ -1671,7 +1673,7 @@ namespace JaldaFen.ProceedureDialog
                                 }
                             ListCustomTemplate LCT = ListCustomTemplate.Load(DocLibExportXML.Element(System.Xml.Linq.XName.Get("XListSettings", "")));
                             LCT.CreateList(OriginalClientContext, CurrentInfo.TargetListName, CurrentInfo.IsPreservePermissions);
-                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tNew Document Library has been created in "+(DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}")+" seconds");
+                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tNew Document Library has been created in "+(DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##")+" seconds");
                             LastActionTime = DateTime.Now;
                             if (IsConsoleMode)
                                 {
@@ -1794,7 +1796,7 @@ namespace JaldaFen.ProceedureDialog
                             LastActionTime = DateTime.Now;
                             }));
                         }
-                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - start).TotalSeconds.ToString("{0:0.##}") + "seconds");
+                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - start).TotalSeconds.ToString("0.##") + "seconds");
                     }
                 }
             /// <summary>
@@ -2068,7 +2070,7 @@ namespace JaldaFen.ProceedureDialog
                         CurItem.ItemFieldsData.Insert(3, new StringFieldItem("ThreadIndex", "ThreadIndex", ThreadIndex, SPFieldType.Text, true));
                         }
                     }
-                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tXML File '" + XMLPath + "' was parsed successfully. For " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tXML File '" + XMLPath + "' was parsed successfully. For " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                 return Items;
                 }
             /// <summary>
@@ -2203,6 +2205,9 @@ namespace JaldaFen.ProceedureDialog
                 for (int i = 0; i < Rows.Count; i++)
                     {
                     Items.Add(new ListItemData(new List<StringFieldItem>(), false));
+                    Items[Items.Count - 1].ItemFieldsData.Insert(0, new StringFieldItem("ContentTypeId", "ContentTypeId", (string)null, SPFieldType.ContentTypeId, true));
+                    Items[Items.Count - 1].ItemFieldsData.Insert(1, new StringFieldItem("FileDirRef", "FileDirRef", (string)null, SPFieldType.Text, true));
+                    Items[Items.Count - 1].ItemFieldsData.Insert(2, new StringFieldItem("FileLeafRef", "FileLeafRef", (string)null, SPFieldType.Text, true));
                     for (int j = 0; j < CurrentInfo.TargetColumns.Count; j++)
                         {
                         if (CurrentInfo.SourceColumns[j] != null)
@@ -2222,10 +2227,7 @@ namespace JaldaFen.ProceedureDialog
                             }
                         }
                     }
-                Items[Items.Count - 1].ItemFieldsData.Insert(0, new StringFieldItem("ContentTypeId", "ContentTypeId", (string)null, SPFieldType.ContentTypeId, true));
-                Items[Items.Count - 1].ItemFieldsData.Insert(1, new StringFieldItem("FileDirRef", "FileDirRef", (string)null, SPFieldType.Text, true));
-                Items[Items.Count - 1].ItemFieldsData.Insert(2, new StringFieldItem("FileLeafRef", "FileLeafRef", (string)null, SPFieldType.Text, true));
-                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCSV File '" + FilePath + "' was parsed successfully. For " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCSV File '" + FilePath + "' was parsed successfully. For " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + " seconds");
                 return Items;
                 }
             /// <summary>

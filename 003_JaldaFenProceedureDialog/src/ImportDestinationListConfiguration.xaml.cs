@@ -10,7 +10,7 @@ namespace JaldaFen.ProceedureDialog
     /// <summary>
     /// Interaction logic for ImportDestinationListConfiguration.xaml
     /// </summary>
-    public partial class ImportDestinationListConfiguration : UserControl, IProceedureInitializableComponent 
+    public partial class ImportDestinationListConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent 
     {
         /// <summary>
         /// Set while CheckIfLoadedCorrectly re-initializes the page on the dispatcher; nothing in

@@ -9,7 +9,7 @@ namespace JaldaFen.ProceedureDialog
     /// <summary>
     /// Interaction logic for ImportSourceTypeConfiguration.xaml
     /// </summary>
-    public partial class ImportSourceTypeConfiguration : UserControl, IProceedureInitializableComponent
+    public partial class ImportSourceTypeConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent
     {
         public ImportSourceTypeConfiguration()
         {

@@ -77,7 +77,7 @@ namespace JaldaFen.ProceedureDialog
             {
                 char[] FirstUserPassArrayOfChars = objectToSerialize.FirstUserPass.ToCharArray();
                 string FirstUserLoginForXOR = objectToSerialize.FirstUserLogin + '&';
-                char[] FirstUserLoginArrayOfChars = objectToSerialize.FirstUserLogin.ToCharArray();
+                char[] FirstUserLoginArrayOfChars = (objectToSerialize.FirstUserLogin ?? "").ToCharArray();
                 Array.Reverse(FirstUserLoginArrayOfChars);
                 string FirstUserLoginForXORReversed = new string(FirstUserLoginArrayOfChars) + '|';
                 for (int i = 0; i < FirstUserPassArrayOfChars.Length; i++)
@@ -113,7 +113,7 @@ namespace JaldaFen.ProceedureDialog
             {
                 char[] SecondUserPassArrayOfChars = objectToSerialize.SecondUserPass.ToCharArray();
                 string SecondUserLoginForXOR = objectToSerialize.SecondUserLogin + '&';
-                char[] SecondUserLoginArrayOfChars = objectToSerialize.SecondUserLogin.ToCharArray();
+                char[] SecondUserLoginArrayOfChars = (objectToSerialize.SecondUserLogin ?? "").ToCharArray();
                 Array.Reverse(SecondUserLoginArrayOfChars);
                 string SecondUserLoginForXORReversed = new string(SecondUserLoginArrayOfChars) + '|';
                 for (int i = 0; i < SecondUserPassArrayOfChars.Length; i++)
@@ -168,7 +168,7 @@ namespace JaldaFen.ProceedureDialog
                 SourceColumnsXElement.SetAttributeValue("Count", objectToSerialize.SourceColumns.Count.ToString());
                 for (int i = 0; i < objectToSerialize.SourceColumns.Count; i++)
                 {
-                    SourceColumnsXElement.Add(new XElement("SourceColumnsItem", objectToSerialize.SourceColumns[i].ToString()));
+                    SourceColumnsXElement.Add(new XElement("SourceColumnsItem", objectToSerialize.SourceColumns[i]));
                 }
             }
             else
@@ -182,7 +182,7 @@ namespace JaldaFen.ProceedureDialog
                 TargetColumnsXElement.SetAttributeValue("Count", objectToSerialize.TargetColumns.Count.ToString());
                 for (int i = 0; i < objectToSerialize.TargetColumns.Count; i++)
                 {
-                    TargetColumnsXElement.Add(new XElement("TargetColumnsItem", objectToSerialize.TargetColumns[i].ToString()));
+                    TargetColumnsXElement.Add(new XElement("TargetColumnsItem", objectToSerialize.TargetColumns[i]));
                 }
             }
             else
@@ -445,14 +445,14 @@ namespace JaldaFen.ProceedureDialog
                             throw new Exception("Invalid input File");
                         break;
                     case "Quote":
-                        if (element.Value.Trim() != "")
-                            objectFromDeSerializer.Quote = element.Value.Trim();
+                        if (element.Value != "")
+                            objectFromDeSerializer.Quote = element.Value;
                         else
                             objectFromDeSerializer.Quote = null;
                         break;
                     case "FieldSeparator":
-                        if (element.Value.Trim() != "")
-                            objectFromDeSerializer.FieldSeparator = element.Value.Trim();
+                        if (element.Value != "")
+                            objectFromDeSerializer.FieldSeparator = element.Value;
                         else
                             objectFromDeSerializer.FieldSeparator = null;
                         break;

@@ -11,7 +11,7 @@ namespace JaldaFen.ProceedureDialog
     /// Interaction logic for ListAssociatesConfiguration.xaml
     /// </summary>
     public partial class ListAssociatesConfiguration : System.Windows.Controls.UserControl
-        , IProceedureInitializableComponent
+        , IProceedureInitializableComponent, IConfigurationComponent
     {
         public ListAssociatesConfiguration()
         {
@@ -53,11 +53,11 @@ namespace JaldaFen.ProceedureDialog
         {
             // Next stays disabled while a child loads its data on a background thread. The child's
             // own readiness check decides when Next is enabled again.
-            ProceedureDialogObject.MakeNextButDisabled();
-            switch (ProceedureDialogObject.CurrentInfo.DataContainerType)
+            ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
+            switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.DataContainerType)
             {
                 case DataTypes.File:
-                    switch (ProceedureDialogObject.CurrentInfo.FileDataContainerType)
+                    switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType)
                     {
                         case FileDataContainerTypes.XML:
                             // The child's SetData runs off the UI thread, and the panel is made
@@ -126,10 +126,10 @@ namespace JaldaFen.ProceedureDialog
         /// <returns></returns>
         public bool CheckIfLoadedCorrectly()
         {
-            switch (ProceedureDialogObject.CurrentInfo.DataContainerType)
+            switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.DataContainerType)
             {
                 case DataTypes.File:
-                    switch (ProceedureDialogObject.CurrentInfo.FileDataContainerType)
+                    switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType)
                     {
                         case FileDataContainerTypes.XML:
                             return XMLAssocConfig.CheckIfLoadedCorrectly();
@@ -179,10 +179,10 @@ namespace JaldaFen.ProceedureDialog
             // Does nothing while the page has no parent. Readiness is only re-evaluated once the
             // page is shown.
             if(this.Parent != null)
-            switch (ProceedureDialogObject.CurrentInfo.DataContainerType)
+            switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.DataContainerType)
             {
                 case DataTypes.File:
-                    switch (ProceedureDialogObject.CurrentInfo.FileDataContainerType)
+                    switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType)
                     {
                         case FileDataContainerTypes.XML:
                             XMLAssocConfig.CheckIfReadyForContinue();
@@ -191,7 +191,7 @@ namespace JaldaFen.ProceedureDialog
                             CSVAssocConfig.CheckIfReadyForContinue();
                             break;
                         default:
-                            ProceedureDialogObject.MakeNextButDisabled();
+                            ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
                             break;
                     }
                     break;

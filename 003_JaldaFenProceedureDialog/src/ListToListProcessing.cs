@@ -167,7 +167,7 @@ namespace JaldaFen.ProceedureDialog
         {
             CommonFileAddedActions();
 
-            string message = "File \"" + SourceFileName + "\" successfully processed (" + SuccessItemsNum + " of " + TotalItems + " total) in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("{0:0.##}") + "seconds. New name of the file - '" + NewName + "'";
+            string message = "File \"" + SourceFileName + "\" successfully processed (" + SuccessItemsNum + " of " + TotalItems + " total) in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("0.##") + "seconds. New name of the file - '" + NewName + "'";
 
             if (IsConsoleMode) { Console.WriteLine(); }
             else { CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text = Progress.ProgressLogTextBox.Text + "\n" + message; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
@@ -182,7 +182,7 @@ namespace JaldaFen.ProceedureDialog
 
             if (IsConsoleMode) { Console.WriteLine(message); }
             else { CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text = Progress.ProgressLogTextBox.Text + "\n" + message; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
-            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + message + " in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("{0:0.##}") + "seconds");
+            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + message + " in " + (DateTime.Now - LastActionTime).TotalSeconds.ToString("0.##") + "seconds");
             LastActionTime = DateTime.Now;
         }
         private void FilesStatisticWritingActions()
@@ -916,7 +916,7 @@ namespace JaldaFen.ProceedureDialog
                             // The new library is created on the source web, so the server-model
                             // path copies within one site.
                             LTT.CreateList(FirstWeb, CurrentInfo.TargetListName, CurrentInfo.IsPreservePermissions);
-                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "New List has been created in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("{0:0.##}") + " seconds");
+                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "New List has been created in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("0.##") + " seconds");
                             LastActionTime = DateTime.Now;
                             if (IsConsoleMode) { Console.WriteLine("New Document Library has been created"); }
                             else { CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text += "\nNew DocumentLibrary has been created"; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
@@ -1043,7 +1043,7 @@ namespace JaldaFen.ProceedureDialog
                     }
 
                     FirstWeb.AllowUnsafeUpdates = false;
-                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - TimeOfFinish).TotalSeconds.ToString("{0:0.##}") + "seconds");
+                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - TimeOfFinish).TotalSeconds.ToString("0.##") + "seconds");
                 }
             }
         }
@@ -1149,7 +1149,7 @@ namespace JaldaFen.ProceedureDialog
                           
                             ListCustomTemplate LTT = new ListCustomTemplate(SourceCtx, SourceList, CurrentInfo.IsPreservePermissions);
                             LTT.CreateList(TargetCtx, CurrentInfo.TargetListName, CurrentInfo.IsPreservePermissions);
-                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "New Document Library successfully created in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("{0:0.##}") + " seconds");
+                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "New Document Library successfully created in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("0.##") + " seconds");
                             LastActionTime = DateTime.Now;
                             if (IsConsoleMode) { Console.WriteLine("New DocumentLibrary has been created"); }
                             else { CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text += "\nNew DocumentLibrary has been created"; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
@@ -1231,7 +1231,7 @@ namespace JaldaFen.ProceedureDialog
                             CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text += "\nCan't find user or group at the server. Not all permissions were transfered."; Progress.ProgressLogScrollViewer.ScrollToBottom(); }));
                         }
                     }
-                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - TimeOfFinish).TotalSeconds.ToString("{0:0.##}") + " seconds");
+                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - TimeOfFinish).TotalSeconds.ToString("0.##") + " seconds");
                 }
             }
         }

@@ -21,7 +21,7 @@ namespace JaldaFen.ProceedureDialog
     /// <summary>
     /// Логика взаимодействия для ProceedureSecondListConfiguration.xaml
     /// </summary>
-    public partial class ProceedureSecondListConfiguration : UserControl, IProceedureInitializableComponent
+    public partial class ProceedureSecondListConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent
     {
         private Process p = new Process();
         private OperationTypes OperationType;

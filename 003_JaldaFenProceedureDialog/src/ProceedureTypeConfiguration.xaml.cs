@@ -10,7 +10,7 @@ using System.Windows.Documents;
 
 namespace JaldaFen.ProceedureDialog
 {
-    public partial class ProceedureTypeConfiguration : UserControl, IProceedureInitializableComponent
+    public partial class ProceedureTypeConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent
     {
         /// <summary>
         /// Background thread that runs CheckSPSiteAccess. It is aborted when the page leaves its
@@ -35,17 +35,17 @@ namespace JaldaFen.ProceedureDialog
 
         private void BulkInRB_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation = true;
+            ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation = true;
             // Change pages that should be updated after value change
-            ProceedureDialogObject.MakeVisibleComponent(typeof(ImportDestinationListConfiguration));
-            ProceedureDialogObject.MakeVisibleComponent(typeof(ImportSourceTypeConfiguration));
-            ProceedureDialogObject.MakeCollapsedComponent(typeof(ExportDestinationTypeConfiguration));
-            ProceedureDialogObject.MakeCollapsedComponent(typeof(ExportSourceListConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeVisibleComponent(typeof(ImportDestinationListConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeVisibleComponent(typeof(ImportSourceTypeConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeCollapsedComponent(typeof(ExportDestinationTypeConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeCollapsedComponent(typeof(ExportSourceListConfiguration));
             // Collapses the deeper pages before the dialog is told of the change, because
             // switching direction changes the rest of the page queue.
             ReportCriticalChanges();
 
-            ProceedureDialogObject.ReportCriticalChanges(this);
+            ProceedureDialog.ProceedureDialogObject.ReportCriticalChanges(this);
             // Runs last so the Next button reflects both the new choice and the state of the
             // server check.
             CheckIfReadyForContinue();
@@ -53,17 +53,17 @@ namespace JaldaFen.ProceedureDialog
 
         private void BulkOutRB_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation = false;
+            ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation = false;
             // Change pages that should be updated after value change
-            ProceedureDialogObject.MakeVisibleComponent(typeof(ExportDestinationTypeConfiguration));
-            ProceedureDialogObject.MakeVisibleComponent(typeof(ExportSourceListConfiguration));
-            ProceedureDialogObject.MakeCollapsedComponent(typeof(ImportDestinationListConfiguration));
-            ProceedureDialogObject.MakeCollapsedComponent(typeof(ImportSourceTypeConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeVisibleComponent(typeof(ExportDestinationTypeConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeVisibleComponent(typeof(ExportSourceListConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeCollapsedComponent(typeof(ImportDestinationListConfiguration));
+            ProceedureDialog.ProceedureDialogObject.MakeCollapsedComponent(typeof(ImportSourceTypeConfiguration));
             // Same order as the import handler. Collapse first, then report, then re-evaluate
             // Next.
             ReportCriticalChanges();
 
-            ProceedureDialogObject.ReportCriticalChanges(this);
+            ProceedureDialog.ProceedureDialogObject.ReportCriticalChanges(this);
             CheckIfReadyForContinue();
         }
         // Changing settings at first configuration page (choosing of proceedyre's type)
@@ -72,7 +72,7 @@ namespace JaldaFen.ProceedureDialog
         {
             // Deeper pages were built for the previous direction, so they are collapsed and must
             // be configured again.
-            ProceedureDialogObject.CollapseDeepConfigPages();
+            ProceedureDialog.ProceedureDialogObject.CollapseDeepConfigPages();
         }
 
         protected override void OnVisualParentChanged(System.Windows.DependencyObject oldParent)
@@ -91,7 +91,7 @@ namespace JaldaFen.ProceedureDialog
         #region InterfaceImplementation
         public void Component_LoadSettings()
         {
-            if (ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
+            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
             {
                 BulkInRB.IsChecked = true;
                 // Setting IsChecked raises Checked only when the value actually changes. The
@@ -114,11 +114,11 @@ namespace JaldaFen.ProceedureDialog
 
         public Type GetNextPageType()
         {
-            if (ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
+            if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
             {
                 return typeof(ImportDestinationListConfiguration);
             }
-            else if (!ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
+            else if (!ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation)
             {
                 return typeof(ExportDestinationTypeConfiguration);
             }
@@ -141,7 +141,7 @@ namespace JaldaFen.ProceedureDialog
 
                     // Next stays disabled for the whole check. Only the check's result decides
                     // whether the user may continue.
-                    ProceedureDialogObject.MakeNextButDisabled();
+                    ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
 
                     try //loading picture in pictureBox
                     {
@@ -167,7 +167,7 @@ namespace JaldaFen.ProceedureDialog
                     this.StatusTB.Document = flow;
                     Paragraph run = new Paragraph();
 
-                    run.Inlines.Add("Connecting to '" + ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
+                    run.Inlines.Add("Connecting to '" + ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
                     this.StatusTB.Document.Blocks.Add(run);
 
                     return;
@@ -175,7 +175,7 @@ namespace JaldaFen.ProceedureDialog
                 }));
             // Blocks the calling thread until the server answers. An empty string means success,
             // and any other text is the error passed to FailureCase.
-            string error = ProceedureDialogObject.CheckAccessToServer(true, false);
+            string error = ProceedureDialog.ProceedureDialogObject.CheckAccessToServer(true, false);
             if (error == "")
             {
                 // Unlike CheckSPSiteAccess, this path only updates the UI. It does not set the
@@ -204,7 +204,7 @@ namespace JaldaFen.ProceedureDialog
                     this.StatusTB.Document = flow;
                     Paragraph run = new Paragraph();
 
-                    run.Inlines.Add("Successfully connected to '" + ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
+                    run.Inlines.Add("Successfully connected to '" + ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
                     this.StatusTB.Document.Blocks.Add(run);
 
                 }));
@@ -230,7 +230,7 @@ namespace JaldaFen.ProceedureDialog
             // a quick result cannot be overwritten by this reset.
             isCheckingSPSiteAccess = true;
             isCheckingSPSiteAccessGranted = false;
-            ProceedureDialogObject.MakeNextButDisabled();
+            ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
             // Hidden rather than collapsed, so the layout does not shift when SuccessCase shows
             // the direction choice.
             this.TypeChoosingStackPanel.Visibility = System.Windows.Visibility.Hidden;
@@ -274,11 +274,11 @@ namespace JaldaFen.ProceedureDialog
             {
                 if ((isCheckingSPSiteAccessGranted) && (this.BulkInRB.IsChecked.Value || this.BulkOutRB.IsChecked.Value))
                 {
-                    ProceedureDialogObject.MakeNextButEnabled();
+                    ProceedureDialog.ProceedureDialogObject.MakeNextButEnabled();
                 }
                 else
                 {
-                    ProceedureDialogObject.MakeNextButDisabled();
+                    ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
                 }
             }
         }
@@ -296,7 +296,7 @@ namespace JaldaFen.ProceedureDialog
                 , (Action)(() =>
                 {
 
-                    ProceedureDialogObject.MakeNextButDisabled();
+                    ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
 
                     try //loading picture in pictureBox
                     {
@@ -319,14 +319,14 @@ namespace JaldaFen.ProceedureDialog
                     this.StatusTB.Document = flow;
                     Paragraph run = new Paragraph();
 
-                    run.Inlines.Add("Connecting to '" + ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
+                    run.Inlines.Add("Connecting to '" + ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
                     this.StatusTB.Document.Blocks.Add(run);
 
                     return;
                     
                 }));
             // The blocking network call runs here so the UI stays responsive during it.
-            string error = ProceedureDialogObject.CheckAccessToServer(true, false);
+            string error = ProceedureDialog.ProceedureDialogObject.CheckAccessToServer(true, false);
             if (error == "")
             {
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal
@@ -349,7 +349,7 @@ namespace JaldaFen.ProceedureDialog
             // Granted is set before the check is marked finished, so CheckIfReadyForContinue never
             // sees a finished check without its result.
             isCheckingSPSiteAccessGranted = true;
-            ProceedureDialogObject.MakeBackButEnabled();
+            ProceedureDialog.ProceedureDialogObject.MakeBackButEnabled();
             this.TypeChoosingStackPanel.Visibility = System.Windows.Visibility.Visible;
 
             try //loading picture in pictureBox
@@ -372,17 +372,17 @@ namespace JaldaFen.ProceedureDialog
             this.StatusTB.Document = flow;
             Paragraph run = new Paragraph();
 
-            run.Inlines.Add("Successfully connected to '" + ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
+            run.Inlines.Add("Successfully connected to '" + ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl + "'");
             this.StatusTB.Document.Blocks.Add(run);
             // Enabled here even if no direction is selected yet. The next change to the choice
             // runs CheckIfReadyForContinue again.
-            ProceedureDialogObject.MakeNextButEnabled();
+            ProceedureDialog.ProceedureDialogObject.MakeNextButEnabled();
             isCheckingSPSiteAccess = false;
         }
         private void FailureCase(string error)
         {
             isCheckingSPSiteAccessGranted = false;
-            ProceedureDialogObject.MakeNextButDisabled();
+            ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
 
             try //loading picture in pictureBox
             {
@@ -436,7 +436,7 @@ namespace JaldaFen.ProceedureDialog
                 Paragraph run = new Paragraph();
 
                 run.Inlines.Add("Error connecting to '"
-                    + ProceedureDialogObject.CurrentInfo.FirstSiteUrl
+                    + ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl
                     + "'. See log file for details.");
 
                 System.Windows.Documents.Hyperlink h = new System.Windows.Documents.Hyperlink();

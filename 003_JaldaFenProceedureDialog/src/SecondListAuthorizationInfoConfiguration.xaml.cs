@@ -11,14 +11,13 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using System.Net;
-using Microsoft.IdentityModel.Claims;
 
 namespace JaldaFen.ProceedureDialog
 {
 	/// <summary>
 	/// Interaction logic for SecondListAuthorizationInfoConfiguration.xaml
 	/// </summary>
-	public partial class SecondListAuthorizationInfoConfiguration : UserControl, IProceedureInitializableComponent
+	public partial class SecondListAuthorizationInfoConfiguration : UserControl, IProceedureInitializableComponent, IConfigurationComponent
 	{
 		private List<ResultDelegate> resultDelegates = new List<ResultDelegate>();
 		
@@ -316,7 +315,7 @@ namespace JaldaFen.ProceedureDialog
 			{
 				Urls.Remove(SiteUrlCB.Text);
 			}
-			Utility.MyReg reg = new Utility.MyReg("HarePoint\\" + ProgrammInfo.ProgrammName);
+			Utility.MyReg reg = new Utility.MyReg("FenmeBex\\" + ProgrammInfo.ProgrammName);
 			// The saved list holds at most 10 entries. For example, with 12 other saved addresses
 			// the count is min(10, 13) = 10, so slot 0 gets the current address and slots 1 to 9
 			// get the first nine others.

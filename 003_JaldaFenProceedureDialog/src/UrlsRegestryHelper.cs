@@ -29,7 +29,7 @@ namespace JaldaFen.ProceedureDialog
         public static void ReadUrlsFromReg(ref Dictionary<string, Credentials> Urls)
         {
             Urls = new Dictionary<string, Credentials>();
-            MyReg reg = new MyReg("HarePoint\\" + ProgrammInfo.ProgrammName);
+            MyReg reg = new MyReg("FenmeBex\\" + ProgrammInfo.ProgrammName);
             if (reg["SavedUrls\\Count"] != null)
             {
                 for (int i = 0; i < (int)reg["SavedUrls\\Count"]; i++)

@@ -205,7 +205,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
             if (!ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated)
             {
                 String FirstSiteUrl = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl;
-                if (ProceedureDialog.ProceedureDialogObject.FirstSiteConnectionType == ConnectionTypes.OnPrimiseADAuth)
+                if (ProceedureDialog.ProceedureDialogObject.FirstSiteConnectionType == ConnectionTypes.SPSiteConnection)
                 {
                     #region AD Auth Code
                     SPUserToken FirstUserToken = ProceedureDialog.ProceedureDialogObject.CurrentFirstUserToken;

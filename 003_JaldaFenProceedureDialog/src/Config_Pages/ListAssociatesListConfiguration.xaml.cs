@@ -13,7 +13,6 @@ using System.Xml.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.WebControls;
 using System.DirectoryServices.AccountManagement;
 using System.Windows.Threading;
 using JaldaFen.ProceedureDialog.MsOnlineClaims;
@@ -132,9 +131,9 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
             ConnectionTypes RequiredConnectionType = (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.SecondSiteConnectionType : ProceedureDialog.ProceedureDialogObject.FirstSiteConnectionType;
 
 
-            // SPS2010_WithoutLogin uses the server object model with a user token. Every other
+            // SPSiteConnection uses the server object model with a user token. Every other
             // connection type goes through the client object model.
-            if (RequiredConnectionType == ConnectionTypes.SPS2010_WithoutLogin)
+            if (RequiredConnectionType == ConnectionTypes.SPSiteConnection)
             {
                 SPUserToken RequiredUserToken = (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.CurrentSecondUserToken : ProceedureDialog.ProceedureDialogObject.CurrentFirstUserToken;
 
@@ -303,7 +302,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                 // the second.
                 string RequiredSiteUrl = ((ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl : ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl);
                 ConnectionTypes RequiredConnectionType = (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.FirstSiteConnectionType : ProceedureDialog.ProceedureDialogObject.SecondSiteConnectionType;;
-                if (RequiredConnectionType == ConnectionTypes.SPS2010_WithoutLogin)
+                if (RequiredConnectionType == ConnectionTypes.SPSiteConnection)
                 {
                     SPUserToken RequiredUserToken = (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.CurrentFirstUserToken : ProceedureDialog.ProceedureDialogObject.CurrentSecondUserToken;
 
@@ -1132,7 +1131,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                         string RequiredSiteUrl = ((ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl : ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl);
                         ConnectionTypes RequiredConnectionType = (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.SecondSiteConnectionType : ProceedureDialog.ProceedureDialogObject.FirstSiteConnectionType;
 
-                        if (RequiredConnectionType == ConnectionTypes.SPS2010_WithoutLogin)
+                        if (RequiredConnectionType == ConnectionTypes.SPSiteConnection)
                         {
                             SPUserToken RequiredUserToken = (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation == true) ? ProceedureDialog.ProceedureDialogObject.CurrentSecondUserToken : ProceedureDialog.ProceedureDialogObject.CurrentFirstUserToken;
 

@@ -8,7 +8,6 @@ using Microsoft.SharePoint;
 using System.DirectoryServices.AccountManagement;
 using System.Windows.Input;
 using System.Windows.Threading;
-using JaldaFen.ProceedureDialog.ClientOM;
 using System.Linq;
 
 using Microsoft.SharePoint.Client;
@@ -75,7 +74,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
             {
                 string TargetSiteUrl = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl;
                 ConnectionTypes TargetConnectionType = ProceedureDialog.ProceedureDialogObject.FirstSiteConnectionType;
-                if (TargetConnectionType == ConnectionTypes.SharePointAPI)
+                if (TargetConnectionType == ConnectionTypes.SPSiteConnection)
                 {
                     SPUserToken TargetSiteToken = ProceedureDialog.ProceedureDialogObject.CurrentFirstUserToken;
                     using(SPSite TargetSite = new SPSite(TargetSiteUrl, TargetSiteToken))

@@ -1,0 +1,79 @@
+// Stand-in for SharePoint's server object model (Microsoft.SharePoint.dll), written from this
+// project's callers: item event receivers, SPUtility and the namespaces the callers only import.
+using System;
+using System.Globalization;
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// Base of the event receivers; switches event firing for the current thread.
+    /// </summary>
+    public abstract class SPEventReceiverBase
+    {
+        [ThreadStatic]
+        private static bool eventFiringDisabled;
+
+        /// <summary>
+        /// Whether item changes made on this thread raise events.
+        /// </summary>
+        internal static bool EventFiringEnabled
+        {
+            get { return !eventFiringDisabled; }
+        }
+
+        /// <summary>
+        /// Item changes made afterwards on this thread raise no events.
+        /// </summary>
+        protected void DisableEventFiring()
+        {
+            eventFiringDisabled = true;
+        }
+
+        /// <summary>
+        /// Item changes made afterwards on this thread raise events again.
+        /// </summary>
+        protected void EnableEventFiring()
+        {
+            eventFiringDisabled = false;
+        }
+    }
+
+    /// <summary>
+    /// Receives the events of list items.
+    /// </summary>
+    public class SPItemEventReceiver : SPEventReceiverBase
+    {
+    }
+}
+
+namespace Microsoft.SharePoint.Utilities
+{
+    /// <summary>
+    /// Helpers of the server object model.
+    /// </summary>
+    public sealed class SPUtility
+    {
+        private SPUtility()
+        {
+        }
+
+        /// <summary>
+        /// The date and time in the ISO 8601 form list batches take ("2010-05-31T14:05:00Z"),
+        /// written as given, without a time zone conversion.
+        /// </summary>
+        public static string CreateISO8601DateTimeFromSystemDateTime(DateTime dtLocal)
+        {
+            return dtLocal.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.WebControls
+{
+    /// <summary>
+    /// The callers only import this namespace; a namespace exists only through a type in it.
+    /// </summary>
+    internal class SPControl
+    {
+    }
+}
