@@ -196,6 +196,7 @@ namespace JaldaFen.ProceedureDialog {
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => {
                     SiteUrlWarningImage.Visibility = Visibility.Visible;
                 }));
+                isLoading = false;
                 return false;
             }
             isLoading = false;

@@ -29,7 +29,7 @@ namespace JaldaFen.ProceedureDialog
         {
             ProceedureDialog proceedureDialog = ProceedureDialog.ProceedureDialogObject;
 
-            ListNameCB.ItemsSource = proceedureDialog.CurrentFirstUserListsNamesList;
+            ListNameCB.ItemsSource = proceedureDialog.CurrentFirstUserListsNamesList.Select(list => list.Title).ToList();
             if (proceedureDialog.CurrentFirstUserListsNamesList.Count > 0)
             {
 
@@ -193,7 +193,7 @@ namespace JaldaFen.ProceedureDialog
                     }
                     else
                     {
-                        // The combo is assumed to be bound to a List<string>; copying it lets the
+                        // The combo is bound to a List<string> of titles; copying it lets the
                         // missing saved name be appended without changing the dialog's own list of
                         // lists.
                         List<string> CurrentSourceListNames = new List<string>((List<string>)ListNameCB.ItemsSource);

@@ -108,6 +108,7 @@ namespace JaldaFen.ProceedureDialog
           Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
           {
               Component_LoadSettings();
+              UpdateNextPagesVisibility();
               NextButtonClicked_Handler();
           }));
           // An ODBC source makes the load count as failed, because that option has no support.

@@ -312,12 +312,12 @@ namespace JaldaFen.ProceedureDialog
 
 
                         TargetItem.BreakRoleInheritance(true, true);
-                        // DeleteObject only queues the deletion, so the collection count does not
-                        // shrink during this loop. The deletions are sent with the final
-                        // ExecuteQuery.
-                        for (int k = 0; k < TargetItem.RoleAssignments.Count; k++)
+                        // DeleteObject takes the assignment out of the loaded collection at once, so
+                        // the first one is deleted until none is left. The deletions are sent with
+                        // the final ExecuteQuery.
+                        while (TargetItem.RoleAssignments.Count > 0)
                         {
-                            TargetItem.RoleAssignments[k].DeleteObject();
+                            TargetItem.RoleAssignments[0].DeleteObject();
                         }
 
                         for (int j = 0; j < SourceItem.RoleAssignments.Count; j++)

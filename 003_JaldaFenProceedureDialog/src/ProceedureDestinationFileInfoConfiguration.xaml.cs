@@ -562,6 +562,7 @@ namespace JaldaFen.ProceedureDialog
                         {
                             "Overwrite", "Skip", "Append unique id"
                         };
+                        IfExistsCB.ItemsSource = IfExistsActions;
                         // An empty stored action defaults to "Overwrite".
                         SetIfExistsAction(string.IsNullOrEmpty(ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction) ? "Overwrite" : ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction);
                     }
@@ -625,6 +626,7 @@ namespace JaldaFen.ProceedureDialog
                         {
                             "Overwrite", "Skip", "Try Add"
                         };
+                        IfExistsCB.ItemsSource = IfExistsActions;
                         SetIfExistsAction(string.IsNullOrEmpty(ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction) ? "Overwrite" : ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction);
                         // The CSV values are applied after the path, and each Set method runs its
                         // change handler to store the value.

@@ -347,8 +347,8 @@ namespace JaldaFen.ProceedureDialog {
                 this.currentComponent = introductionComponent;
                 contentGrid.Children.RemoveRange(0, contentGrid.Children.Count);
                 contentGrid.Children.Add((UserControl)currentComponent);
-                currentComponent.CheckIfReadyForContinue();
                 this.updateButtons();
+                currentComponent.CheckIfReadyForContinue();
                 this.HeaderTitle = currentComponent.KeyText;
                 this.HeaderSummaryTitle = currentComponent.SummaryText;
             }
@@ -363,8 +363,8 @@ namespace JaldaFen.ProceedureDialog {
                 this.currentComponent = (IProceedureComponent)(((Label)sender).Tag);
                 contentGrid.Children.RemoveRange(0, contentGrid.Children.Count);
                 contentGrid.Children.Add((UserControl)currentComponent);
-                currentComponent.CheckIfReadyForContinue();
                 this.updateButtons();
+                currentComponent.CheckIfReadyForContinue();
                 this.HeaderTitle = currentComponent.KeyText;
                 this.HeaderSummaryTitle = currentComponent.SummaryText;
             }
@@ -382,8 +382,8 @@ namespace JaldaFen.ProceedureDialog {
                 // The confirmation text is rebuilt each time it is shown, so it matches the
                 // current settings.
                 confirmationComponent.UpdateConfirmationText();
-                currentComponent.CheckIfReadyForContinue();
                 this.updateButtons();
+                currentComponent.CheckIfReadyForContinue();
                 this.HeaderTitle = currentComponent.KeyText;
                 this.HeaderSummaryTitle = currentComponent.SummaryText;
             }
@@ -401,8 +401,8 @@ namespace JaldaFen.ProceedureDialog {
                 this.currentComponent = resultsComponent;
                 contentGrid.Children.RemoveRange(0, contentGrid.Children.Count);
                 contentGrid.Children.Add((UserControl)currentComponent);
-                currentComponent.CheckIfReadyForContinue();
                 this.updateButtons();
+                currentComponent.CheckIfReadyForContinue();
                 this.HeaderTitle = currentComponent.KeyText;
                 this.HeaderSummaryTitle = currentComponent.SummaryText;
             }
@@ -418,8 +418,8 @@ namespace JaldaFen.ProceedureDialog {
             currentComponent = getBack(currentComponent);
             contentGrid.Children.RemoveAt(0);
             contentGrid.Children.Add((UserControl)currentComponent);
-            currentComponent.CheckIfReadyForContinue();
             this.updateButtons();
+            currentComponent.CheckIfReadyForContinue();
             this.HeaderTitle = currentComponent.KeyText;
             this.HeaderSummaryTitle = currentComponent.SummaryText;
         }
@@ -1043,7 +1043,7 @@ namespace JaldaFen.ProceedureDialog {
         private void finishProcess() {
             finishButton.Content = "Finish";
             if (!isLoading) nextButton.IsEnabled = true;
-            proceedureComplete = false;
+            proceedureComplete = true;
             processing = false;
             // The link state is refreshed through the dispatcher, so the progress and results
             // links update after completion.

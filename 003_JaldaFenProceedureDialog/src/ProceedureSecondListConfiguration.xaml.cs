@@ -443,6 +443,7 @@ namespace JaldaFen.ProceedureDialog
                                     new Action(
                                         delegate()
                                         {
+                                            isCheckingSPSiteAccessGranted = true;
                                             FileInfoConfigurationStackPanel.IsEnabled = true;
                                             IntroductionTB.Foreground = System.Windows.Media.Brushes.Black;
 
@@ -695,7 +696,8 @@ namespace JaldaFen.ProceedureDialog
         }
 
         /// <summary>
-        /// Copies the final target name and type into CurrentInfo on export. It returns false
+        /// Copies the final target name and type into CurrentInfo on export, and the target type
+        /// on import into a new list. It returns false
         /// without changes when nothing is selected in the combo box, even in "create new" mode.
         /// </summary>
         public bool NextButtonClicked_Handler()
@@ -712,6 +714,10 @@ namespace JaldaFen.ProceedureDialog
                                                                         SecondListCB.SelectedItem.ToString();
                 // The target gets the source's type, so a library is copied to a library and a
                 // list to a list.
+                IfShare.TargetOperationType = IfShare.SourceOperationType;
+            }
+            else if (IfShare.IsNewDestinationListShouldBeCreated)
+            {
                 IfShare.TargetOperationType = IfShare.SourceOperationType;
             }
             return true;

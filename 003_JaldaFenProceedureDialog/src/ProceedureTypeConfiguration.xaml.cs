@@ -24,7 +24,7 @@ namespace JaldaFen.ProceedureDialog
         /// </summary>
         bool isCheckingSPSiteAccess = false;
         /// <summary>
-        /// Set only by SuccessCase. Next is enabled only when this is true and a direction is
+        /// Set by SuccessCase and a successful Load. Next is enabled only when this is true and a direction is
         /// chosen.
         /// </summary>
         bool isCheckingSPSiteAccessGranted = false;
@@ -178,11 +178,12 @@ namespace JaldaFen.ProceedureDialog
             string error = ProceedureDialog.ProceedureDialogObject.CheckAccessToServer(true, false);
             if (error == "")
             {
-                // Unlike CheckSPSiteAccess, this path only updates the UI. It does not set the
-                // access flags or enable Next.
+                // As in SuccessCase, the granted flag is set, so a later visit can enable Next;
+                // this path does not enable Next itself.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle
                 , (Action)(() =>
                 {
+                    isCheckingSPSiteAccessGranted = true;
                     this.TypeChoosingStackPanel.Visibility = System.Windows.Visibility.Visible;
                     try //loading picture in pictureBox
                     {

@@ -242,8 +242,8 @@ namespace JaldaFen.ProceedureDialog
 		// If true, Dialog can download from sharepoint site main parameters (i.e. ListName, MaxResults, UseCustomQuery ...)
 		public bool CheckIfLoadedCorrectly()
 		{
-			// While isLoading is true, SetLoadedCredentials does nothing. The first list's login
-			// and password are copied in below instead of the saved ones.
+			// While isLoading is true, SetLoadedCredentials does nothing. The second site's login
+			// and password from the loaded settings are copied in below instead of the saved ones.
 			isLoading = true;		// We want to load only info whether username is current or not and user's username and password from our registry
 			
 			// Let's just kick fill our fields with ProceedureDialog.ProceedureDialogObject.CurrentUserInfo.FirstAuthorizeInfo.SiteUrl like but isLoading = true so
@@ -251,10 +251,10 @@ namespace JaldaFen.ProceedureDialog
 			this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate 
 			{
 				Component_LoadSettings();
-				if (LoginTB.Text != ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserLogin) 
-					LoginTB.Text = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserLogin;
-				if (PassPB.Password != ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserPass) 
-					PassPB.Password = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserPass;
+				if (LoginTB.Text != ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserLogin) 
+					LoginTB.Text = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserLogin;
+				if (PassPB.Password != ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserPass) 
+					PassPB.Password = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserPass;
 				NextButtonClicked_Handler();
 			}));
 				
@@ -263,6 +263,7 @@ namespace JaldaFen.ProceedureDialog
 				if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl == null || ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl == "")
 				{
 					this.Dispatcher.Invoke(DispatcherPriority.Normal,new Action(delegate { SiteUrlWarningImage.Visibility = Visibility.Visible; }));
+					isLoading = false;
 					return false;
 				}
 

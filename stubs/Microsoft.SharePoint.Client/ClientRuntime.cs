@@ -323,7 +323,6 @@ namespace Microsoft.SharePoint.Client
             child.Bind(server);
             return child;
         }
-
     }
 
     public class ClientObjectCollection : ClientObject, IEnumerable

@@ -77,18 +77,3 @@ namespace Microsoft.SharePoint.Client.Utilities
         }
     }
 }
-
-// The callers only import these two namespaces; an internal type makes each one exist.
-namespace Microsoft.SharePoint.Client.EventReceivers
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Microsoft.SharePoint.Client.WebParts
-{
-    internal static class NamespaceMarker
-    {
-    }
-}

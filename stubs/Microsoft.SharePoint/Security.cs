@@ -470,13 +470,3 @@ namespace Microsoft.SharePoint
 
     #endregion
 }
-
-namespace Microsoft.SharePoint.Security
-{
-    /// <summary>
-    /// The callers only import this namespace; a namespace exists only through a type in it.
-    /// </summary>
-    internal sealed class SharePointPermissionAttribute : Attribute
-    {
-    }
-}

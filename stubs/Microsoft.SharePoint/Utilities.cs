@@ -67,13 +67,3 @@ namespace Microsoft.SharePoint.Utilities
         }
     }
 }
-
-namespace Microsoft.SharePoint.WebControls
-{
-    /// <summary>
-    /// The callers only import this namespace; a namespace exists only through a type in it.
-    /// </summary>
-    internal class SPControl
-    {
-    }
-}

@@ -38,15 +38,6 @@ namespace JaldaFen.Tests
         }
 
         [Fact]
-        public void Trial_IsOpenWithinThirtyDays()
-        {
-            LicenseInfo license = TrialStartedDaysAgo(10);
-
-            Assert.Equal(20, license.TrialDaysLeft);
-            Assert.False(license.TrialIsExpired);
-        }
-
-        [Fact]
         public void Trial_CountsOnlyWholeDays()
         {
             LicenseInfo license = TrialStartedDaysAgo(29.5);

@@ -335,7 +335,9 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                 StartTargetListFieldsTypes = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes;
 
                 // "Empty" must be appended after every per-field list, so that its index equals
-                // SampleDataList.Count and it has no sample value.
+                // SampleDataList.Count and it has no sample value. It goes into both the display
+                // and the internal names, as on the List page.
+                StartSourceListFieldsInternalNames.Add("Empty");
                 StartSourceListFieldsNames.Add("Empty");
                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action
                 (
@@ -1004,8 +1006,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
             }
 
             // Every occurrence of each known source internal name is removed. Whatever stays is
-            // unknown, except "Empty", which is not in StartSourceListFieldsInternalNames and so
-            // makes the check fail whenever a row is set to "Empty".
+            // unknown; "Empty" is among the internal names, so a row left "Empty" passes here.
             List<string> tmpListSource = new List<string>(StartSourceListFieldsInternalNames);
             List<string> tmpListSource2 = new List<string>(RealSourceListFieldsNames);
             for(int i = 0; i < tmpListSource.Count;i++)

@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using JaldaFen.ProceedureDialog;
+using Microsoft.SharePoint;
+using Microsoft.Win32;
+using Utility;
+using Xunit;
+
+namespace JaldaFen.Tests
+{
+    /// <summary>
+    /// The wizard's shared settings: the last-used settings kept in the registry, and the copy
+    /// and comparison the column-association pages use to decide whether to rebuild.
+    /// </summary>
+    [Collection("Registry")]
+    public class InfoForShareTests : System.IDisposable
+    {
+        private static readonly string ProgramKeyPath = @"Software\FenmeBex\" + ProgrammInfo.ProgrammName;
+
+        public InfoForShareTests()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\LastSettings", false);
+            Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\SavedUrls", false);
+        }
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\LastSettings", false);
+            Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\SavedUrls", false);
+        }
+
+        [Fact]
+        public void SettingsChangedInTheWizard_ComeBackAtTheNextStart()
+        {
+            MyReg reg = new MyReg(@"FenmeBex\" + ProgrammInfo.ProgrammName);
+            reg["SavedUrls\\Count"] = 1;
+            UrlsRegestryHelper.AddUrlToReg(reg, 0, "http://portal/sites/team", false, @"CONTOSO\jdoe", "pw;1");
+            InfoForShare info = new InfoForShare();
+            info.IsHaveAccessToChangeRegisry = true;
+            info.FirstSiteUrl = "http://portal/sites/team";
+            info.FirstUserLogin = @"CONTOSO\jdoe";
+            info.TargetOperationType = OperationTypes.DocumentLibrary;
+            info.FieldSeparator = ";";
+            info.IsCSVFileContainsHeadings = true;
+
+            InfoForShare restored = InfoForShare.GetFromRegistry();
+
+            Assert.Equal("http://portal/sites/team", restored.FirstSiteUrl);
+            Assert.Equal("pw;1", restored.FirstUserPass);
+            Assert.Equal(OperationTypes.DocumentLibrary, restored.TargetOperationType);
+            Assert.Equal(";", restored.FieldSeparator);
+            Assert.True(restored.IsCSVFileContainsHeadings);
+        }
+
+        [Fact]
+        public void SettingsSetWhileLoadingAFile_AreNotStored()
+        {
+            InfoForShare info = new InfoForShare();
+            info.FirstSiteUrl = "http://other";
+
+            Assert.Equal("", InfoForShare.GetFromRegistry().FirstSiteUrl);
+        }
+
+        [Fact]
+        public void Copy_KeepsItsOwnMapping_AndComparesEqualOnTheAssociationSettings()
+        {
+            InfoForShare info = new InfoForShare();
+            info.TargetListName = "Tasks";
+            info.SourceColumns = new List<string> { "Title" };
+            info.FieldTypes = new List<SPFieldType> { SPFieldType.Text };
+
+            InfoForShare copy = info.GetNewObjectFromThis();
+            copy.SourceColumns.Add("Empty");
+
+            Assert.Single(info.SourceColumns);
+            Assert.True(copy.Equals(info, true));
+            copy.TargetListName = "Other";
+            Assert.False(copy.Equals(info, true));
+        }
+    }
+}
