@@ -233,12 +233,11 @@ namespace JaldaFen.ProceedureDialog
                         SPFieldType.ContentTypeId, true));
                 try
                 {
-                    // Takes the first list content type whose parent id is non-empty. The same
-                    // type is used for every item, and a failure here leaves Item and FieldItem
-                    // unset without stopping the copy.
-                    itemFieldsData.ItemFieldsData[0].Item = CurList.ContentTypes.AsEnumerable().Where(ct => ct.Parent.StringId != "").First().Id;
+                    // Takes the item's own content type from the list's content types. A failure
+                    // here leaves Item and FieldItem unset without stopping the copy.
+                    itemFieldsData.ItemFieldsData[0].Item = CurList.ContentTypes.AsEnumerable().Where(ct => ct.Id.ToString() == listItems[li]["ContentTypeId"].ToString()).First().Id;
                     itemFieldsData.ItemFieldsData[0].FieldItem = CurList.ContentTypes.AsEnumerable().Where(
-                        ct => ct.Parent.StringId != "").Select(ct => ct.Name).First();
+                        ct => ct.Id.ToString() == listItems[li]["ContentTypeId"].ToString()).Select(ct => ct.Name).First();
                 }
                 catch { }
                 string DirPath = listItems[li].FieldValues["FileDirRef"].ToString();

@@ -307,12 +307,14 @@ namespace JaldaFen.ProceedureDialog
                             // The content type value is turned into the matching SPContentTypeId
                             // of the target list and stored in Item. The batch and the
                             // per-content-type dictionaries are keyed by that ID.
+                            // A name with no match (CSV carries none) takes the list's first
+                            // content type, as the client version does.
                             if (list[0].ItemFieldsData[jjjjj].FieldType == SPFieldType.ContentTypeId)
                             {
                                 for (int jjjjj1 = 0; jjjjj1 < list.Count; jjjjj1++)
                                 {
                                     SPContentTypeId matches = GetContentType(list[jjjjj1].ItemFieldsData[jjjjj].FieldItem, OrigList.ContentTypes);
-                                    list[jjjjj1].ItemFieldsData[jjjjj].Item = matches;
+                                    list[jjjjj1].ItemFieldsData[jjjjj].Item = matches.Equals(SPContentTypeId.Empty) ? OrigList.ContentTypes[0].Id : matches;
                                 }
                             }
                         }

@@ -2206,7 +2206,7 @@ namespace JaldaFen.ProceedureDialog
                     {
                     Items.Add(new ListItemData(new List<StringFieldItem>(), false));
                     Items[Items.Count - 1].ItemFieldsData.Insert(0, new StringFieldItem("ContentTypeId", "ContentTypeId", (string)null, SPFieldType.ContentTypeId, true));
-                    Items[Items.Count - 1].ItemFieldsData.Insert(1, new StringFieldItem("FileDirRef", "FileDirRef", (string)null, SPFieldType.Text, true));
+                    Items[Items.Count - 1].ItemFieldsData.Insert(1, new StringFieldItem("FileDirRef", "FileDirRef", "", SPFieldType.Text, true));
                     Items[Items.Count - 1].ItemFieldsData.Insert(2, new StringFieldItem("FileLeafRef", "FileLeafRef", (string)null, SPFieldType.Text, true));
                     for (int j = 0; j < CurrentInfo.TargetColumns.Count; j++)
                         {

@@ -325,26 +325,22 @@ namespace JaldaFen.ProceedureDialog
                           
                             if (SourceItem.RoleAssignments[j].RoleDefinitionBindings.Count > 0)
                             {
-                                // A member whose only binding is Reader is not copied, and Reader
-                                // bindings are dropped from mixed sets. Principals are looked up
-                                // on the target by Title, not by login name.
-                                if ((SourceItem.RoleAssignments[j].RoleDefinitionBindings.Count != 1) || (SourceItem.RoleAssignments[j].RoleDefinitionBindings[0].RoleTypeKind != RoleType.Reader))
+                                // A member whose only binding is Guest (limited access) is not
+                                // copied, and Guest bindings are dropped from mixed sets. Principals
+                                // are looked up on the target by Title, not by login name.
+                                if ((SourceItem.RoleAssignments[j].RoleDefinitionBindings.Count != 1) || (SourceItem.RoleAssignments[j].RoleDefinitionBindings[0].RoleTypeKind != RoleType.Guest))
                                 {
                                     Principal CurrentUserPrincipal = SharePointHelper.MemberDefined(TargetCtx, TargetCtx.Web, SourceItem.RoleAssignments[j].Member.Title);
                                     if (CurrentUserPrincipal != null)
                                     {
                                         if (SourceItem.RoleAssignments[j].RoleDefinitionBindings.Count > 0)
                                         {
-                                            RoleDefinitionBindingCollection tmpRDBC = null;
+                                            RoleDefinitionBindingCollection tmpRDBC = new Microsoft.SharePoint.Client.RoleDefinitionBindingCollection(TargetCtx);
 
                                             for (int k = 0; k < SourceItem.RoleAssignments[j].RoleDefinitionBindings.Count; k++)
                                             {
-                                                if (SourceItem.RoleAssignments[j].RoleDefinitionBindings[k].RoleTypeKind != RoleType.Reader)
+                                                if (SourceItem.RoleAssignments[j].RoleDefinitionBindings[k].RoleTypeKind != RoleType.Guest)
                                                 {
-                                                    // A new binding collection is created for each
-                                                    // non-Reader binding, so only the last non-Reader
-                                                    // role is assigned.
-                                                    tmpRDBC = new Microsoft.SharePoint.Client.RoleDefinitionBindingCollection(TargetCtx);
                                                     tmpRDBC.Add(TargetCtx.Web.RoleDefinitions.GetByType(SourceItem.RoleAssignments[j].RoleDefinitionBindings[k].RoleTypeKind));
                                                 }
                                             }
