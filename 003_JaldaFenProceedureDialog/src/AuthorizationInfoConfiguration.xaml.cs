@@ -183,13 +183,15 @@ namespace JaldaFen.ProceedureDialog {
         public bool CheckIfLoadedCorrectly() {
             isLoading = true;
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => {
-                Component_LoadSettings();
+                // The loaded login and password go into the boxes first, because checking
+                // "Custom user" in Component_LoadSettings copies the boxes into CurrentInfo.
                 if (LoginTB.Text != ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserLogin) {
                     LoginTB.Text = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserLogin;
                 }
                 if (PassPB.Password != ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserPass) {
                     PassPB.Password = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstUserPass;
                 }
+                Component_LoadSettings();
                 NextButtonClicked_Handler();
             }));
             if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl == null || ProceedureDialog.ProceedureDialogObject.CurrentInfo.FirstSiteUrl == "") {

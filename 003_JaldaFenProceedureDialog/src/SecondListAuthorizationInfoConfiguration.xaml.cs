@@ -243,18 +243,19 @@ namespace JaldaFen.ProceedureDialog
 		public bool CheckIfLoadedCorrectly()
 		{
 			// While isLoading is true, SetLoadedCredentials does nothing. The second site's login
-			// and password from the loaded settings are copied in below instead of the saved ones.
+			// and password from the loaded settings are copied into the boxes instead of the saved
+			// ones, before Component_LoadSettings, whose "Custom user" check copies the boxes back.
 			isLoading = true;		// We want to load only info whether username is current or not and user's username and password from our registry
 			
 			// Let's just kick fill our fields with ProceedureDialog.ProceedureDialogObject.CurrentUserInfo.FirstAuthorizeInfo.SiteUrl like but isLoading = true so
 			// this fields are possibly setted by something getted from our registry				
 			this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate 
 			{
-				Component_LoadSettings();
 				if (LoginTB.Text != ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserLogin) 
 					LoginTB.Text = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserLogin;
 				if (PassPB.Password != ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserPass) 
 					PassPB.Password = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondUserPass;
+				Component_LoadSettings();
 				NextButtonClicked_Handler();
 			}));
 				
@@ -274,7 +275,8 @@ namespace JaldaFen.ProceedureDialog
 		// Called when user pressed "Finish" button and is going to start sitefilescopy of sendreport
 		public void Component_Initialize()
 		{
-			if (ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl.Length <= "http://".Length || 
+			// A settings file for a job without a second site loads this address as null.
+			if ((ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl ?? "").Length <= "http://".Length || 
 				ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl.Substring(0, "http://".Length) != "http://" 
 				&& ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl.Substring(0, "https://".Length) != "https://")
 				ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl = "http://" + ProceedureDialog.ProceedureDialogObject.CurrentInfo.SecondSiteUrl;

@@ -547,10 +547,9 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                             TargetComboBox.DataContext = -1;
                             TargetComboBox.ItemsSource = StartSourceListFieldsNames;
                             TargetComboBox.SelectionChanged += new SelectionChangedEventHandler(SourceColumnComboBox_SelectionChanged);
-                            // Source selection is by item, which matches only if the saved value
-                            // equals a display name; otherwise it stays null and is set to "Empty"
-                            // below.
-                            TargetComboBox.SelectedItem = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SourceColumns[i];
+                            // Saved source columns are internal names too ("Empty" is in both
+                            // lists), so the display index is found the same way as for targets.
+                            TargetComboBox.SelectedIndex = StartSourceListFieldsInternalNames.IndexOf(ProceedureDialog.ProceedureDialogObject.CurrentInfo.SourceColumns[i]);
                             TargetComboBox.Height = 23;
                             TargetComboBox.Margin = new Thickness(3, 3, 5, 0);
                         }
@@ -1131,12 +1130,10 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                     return false;
                 }
             }
-            // Saved source columns are checked against the display names list, not the
-            // internal-name list, so a mapping that holds internal names passes only where they
-            // equal a title or are "Empty".
+            // Saved source columns are internal names, as GatherDataFromGUI stores them.
             for (int i = 0; i < CurInfo.SourceColumns.Count; i++)
             {
-                if (CurInfo.StartSourceListFieldsNames_ConfigSavedInfo.IndexOf(CurInfo.SourceColumns[i]) < 0)
+                if (CurInfo.StartSourceListFieldsInternalNames_ConfigSavedInfo.IndexOf(CurInfo.SourceColumns[i]) < 0)
                 {
                     LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "Invalid input file: One or more source columns has invalid type");
                     MessageBox.Show("Invalid input file: One or more source columns has invalid type", "Loading error", MessageBoxButton.OK, MessageBoxImage.Hand);
