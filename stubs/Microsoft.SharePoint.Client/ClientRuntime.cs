@@ -358,17 +358,14 @@ namespace Microsoft.SharePoint.Client
     /// <summary>
     /// A loaded collection; ExecuteQuery fills it from the server by calling FetchItems.
     /// </summary>
-    public class ClientObjectCollection<T> : ClientObjectCollection, IEnumerable<T>, IQueryable<T>
+    public abstract class ClientObjectCollection<T> : ClientObjectCollection, IEnumerable<T>, IQueryable<T>
     {
         internal override void Refresh()
         {
             Items = FetchItems().ToList();
         }
 
-        internal virtual IEnumerable<T> FetchItems()
-        {
-            return Enumerable.Empty<T>();
-        }
+        internal abstract IEnumerable<T> FetchItems();
 
         internal List<T> TypedItems
         {
@@ -399,10 +396,6 @@ namespace Microsoft.SharePoint.Client
         {
             get { return ((IQueryable)new EnumerableQuery<T>(TypedItems)).Provider; }
         }
-    }
-
-    public class ClientValueObject
-    {
     }
 
     public static class ClientObjectQueryableExtension

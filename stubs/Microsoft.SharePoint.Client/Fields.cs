@@ -16,11 +16,6 @@ namespace Microsoft.SharePoint.Client
             get { return (SPField)ServerObject; }
         }
 
-        private void Set(Action<SPField> change)
-        {
-            Context.AddQuery(() => change(SPField));
-        }
-
         /// <summary>
         /// An attribute of the field's schema (null when absent).
         /// </summary>
@@ -38,43 +33,36 @@ namespace Microsoft.SharePoint.Client
         public string Title
         {
             get { return SPField.Title; }
-            set { Set(f => f.Title = value); }
         }
 
         public FieldType FieldTypeKind
         {
             get { return ServerValues.ByName<FieldType>(SPField.Type); }
-            set { Set(f => f.Type = ServerValues.ByName<SPFieldType>(value)); }
         }
 
         public bool Hidden
         {
             get { return SPField.Hidden; }
-            set { Set(f => f.Hidden = value); }
         }
 
         public bool ReadOnlyField
         {
             get { return SPField.ReadOnlyField; }
-            set { Set(f => f.ReadOnlyField = value); }
         }
 
         public bool Required
         {
             get { return SPField.Required; }
-            set { Set(f => f.Required = value); }
         }
 
         public bool EnforceUniqueValues
         {
             get { return SPField.EnforceUniqueValues; }
-            set { Set(f => f.EnforceUniqueValues = value); }
         }
 
         public string SchemaXml
         {
             get { return SPField.SchemaXml; }
-            set { Set(f => f.SchemaXml = value); }
         }
 
         /// <summary>
@@ -86,15 +74,6 @@ namespace Microsoft.SharePoint.Client
             {
                 XElement element = XElement.Parse(SPField.SchemaXml).Element("Default");
                 return element == null ? null : element.Value;
-            }
-            set
-            {
-                Set(f =>
-                {
-                    XElement schema = XElement.Parse(f.SchemaXml);
-                    schema.SetElementValue("Default", value);
-                    f.SchemaXml = schema.ToString(SaveOptions.DisableFormatting);
-                });
             }
         }
 
@@ -130,15 +109,6 @@ namespace Microsoft.SharePoint.Client
             {
                 string lcid = SchemaAttribute("LCID");
                 return lcid == null ? 0 : int.Parse(lcid);
-            }
-            set
-            {
-                Context.AddQuery(() =>
-                {
-                    XElement schema = XElement.Parse(SPField.SchemaXml);
-                    schema.SetAttributeValue("LCID", value);
-                    SPField.SchemaXml = schema.ToString(SaveOptions.DisableFormatting);
-                });
             }
         }
     }
@@ -228,13 +198,7 @@ namespace Microsoft.SharePoint.Client
     [Flags]
     public enum AddFieldOptions
     {
-        DefaultValue = 0,
-        AddToDefaultContentType = 0,
-        AddToNoContentType = 1,
-        AddToAllContentTypes = 2,
-        AddFieldInternalNameHint = 8,
-        AddFieldToDefaultView = 16,
-        AddFieldCheckDisplayName = 32
+        AddFieldInternalNameHint = 8
     }
 
     public enum FieldType

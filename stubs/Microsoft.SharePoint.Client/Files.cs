@@ -190,7 +190,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public sealed class FileCreationInformation : ClientValueObject
+    public sealed class FileCreationInformation
     {
         public byte[] Content { get; set; }
 

@@ -177,7 +177,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public sealed class ListItemCreationInformation : ClientValueObject
+    public sealed class ListItemCreationInformation
     {
         public string FolderUrl { get; set; }
 
@@ -186,7 +186,7 @@ namespace Microsoft.SharePoint.Client
         public FileSystemObjectType UnderlyingObjectType { get; set; }
     }
 
-    public class CamlQuery : ClientValueObject
+    public class CamlQuery
     {
         public string ViewXml { get; set; }
 
@@ -217,10 +217,8 @@ namespace Microsoft.SharePoint.Client
 
     public enum FileSystemObjectType
     {
-        Invalid = -1,
         File = 0,
-        Folder = 1,
-        Web = 2
+        Folder = 1
     }
 
     #endregion

@@ -1,8 +1,6 @@
 // Stand-in for SharePoint's client object model (Microsoft.SharePoint.Client.dll): permissions, users and
 // role definitions, written from this project's callers. Each proxy is a view over the server objects.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -167,7 +165,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public class RoleDefinitionCollection : ClientObjectCollection<RoleDefinition>
+    public class RoleDefinitionCollection : ClientObject
     {
         /// <summary>
         /// The web's role definition of this type, found when the query runs.

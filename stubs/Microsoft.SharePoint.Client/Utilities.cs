@@ -9,12 +9,8 @@ namespace Microsoft.SharePoint.Client.Utilities
     /// Discussion board helpers: a discussion is a folder item of the Discussion content type, a reply
     /// an item of the Message content type inside the discussion's folder.
     /// </summary>
-    public sealed class Utility
+    public static class Utility
     {
-        private Utility()
-        {
-        }
-
         /// <summary>
         /// A discussion titled title in the list's root folder; it is created by its Update.
         /// </summary>

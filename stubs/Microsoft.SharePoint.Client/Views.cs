@@ -25,13 +25,11 @@ namespace Microsoft.SharePoint.Client
         public string Title
         {
             get { return SPView.Title; }
-            set { Set(v => v.Title = value); }
         }
 
         public string ViewQuery
         {
             get { return SPView.Query; }
-            set { Set(v => v.Query = value); }
         }
 
         /// <summary>
@@ -45,7 +43,6 @@ namespace Microsoft.SharePoint.Client
         public bool Paged
         {
             get { return SPView.Paged; }
-            set { Set(v => v.Paged = value); }
         }
 
         public bool PersonalView
@@ -56,13 +53,11 @@ namespace Microsoft.SharePoint.Client
         public bool DefaultView
         {
             get { return SPView.DefaultView; }
-            set { Set(v => v.DefaultView = value); }
         }
 
         public uint RowLimit
         {
             get { return SPView.RowLimit; }
-            set { Set(v => v.RowLimit = value); }
         }
 
         public bool MobileView
@@ -173,7 +168,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public sealed class ViewCreationInformation : ClientValueObject
+    public sealed class ViewCreationInformation
     {
         public string Title { get; set; }
 

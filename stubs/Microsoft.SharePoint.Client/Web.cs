@@ -115,7 +115,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public sealed class ListCreationInformation : ClientValueObject
+    public sealed class ListCreationInformation
     {
         public string Title { get; set; }
 
@@ -153,13 +153,11 @@ namespace Microsoft.SharePoint.Client
         public string Title
         {
             get { return SPList.Title; }
-            set { Set(l => l.Title = value); }
         }
 
         public string Description
         {
             get { return SPList.Description; }
-            set { Set(l => l.Description = value); }
         }
 
         public BaseType BaseType
@@ -183,7 +181,6 @@ namespace Microsoft.SharePoint.Client
         public bool OnQuickLaunch
         {
             get { return SPList.OnQuickLaunch; }
-            set { Set(l => l.OnQuickLaunch = value); }
         }
 
         public bool EnableModeration
@@ -249,13 +246,11 @@ namespace Microsoft.SharePoint.Client
         public bool Hidden
         {
             get { return SPList.Hidden; }
-            set { Set(l => l.Hidden = value); }
         }
 
         public bool IsApplicationList
         {
             get { return SPList.IsApplicationList; }
-            set { Set(l => l.IsApplicationList = value); }
         }
 
         public string Direction
@@ -439,8 +434,7 @@ namespace Microsoft.SharePoint.Client
     public enum QuickLaunchOptions
     {
         Off = 0,
-        On = 1,
-        DefaultValue = 2
+        On = 1
     }
 
     public enum DraftVisibilityType

@@ -39,7 +39,6 @@ namespace Microsoft.SharePoint
         public string Title
         {
             get { return (string)schema.Attribute("DisplayName") ?? InternalName; }
-            set { schema.SetAttributeValue("DisplayName", value); }
         }
 
         /// <summary>
@@ -62,7 +61,6 @@ namespace Microsoft.SharePoint
                 }
                 return Enum.TryParse(type, true, out result) ? result : SPFieldType.Invalid;
             }
-            set { schema.SetAttributeValue("Type", value.ToString()); }
         }
 
         public bool Hidden
@@ -74,7 +72,6 @@ namespace Microsoft.SharePoint
         public bool ReadOnlyField
         {
             get { return GetFlag("ReadOnly"); }
-            set { SetFlag("ReadOnly", value); }
         }
 
         public bool Required
@@ -86,7 +83,6 @@ namespace Microsoft.SharePoint
         public bool EnforceUniqueValues
         {
             get { return GetFlag("EnforceUniqueValues"); }
-            set { SetFlag("EnforceUniqueValues", value); }
         }
 
         /// <summary>
@@ -95,7 +91,6 @@ namespace Microsoft.SharePoint
         public string SchemaXml
         {
             get { return schema.ToString(SaveOptions.DisableFormatting); }
-            set { schema = XElement.Parse(value); }
         }
 
         private bool GetFlag(string name)
@@ -260,8 +255,7 @@ namespace Microsoft.SharePoint
         /// Adds a field from its schema XML and returns its internal name. With
         /// AddFieldInternalNameHint the schema's Name is kept (made unique with a number when
         /// taken); otherwise the name comes from the display name. The field joins the list's
-        /// default content type unless the options say otherwise, and the default view when
-        /// asked.
+        /// default content type, and the default view when asked.
         /// </summary>
         public string AddFieldAsXml(string schemaXml, bool addToDefaultView, SPAddFieldOptions op)
         {
@@ -289,19 +283,13 @@ namespace Microsoft.SharePoint
             Add(field);
             if (list != null)
             {
-                if ((addToDefaultView || (op & SPAddFieldOptions.AddFieldToDefaultView) != 0) && list.Views.DefaultViewOrNull != null)
+                if (addToDefaultView && list.Views.DefaultViewOrNull != null)
                 {
                     list.Views.DefaultViewOrNull.ViewFields.Add(unique);
                 }
-                if ((op & SPAddFieldOptions.AddToNoContentType) == 0)
+                if (list.ContentTypes.Count > 0)
                 {
-                    for (int i = 0; i < list.ContentTypes.Count; i++)
-                    {
-                        if (i == 0 || (op & SPAddFieldOptions.AddToAllContentTypes) != 0)
-                        {
-                            list.ContentTypes[i].Fields.Add(field);
-                        }
-                    }
+                    list.ContentTypes[0].Fields.Add(field);
                 }
             }
             return unique;
@@ -362,12 +350,8 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// IDs of the built-in content types.
     /// </summary>
-    public sealed class SPBuiltInContentTypeId
+    public static class SPBuiltInContentTypeId
     {
-        private SPBuiltInContentTypeId()
-        {
-        }
-
         internal static readonly SPContentTypeId Item = new SPContentTypeId("0x01");
         internal static readonly SPContentTypeId Document = new SPContentTypeId("0x0101");
         public static readonly SPContentTypeId Folder = new SPContentTypeId("0x0120");

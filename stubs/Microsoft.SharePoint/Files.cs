@@ -266,11 +266,6 @@ namespace Microsoft.SharePoint
         {
             get { return folder.ServerRelativeUrl.TrimEnd('/') + "/" + name; }
         }
-
-        internal SPFolder ParentFolder
-        {
-            get { return folder; }
-        }
     }
 
     /// <summary>

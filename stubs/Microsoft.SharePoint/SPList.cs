@@ -226,9 +226,9 @@ namespace Microsoft.SharePoint
 
         public bool EnableVersioning { get; set; }
 
-        public bool Hidden { get; set; }
+        public bool Hidden { get; }
 
-        public bool IsApplicationList { get; set; }
+        public bool IsApplicationList { get; }
 
         public bool MultipleDataList { get; set; }
 
@@ -389,21 +389,11 @@ namespace Microsoft.SharePoint
     #region Items
 
     /// <summary>
-    /// An item with permissions of its own or inherited.
-    /// </summary>
-    public abstract class SPItem : SPSecurableObject
-    {
-        internal SPItem()
-        {
-        }
-    }
-
-    /// <summary>
     /// An item of an in-memory list. Values set through the indexer are pending until Update.
     /// ID, FileLeafRef, FileDirRef, FileRef, FSObjType, ContentType and Attachments come from
     /// where the item is.
     /// </summary>
-    public class SPListItem : SPItem
+    public class SPListItem : SPSecurableObject
     {
         private readonly SPList list;
         internal readonly SPFolder parentFolder;
@@ -411,7 +401,6 @@ namespace Microsoft.SharePoint
         internal readonly SPFile file;
         internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
         private readonly Dictionary<string, object> pending = new Dictionary<string, object>();
-        internal readonly List<SPWorkflow> workflows = new List<SPWorkflow>();
 
         internal SPListItem(SPList list, int id, SPFolder parentFolder, SPFolder folder, SPFile file)
         {
@@ -534,6 +523,20 @@ namespace Microsoft.SharePoint
         internal override SPSecurableObject ParentSecurable
         {
             get { return parentFolder.item != null ? (SPSecurableObject)parentFolder.item : list; }
+        }
+
+        /// <summary>
+        /// The items in the item's folder (none for an item that is no folder).
+        /// </summary>
+        internal override IEnumerable<SPSecurableObject> ChildSecurables
+        {
+            get
+            {
+                lock (list.items)
+                {
+                    return list.items.FindAll(i => folder != null && i.parentFolder == folder).ToArray();
+                }
+            }
         }
 
         /// <summary>

@@ -345,17 +345,8 @@ namespace Microsoft.SharePoint
     /// </summary>
     public class SPException : Exception
     {
-        public SPException()
-        {
-        }
-
         public SPException(string message)
             : base(message)
-        {
-        }
-
-        public SPException(string message, Exception innerException)
-            : base(message, innerException)
         {
         }
     }

@@ -9,7 +9,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A web of an in-memory site collection. The site collection stores one SPWeb per web;
     /// opening it gives a copy that shares the stored web's lists, folders and permissions and
-    /// carries the opener's user and its own AllowUnsafeUpdates.
+    /// carries the opener's user.
     /// </summary>
     public partial class SPWeb : SPSecurableObject, IDisposable
     {
@@ -21,7 +21,6 @@ namespace Microsoft.SharePoint
         private SPListCollection lists;
         internal SPFolder rootFolder;
         private SPUser currentUser;
-        private bool allowUnsafeUpdates;
 
         #endregion
 
@@ -53,7 +52,6 @@ namespace Microsoft.SharePoint
             SPWeb opened = (SPWeb)MemberwiseClone();
             opened.site = openingSite;
             opened.currentUser = openingSite.currentUser;
-            opened.allowUnsafeUpdates = false;
             return opened;
         }
 
@@ -134,13 +132,12 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// Whether updates are allowed from a request that is not a form post; kept per opened
-        /// web, as the server does.
+        /// Whether updates are allowed from a request that is not a form post. No request
+        /// reaches the in-memory farm, so there is nothing for it to allow.
         /// </summary>
         public bool AllowUnsafeUpdates
         {
-            get { return allowUnsafeUpdates; }
-            set { allowUnsafeUpdates = value; }
+            set { }
         }
 
         internal override SPSecurableObject ParentSecurable

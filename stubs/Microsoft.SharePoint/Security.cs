@@ -13,7 +13,7 @@ namespace Microsoft.SharePoint
     /// An object that has permissions: either its own role assignments or, while it inherits,
     /// those of its first parent that has its own.
     /// </summary>
-    public class SPSecurableObject
+    public abstract class SPSecurableObject
     {
         private SPRoleAssignmentCollection ownRoleAssignments;
         private bool hasUniqueRoleAssignments;
@@ -26,18 +26,12 @@ namespace Microsoft.SharePoint
         /// The object permissions are inherited from (web for a list, folder item or list for an
         /// item, parent web for a web).
         /// </summary>
-        internal virtual SPSecurableObject ParentSecurable
-        {
-            get { return null; }
-        }
+        internal abstract SPSecurableObject ParentSecurable { get; }
 
         /// <summary>
         /// The objects directly below this one that can hold their own permissions.
         /// </summary>
-        internal virtual IEnumerable<SPSecurableObject> ChildSecurables
-        {
-            get { return new SPSecurableObject[0]; }
-        }
+        internal abstract IEnumerable<SPSecurableObject> ChildSecurables { get; }
 
         /// <summary>
         /// True when the object holds its own role assignments.
@@ -382,11 +376,6 @@ namespace Microsoft.SharePoint
             {
                 bindings.Add(roleDefinition);
             }
-        }
-
-        internal void Remove(SPRoleDefinition roleDefinition)
-        {
-            bindings.Remove(roleDefinition);
         }
     }
 

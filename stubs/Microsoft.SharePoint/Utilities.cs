@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's server object model (Microsoft.SharePoint.dll), written from this
-// project's callers: item event receivers, SPUtility and the namespaces the callers only import.
+// project's callers: item event receivers and SPUtility. The in-memory farm runs no event
+// receivers, so no item change raises an event that could be switched off.
 using System;
 using System.Globalization;
 
@@ -10,31 +11,18 @@ namespace Microsoft.SharePoint
     /// </summary>
     public abstract class SPEventReceiverBase
     {
-        [ThreadStatic]
-        private static bool eventFiringDisabled;
-
         /// <summary>
-        /// Whether item changes made on this thread raise events.
-        /// </summary>
-        internal static bool EventFiringEnabled
-        {
-            get { return !eventFiringDisabled; }
-        }
-
-        /// <summary>
-        /// Item changes made afterwards on this thread raise no events.
+        /// Item changes made afterwards on this thread raise no events (none are raised here).
         /// </summary>
         protected void DisableEventFiring()
         {
-            eventFiringDisabled = true;
         }
 
         /// <summary>
-        /// Item changes made afterwards on this thread raise events again.
+        /// Item changes made afterwards on this thread raise events again (none are raised here).
         /// </summary>
         protected void EnableEventFiring()
         {
-            eventFiringDisabled = false;
         }
     }
 
@@ -51,12 +39,8 @@ namespace Microsoft.SharePoint.Utilities
     /// <summary>
     /// Helpers of the server object model.
     /// </summary>
-    public sealed class SPUtility
+    public static class SPUtility
     {
-        private SPUtility()
-        {
-        }
-
         /// <summary>
         /// The date and time in the ISO 8601 form list batches take ("2010-05-31T14:05:00Z"),
         /// written as given, without a time zone conversion.

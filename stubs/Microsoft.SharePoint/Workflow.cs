@@ -1,7 +1,6 @@
 // Stand-in for SharePoint's server object model (Microsoft.SharePoint.dll), written from this
-// project's callers: workflow associations and the workflow manager. A started workflow is
-// recorded on its item; the in-memory farm runs no workflow engine.
-using System;
+// project's callers: workflow associations and the workflow manager. The in-memory farm runs no
+// workflow engine and makes no workflow associations, so a list's associations stay empty.
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Workflow
@@ -11,24 +10,6 @@ namespace Microsoft.SharePoint.Workflow
     /// </summary>
     public sealed class SPWorkflow
     {
-        internal SPWorkflow(SPListItem item, SPWorkflowAssociation association, string eventData, bool isAutoStart)
-        {
-            Item = item;
-            Association = association;
-            EventData = eventData;
-            IsAutoStart = isAutoStart;
-            Created = DateTime.Now;
-        }
-
-        internal SPListItem Item { get; private set; }
-
-        internal SPWorkflowAssociation Association { get; private set; }
-
-        internal string EventData { get; private set; }
-
-        internal bool IsAutoStart { get; private set; }
-
-        internal DateTime Created { get; private set; }
     }
 
     /// <summary>
@@ -36,18 +17,11 @@ namespace Microsoft.SharePoint.Workflow
     /// </summary>
     public sealed class SPWorkflowAssociation
     {
-        internal SPWorkflowAssociation(string name)
-        {
-            Name = name;
-        }
+        public bool AutoStartChange { get; }
 
-        internal string Name { get; private set; }
+        public bool AutoStartCreate { get; }
 
-        public bool AutoStartChange { get; set; }
-
-        public bool AutoStartCreate { get; set; }
-
-        public string AssociationData { get; set; }
+        public string AssociationData { get; }
     }
 
     /// <summary>
@@ -82,16 +56,12 @@ namespace Microsoft.SharePoint.Workflow
         }
 
         /// <summary>
-        /// Starts the association's workflow on the item; the item keeps the started workflow.
+        /// Starts the association's workflow on the item. With no workflow engine the started
+        /// workflow has nothing to run.
         /// </summary>
         public SPWorkflow StartWorkflow(SPListItem item, SPWorkflowAssociation association, string eventData, bool isAutoStart)
         {
-            SPWorkflow workflow = new SPWorkflow(item, association, eventData, isAutoStart);
-            lock (item.workflows)
-            {
-                item.workflows.Add(workflow);
-            }
-            return workflow;
+            return new SPWorkflow();
         }
     }
 }

@@ -73,7 +73,6 @@ namespace System.Windows.Controls
 
         public IEnumerable ItemsSource
         {
-            get { return suggestions.ItemsSource; }
             set { suggestions.ItemsSource = value; }
         }
 
