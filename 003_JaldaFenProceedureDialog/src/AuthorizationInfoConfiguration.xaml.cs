@@ -248,6 +248,7 @@ namespace JaldaFen.ProceedureDialog {
                 SiteUrlCB.Text = "http://" + SiteUrlCB.Text;
             }
 
+            UrlsRegestryHelper.ReadUrlsFromReg(ref Urls);
             if (Urls.Keys.ToList().IndexOf(SiteUrlCB.Text) >= 0) {
                 Urls.Remove(SiteUrlCB.Text);
             }

@@ -603,6 +603,8 @@ namespace JaldaFen.ProceedureDialog
         /// </summary>
         public void updateFinished(string Text, List<ShareErrorsResult> shareErrors)
         {
+            // Every end of a run, successful or not, comes here, so the log's result block is written here.
+            LogSystem.LogSystemObject.WriteResultDataToLog(shareErrors);
             for (int i = 0; i < proceedureCompleteDelegates.Count; i++)
             {
                 proceedureCompleteDelegates[i]();

@@ -83,6 +83,8 @@ namespace JaldaFen.ProceedureDialog
             if (ProceedureDialog.ProceedureDialogObject != null)
             {
                 ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated = false;
+                // The selection did not change, so its handler is called to set the target type again.
+                ExistingListNameCB_SelectionChanged(this, null);
                 ReportCriticalChanges();
                 ProceedureDialog.ProceedureDialogObject.ReportCriticalChanges(this);
             }

@@ -698,11 +698,11 @@ namespace JaldaFen.ProceedureDialog
         /// <summary>
         /// Copies the final target name and type into CurrentInfo on export, and the target type
         /// on import into a new list. It returns false
-        /// without changes when nothing is selected in the combo box, even in "create new" mode.
+        /// without changes when nothing is selected in the combo box, except in "create new" mode on export.
         /// </summary>
         public bool NextButtonClicked_Handler()
         {
-            if (SecondListCB.SelectedItem == null)
+            if (SecondListCB.SelectedItem == null && (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation || !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated))
             {
                 return false;
             }
@@ -725,8 +725,8 @@ namespace JaldaFen.ProceedureDialog
 
         /// <summary>
         /// Decides whether Next is enabled. It does nothing while the page is detached, while the
-        /// check runs, or during a load. With no selected list it leaves the button as it was, and
-        /// Component_Initialize disabled it at the start.
+        /// check runs, or during a load. With no selected list, outside "create new" mode on export, it
+        /// leaves the button as it was, and Component_Initialize disabled it at the start.
         /// </summary>
         public void CheckIfReadyForContinue()
         {
@@ -734,7 +734,7 @@ namespace JaldaFen.ProceedureDialog
             {
                 if (!isCheckingSPSiteAccess && !isLoading)
                 {
-                    if (SecondListCB.SelectedItem != null)
+                    if (SecondListCB.SelectedItem != null || !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation && ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated)
                     {
                         if (!isCheckingSPSiteAccessGranted)
                         {
@@ -743,8 +743,8 @@ namespace JaldaFen.ProceedureDialog
                         else
                         {
                             // A placeholder name from CheckIfLoadedCorrectly can be displayed but
-                            // never continued with.
-                            if (RestrictedListName != null && SecondListCB.SelectedItem.ToString() == RestrictedListName)
+                            // never continued with, unless a new list is created instead.
+                            if (RestrictedListName != null && (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation || !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated) && SecondListCB.SelectedItem.ToString() == RestrictedListName)
                             {
                                 ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
                             }

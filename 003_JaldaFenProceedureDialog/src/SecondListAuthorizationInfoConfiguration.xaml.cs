@@ -312,6 +312,7 @@ namespace JaldaFen.ProceedureDialog
 			if ((SiteUrlCB.Text.Length <= "http://".Length) || (((SiteUrlCB.Text.Substring(0, "http://".Length) != "http://") 
 				&& (((SiteUrlCB.Text.Substring(0, "https://".Length) != "https://"))))))
 				SiteUrlCB.Text = "http://" + SiteUrlCB.Text;
+			UrlsRegestryHelper.ReadUrlsFromReg(ref Urls);	// the first site's page may have saved to the list since this page was built
 			// Removing an existing entry lets it be written again in slot 0, so the most recent
 			// address always comes first and never appears twice.
 			if (((List<string>)Urls.Keys.ToList()).IndexOf(SiteUrlCB.Text) >= 0)
