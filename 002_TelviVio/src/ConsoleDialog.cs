@@ -797,9 +797,10 @@ namespace TelviVio
             {
                 throw new Exception("IfExistsAction isn't correct");
             }
-            // A mapping is needed whenever data is written to a site. The three collections must
+            // A mapping is needed whenever data is written to a site, except for a folder upload,
+            // for which the wizard has no mapping page and saves none. The three collections must
             // be non-empty and equal in length, since they are read in parallel by index.
-            if (CurrentInfo.IsImportTypeOfOperation || CurrentInfo.DataContainerType == DataTypes.List)
+            if ((CurrentInfo.IsImportTypeOfOperation && CurrentInfo.FileDataContainerType != FileDataContainerTypes.Folder) || CurrentInfo.DataContainerType == DataTypes.List)
             {
                 if (CurrentInfo.TargetColumns == null || CurrentInfo.TargetColumns.Count == 0
                     || CurrentInfo.SourceColumns == null || CurrentInfo.SourceColumns.Count == 0

@@ -123,6 +123,7 @@ namespace JaldaFen.ProceedureDialog {
                         }
                     }
                 }
+                SourceTitles = TargetListText;
 
                 ClientObject.Load(CurrentSPList.RootFolder.Folders);
                 ClientObject.ExecuteQuery();

@@ -499,8 +499,9 @@ namespace JaldaFen.ProceedureDialog
                         catch (Exception ex)
                         {
                             // The first item that cannot be added sets the policy for all later
-                            // ones. In console mode they are always skipped. In the window the
-                            // user is asked once: Yes skips this and all later bad items without
+                            // ones. In console mode they are skipped, or with /abortonerror
+                            // building stops as after No below. In the window the user is
+                            // asked once: Yes skips this and all later bad items without
                             // asking again, and No stops building, but items already added to the
                             // batch are still sent.
                             if (!ex.Message.Contains("Thread was being aborted."))
@@ -509,6 +510,13 @@ namespace JaldaFen.ProceedureDialog
                                 {
                                     if (IsConsoleMode)
                                     {
+                                        if (!IsErrorSkipMode)
+                                        {
+                                            LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "It was impossible to add Item N " + (i + 1) + " to the batch string. Error message: '" + ex.Message + "' User decided to cancel process.");
+                                            System.Console.WriteLine("It is impossible to add some items to the querry. Process is canceled becouse of selected settings. View log File for more details");
+                                            SharedErrors++;
+                                            break;
+                                        }
                                         LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "It was impossible to add Item N " + (i + 1) + " to the batch string. Error message: '" + ex.Message + "'. Incorrect items will be skipped automatically.");
                                         ToLog = true;
                                         System.Console.WriteLine("It is impossible to add some items to the querry. Incorrect items will be skipped automatically. View log File for more details");

@@ -214,8 +214,8 @@ namespace JaldaFen.ProceedureDialog
                 LastActionTime = DateTime.Now;
 
                 // Only discussion boards take the two-pass path further down: threads first, then
-                // replies placed into their thread folders.
-                bool IsList = LCT.ListType == (int)SPListTemplateType.DiscussionBoard;
+                // replies placed into their thread folders. A CSV file carries no list template.
+                bool IsList = LCT != null && LCT.ListType == (int)SPListTemplateType.DiscussionBoard;
                 bool IsErrorHappend = false;
 
                 // All items are assumed to share list[0]'s field layout. The field type is checked

@@ -28,6 +28,11 @@ namespace JaldaFen.ProceedureDialog
 
 		#region Reading the source list through the server object model
 		/// <summary>
+		/// The titles the items of the last SP_/CC_GetDataFromSourceSite call carry, in order; the CSV
+		/// export writes its heading row from them, so an empty list still gets one.
+		/// </summary>
+		public List<string> SourceTitles;
+		/// <summary>
 		/// Reads the chosen source list through the server object model and returns one entry per
 		/// item, including folders and discussion replies, laid out as CC_GetDataFromSourceSite
 		/// lays them out; item permissions are returned through Permissions and the list template
@@ -112,6 +117,7 @@ namespace JaldaFen.ProceedureDialog
 							}
 						}
 					}
+					SourceTitles = TargetListText;
 
 					SPQuery ItemQuery = new SPQuery();
 					// RecursiveAll returns items from all subfolders as well as the folders

@@ -360,27 +360,27 @@ namespace JaldaFen.ProceedureDialog
             return CurrentInfo.Quote + (Value ?? "").Replace(CurrentInfo.Quote, CurrentInfo.Quote + CurrentInfo.Quote) + CurrentInfo.Quote;
             }
         /// <summary>
-        /// The list as CSV: the field titles as the heading row when IsCSVFileContainsHeadings,
-        /// then one row per item, cells joined with FieldSeparator and rows with CRLF. The fixed
-        /// ContentTypeId, FileDirRef, FileLeafRef (and ThreadIndex) entries at the front of each
-        /// item are not written; CSV import has no place for them.
+        /// The list as CSV: the field titles as the heading row when IsCSVFileContainsHeadings
+        /// (also for an empty list), then one row per item other than a folder, cells joined with
+        /// FieldSeparator and rows with CRLF. The fixed ContentTypeId, FileDirRef, FileLeafRef
+        /// (and ThreadIndex) entries at the front of each item are not written; CSV import has no
+        /// place for them.
         /// </summary>
         private void WriteListCSV(List<ListItemData> Items)
             {
             List<string> Rows = new List<string>();
+            if (CurrentInfo.IsCSVFileContainsHeadings)
+                {
+                Rows.Add(string.Join(CurrentInfo.FieldSeparator, CommonExchangeMethods.CommonExchangeMethodsObject.SourceTitles.ConvertAll(QuoteCSVValue)));
+                }
             for (int k = 0; k < Items.Count; k++)
                 {
                 List<StringFieldItem> Fields = Items[k].ItemFieldsData;
                 int FirstDataField = (Fields.Count > 3 && Fields[3].FieldInternalName == "ThreadIndex") ? 4 : 3;
                 List<string> Cells = new List<string>();
-                if (k == 0 && CurrentInfo.IsCSVFileContainsHeadings)
+                if (Convert.ToString(Fields[0].Item).StartsWith(SPBuiltInContentTypeId.Folder.ToString()))
                     {
-                    for (int i = FirstDataField; i < Fields.Count; i++)
-                        {
-                        Cells.Add(QuoteCSVValue(Fields[i].Title));
-                        }
-                    Rows.Add(string.Join(CurrentInfo.FieldSeparator, Cells));
-                    Cells = new List<string>();
+                    continue;
                     }
                 for (int i = FirstDataField; i < Fields.Count; i++)
                     {
@@ -447,9 +447,8 @@ namespace JaldaFen.ProceedureDialog
                     }));
                 }
             LastActionTime = DateTime.Now;
-            // The folder the library export puts its copies in (FileImportProcessing's
-            // ExportRoot); each item's attachments go into a subfolder named after the item's
-            // number in the file.
+            // The folder beside the file; each item's attachments go into a subfolder named after
+            // the item's number in the file.
             string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
             for (int k = 0; k < Items.Count; k++)
                 {
@@ -844,7 +843,8 @@ namespace JaldaFen.ProceedureDialog
             }
         /// <summary>
         /// Downloads through the server object model, into DirectoryForShare (Folder) or into the
-        /// package at FilePath with the copies in "Exported Files" beside it (XML).
+        /// package at FilePath with the copies in "<package name> Files" beside it (XML); the
+        /// package records each copy's full path, which the upload reads.
         /// </summary>
         private void SP_DownloadFilesFromLib()
             {
@@ -861,7 +861,7 @@ namespace JaldaFen.ProceedureDialog
                     LastActionTime = start;
                     if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.XML)
                         {
-                        string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
+                        string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + Path.GetFileNameWithoutExtension(CurrentInfo.FilePath) + " Files";
                         XElement RootXElement = new XElement("LibraryExport", new XAttribute("TypeOfOperation", "DocumentLibrary"));
                         RootXElement.Add(new ListCustomTemplate(SourceList, CurrentInfo.IsPreservePermissions).CreateXml());
                         // The metadata columns: the fields a user can fill, as the mapping pages
@@ -920,7 +920,7 @@ namespace JaldaFen.ProceedureDialog
                 LastActionTime = start;
                 if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.XML)
                     {
-                    string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
+                    string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + Path.GetFileNameWithoutExtension(CurrentInfo.FilePath) + " Files";
                     XElement RootXElement = new XElement("LibraryExport", new XAttribute("TypeOfOperation", "DocumentLibrary"));
                     // The template constructor also loads the list's fields, used below.
                     RootXElement.Add(new ListCustomTemplate(OriginalClientContext, SourceList, CurrentInfo.IsPreservePermissions).CreateXml());

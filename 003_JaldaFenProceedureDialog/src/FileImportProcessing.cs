@@ -354,6 +354,10 @@ namespace JaldaFen.ProceedureDialog
                         LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + CurFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                         FailedItems++;
                         FilesStatisticWritingActions();
+                        if (!IsErrorsSkipMode)
+                            {
+                            throw;
+                            }
                         if (!IsConsoleMode)
                             {
                             Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -435,6 +439,10 @@ namespace JaldaFen.ProceedureDialog
                             LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + CurFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                             FailedItems++;
                             FilesStatisticWritingActions();
+                            if (!IsErrorsSkipMode)
+                                {
+                                throw;
+                                }
                             if (!IsConsoleMode)
                                 {
                                 Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -591,6 +599,10 @@ namespace JaldaFen.ProceedureDialog
                         LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + CurFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                         FailedItems++;
                         FilesStatisticWritingActions();
+                        if (!IsErrorsSkipMode)
+                            {
+                            throw;
+                            }
                         if (!IsConsoleMode)
                             {
                             Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -668,6 +680,10 @@ namespace JaldaFen.ProceedureDialog
                             LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + CurFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                             FailedItems++;
                             FilesStatisticWritingActions();
+                            if (!IsErrorsSkipMode)
+                                {
+                                throw;
+                                }
                             if (!IsConsoleMode)
                                 {
                                 Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -996,6 +1012,10 @@ namespace JaldaFen.ProceedureDialog
                         LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + ExtendedFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                         FailedItems++;
                         FilesStatisticWritingActions();
+                        if (!IsErrorsSkipMode)
+                            {
+                            throw;
+                            }
                         if (!IsConsoleMode)
                             {
                             Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -1069,6 +1089,10 @@ namespace JaldaFen.ProceedureDialog
                             LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + ExtendedFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                             FailedItems++;
                             FilesStatisticWritingActions();
+                            if (!IsErrorsSkipMode)
+                                {
+                                throw;
+                                }
                             if (!IsConsoleMode)
                                 {
                                 Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -1260,6 +1284,10 @@ namespace JaldaFen.ProceedureDialog
                         LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + ExtendedFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                         FailedItems++;
                         FilesStatisticWritingActions();
+                        if (!IsErrorsSkipMode)
+                            {
+                            throw;
+                            }
                         if (!IsConsoleMode)
                             {
                             Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -1337,6 +1365,10 @@ namespace JaldaFen.ProceedureDialog
                             LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFile \"" + ExtendedFilesInSPFolder[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + ex.Message + "'");
                             FailedItems++;
                             FilesStatisticWritingActions();
+                            if (!IsErrorsSkipMode)
+                                {
+                                throw;
+                                }
                             if (!IsConsoleMode)
                                 {
                                 Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -1426,6 +1458,7 @@ namespace JaldaFen.ProceedureDialog
                         EventReceiverHandling.DisableEventFiring();
                         if (CurrentInfo.IsNewDestinationListShouldBeCreated)
                             {
+                            LastActionTime = DateTime.Now;
                             try
                                 {
                                 if (IsConsoleMode)
@@ -1537,7 +1570,7 @@ namespace JaldaFen.ProceedureDialog
                             {
                             // ExportRoot is computed here but no later line in this method reads
                             // it.
-                            string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
+                            string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + Path.GetFileNameWithoutExtension(CurrentInfo.FilePath) + " Files";
                             SP_XMLRecursiveCopy(DocLibExportXML, TargetList.RootFolder, NewItems, ModifiedItems);
                             }
                         else if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.Folder)
@@ -1656,6 +1689,7 @@ namespace JaldaFen.ProceedureDialog
                     DateTime start = DateTime.Now;
                     if (CurrentInfo.IsNewDestinationListShouldBeCreated)
                         {
+                        LastActionTime = DateTime.Now;
                         try
                             {
                             if (IsConsoleMode)
@@ -1772,7 +1806,7 @@ namespace JaldaFen.ProceedureDialog
                         }
                     if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.XML)
                         {
-                        string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
+                        string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + Path.GetFileNameWithoutExtension(CurrentInfo.FilePath) + " Files";
 
                         // The root folder name is passed down so that deeper levels can tell
                         // whether they are at the library root. Only the root's "Forms" folder is
@@ -2108,7 +2142,7 @@ namespace JaldaFen.ProceedureDialog
                     while (true)
                         {
                         int OpenQuoteIndex = Cells[i].IndexOf(Quote, 0);
-                        if (OpenQuoteIndex >= 0)
+                        if (OpenQuoteIndex >= 0 && Cells[i].IndexOf("\r\n", 0, OpenQuoteIndex) < 0)
                             {
                             int CloseQuoteIndex = Cells[i].IndexOf(Quote, OpenQuoteIndex + EscapedQuoteOffset + Quote.Length);
                             // No closing quote means the separator fell inside a quoted value. The
@@ -2156,8 +2190,8 @@ namespace JaldaFen.ProceedureDialog
                             }
                         else
                             {
-                            // An unquoted cell can still hold a row break, because lines were
-                            // split only on the separator. Each CRLF closes the current row.
+                            // An unquoted cell, or the text before a quote, can still hold a row break,
+                            // because lines were split only on the separator. Each CRLF closes the current row.
                             int LineBreakIndex = Cells[i].IndexOf("\r\n", 0);
                             if (LineBreakIndex >= 0)
                                 {

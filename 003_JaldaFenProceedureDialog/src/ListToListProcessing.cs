@@ -225,7 +225,23 @@ namespace JaldaFen.ProceedureDialog
                     }
                     for (int k = 0; k < SourceItem.RoleAssignments.Count; k++)
                     {
-                        if (SharePointHelper.IsSPPrincipalDefined(spWeb, SourceItem.RoleAssignments[k].Member)) { TargetItem.RoleAssignments.Add(SourceItem.RoleAssignments[k]); }
+                        if (SharePointHelper.IsSPPrincipalDefined(spWeb, SourceItem.RoleAssignments[k].Member))
+                        {
+                            if (CurrentInfo.FirstSiteUrl == CurrentInfo.SecondSiteUrl) { TargetItem.RoleAssignments.Add(SourceItem.RoleAssignments[k]); }
+                            else
+                            {
+                                // Another site has its own principals and role definitions, so the
+                                // assignment is rebuilt from the target's principal of that name and
+                                // its role definitions of the same types, without Guest (limited
+                                // access), as CC_CopyNeededFieldsFromFileToFile does.
+                                SPRoleAssignment TargetRoleAssignment = new SPRoleAssignment(SharePointHelper.MemberDefined(spWeb, SourceItem.RoleAssignments[k].Member.Name));
+                                for (int l = 0; l < SourceItem.RoleAssignments[k].RoleDefinitionBindings.Count; l++)
+                                {
+                                    if (SourceItem.RoleAssignments[k].RoleDefinitionBindings[l].Type != SPRoleType.Guest) { TargetRoleAssignment.RoleDefinitionBindings.Add(spWeb.RoleDefinitions.GetByType(SourceItem.RoleAssignments[k].RoleDefinitionBindings[l].Type)); }
+                                }
+                                if (TargetRoleAssignment.RoleDefinitionBindings.Count > 0) { TargetItem.RoleAssignments.Add(TargetRoleAssignment); }
+                            }
+                        }
                         else
                         {
                             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find a user or group '" + SourceItem.RoleAssignments[k].Member.Name + "' on the Sharepoint server. Not all SPPermissions were set correctly.");
@@ -498,6 +514,7 @@ namespace JaldaFen.ProceedureDialog
                         LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "File \"" + SourceFolderFiles[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of" + TotalItems + "). Error message: '" + e.Message + "'");
                         FailedItems++;
                         FilesStatisticWritingActions();
+                        if (!IsErrorsSkipMode) { throw; }
                         if (!IsConsoleMode)
                         {
                             // Here the divisor is Progress.FilesCount. This path sets it equal to
@@ -566,6 +583,7 @@ namespace JaldaFen.ProceedureDialog
                             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "File \"" + SourceFolderFiles[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + e.Message + "'");
                             FailedItems++;
                             FilesStatisticWritingActions();
+                            if (!IsErrorsSkipMode) { throw; }
                             if (!IsConsoleMode)
                             {
                                 Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -754,6 +772,7 @@ namespace JaldaFen.ProceedureDialog
                         LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "File \"" + SourceFolderFiles[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + e.Message + "'");
                         FailedItems++;
                         FilesStatisticWritingActions();
+                        if (!IsErrorsSkipMode) { throw; }
                         if (!IsConsoleMode)
                         {
                             Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount;
@@ -825,6 +844,7 @@ namespace JaldaFen.ProceedureDialog
                             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "File \"" + SourceFolderFiles[i].FullFileName + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + e.Message + "'");
                             FailedItems++;
                             FilesStatisticWritingActions();
+                            if (!IsErrorsSkipMode) { throw; }
                             if (!IsConsoleMode)
                             {
                                 Progress.Counter = Progress.PassedFilesCount * 100 / Progress.FilesCount; 
@@ -850,10 +870,9 @@ namespace JaldaFen.ProceedureDialog
                 {
                     if (CommonExchangeMethods.GetFolderByName(TargetFolder.Folders, SourceSubFolder.Name) != null)
                     {
-                        // Folder items are looked up by display name in dictionaries built over
-                        // the whole list. Two folders with the same name anywhere in the library
-                        // would already have failed when those dictionaries were built.
-                        CC_CopyNeededFieldsFromFileToFile(SourceCtx, TargetCtx, SourceFolders[SourceSubFolder.Name], TargetFolders[SourceSubFolder.Name], false, ref IsPermissionErrorOcured);
+                        // Folder items are looked up by server-relative URL in dictionaries built
+                        // over the whole list.
+                        CC_CopyNeededFieldsFromFileToFile(SourceCtx, TargetCtx, SourceFolders[SourceSubFolder.ServerRelativeUrl], TargetFolders[CommonExchangeMethods.GetFolderByName(TargetFolder.Folders, SourceSubFolder.Name).ServerRelativeUrl], false, ref IsPermissionErrorOcured);
                     }
                     else
                     {
@@ -871,7 +890,7 @@ namespace JaldaFen.ProceedureDialog
                         TargetCtx.Load(TargetFolder, F => F.Folders);
                         TargetCtx.ExecuteQuery();
 
-                        CC_CopyNeededFieldsFromFileToFile(SourceCtx, TargetCtx, SourceFolders[SourceSubFolder.Name], NewFolder, true, ref IsPermissionErrorOcured);
+                        CC_CopyNeededFieldsFromFileToFile(SourceCtx, TargetCtx, SourceFolders[SourceSubFolder.ServerRelativeUrl], NewFolder, true, ref IsPermissionErrorOcured);
 
                         LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "Folder created on server " + LICI.FolderUrl);
                     }
@@ -892,16 +911,21 @@ namespace JaldaFen.ProceedureDialog
         private void SP_LibToLibProcessing(DateTime StartTime, ref bool IsPermissionErrorOcured)
         {
             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tSP_LibToLibProcessing started");
-            using (SPSite FirstSite = new SPSite(CurrentInfo.FirstSiteUrl, CurrentFirstUserToken))
+            // For an import the second site is the source and the first the target; for an export
+            // the other way round, as in CC_LibToLibProcessing.
+            using (SPSite SourceSite = new SPSite(CurrentInfo.IsImportTypeOfOperation ? CurrentInfo.SecondSiteUrl : CurrentInfo.FirstSiteUrl, CurrentInfo.IsImportTypeOfOperation ? CurrentSecondUserToken : CurrentFirstUserToken))
+            using (SPWeb SourceWeb = SourceSite.OpenWeb())
+            using (SPSite TargetSite = new SPSite(CurrentInfo.IsImportTypeOfOperation ? CurrentInfo.FirstSiteUrl : CurrentInfo.SecondSiteUrl, CurrentInfo.IsImportTypeOfOperation ? CurrentFirstUserToken : CurrentSecondUserToken))
             {
-                using (SPWeb FirstWeb = FirstSite.OpenWeb())
+                using (SPWeb TargetWeb = TargetSite.OpenWeb())
                 {
                     // This is needed so writes through a web opened under a user token are
                     // accepted. It is switched back off after the workflows run.
-                    FirstWeb.AllowUnsafeUpdates = true;
-                    SPList SourceList = FirstWeb.Lists[CurrentInfo.SourceListName];
+                    TargetWeb.AllowUnsafeUpdates = true;
+                    SPList SourceList = SourceWeb.Lists[CurrentInfo.SourceListName];
                     if (CurrentInfo.IsNewDestinationListShouldBeCreated)
                     {
+                        LastActionTime = DateTime.Now;
                         // ***creating DocumentLibrary 
                         try
                         {
@@ -909,9 +933,7 @@ namespace JaldaFen.ProceedureDialog
                             else { CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.updateProgressText("Creating new Document Library"); Progress.ProgressLogTextBox.Text += "\nCreating new Document Library"; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
 
                             ListCustomTemplate LTT = new ListCustomTemplate(SourceList, CurrentInfo.IsPreservePermissions);
-                            // The new library is created on the source web, so the server-model
-                            // path copies within one site.
-                            LTT.CreateList(FirstWeb, CurrentInfo.TargetListName, CurrentInfo.IsPreservePermissions);
+                            LTT.CreateList(TargetWeb, CurrentInfo.TargetListName, CurrentInfo.IsPreservePermissions);
                             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\t" + "New List has been created in " + ((DateTime.Now - LastActionTime).TotalSeconds).ToString("0.##") + " seconds");
                             LastActionTime = DateTime.Now;
                             if (IsConsoleMode) { Console.WriteLine("New Document Library has been created"); }
@@ -952,8 +974,8 @@ namespace JaldaFen.ProceedureDialog
                         }
                         // ending creating BibliotecName
                     }
-                    string SourceListFolderName = FirstWeb.Lists[CurrentInfo.SourceListName].RootFolder.Name;
-                    TotalItems = SP_GetFilesCount(SourceListFolderName, FirstWeb.Folders, SourceListFolderName);
+                    string SourceListFolderName = SourceWeb.Lists[CurrentInfo.SourceListName].RootFolder.Name;
+                    TotalItems = SP_GetFilesCount(SourceListFolderName, SourceWeb.Folders, SourceListFolderName);
 
                     if (IsConsoleMode) { Console.WriteLine("Starting to upload files to the server"); }
                     else
@@ -973,13 +995,13 @@ namespace JaldaFen.ProceedureDialog
                     // handlers. They are turned back on before workflows are started by hand.
                     ItemEventReceiverHandling.DisableEventFiring(); 
 
-                    SPWorkflowManager SPWorkflowManagerObject = FirstWeb.Site.WorkflowManager;
-                    SPWorkflowAssociationCollection SPWorkflowAssociationCollectionObject =  FirstWeb.Lists[CurrentInfo.TargetListName].WorkflowAssociations;
+                    SPWorkflowManager SPWorkflowManagerObject = TargetWeb.Site.WorkflowManager;
+                    SPWorkflowAssociationCollection SPWorkflowAssociationCollectionObject =  TargetWeb.Lists[CurrentInfo.TargetListName].WorkflowAssociations;
                     
                     List<SPListItem> AddedItemsIds = new List<SPListItem>();
                     List<SPListItem> ModifiedItemsIds = new List<SPListItem>();
 
-                    SP_RecursiveCopy(FirstWeb.Lists[CurrentInfo.SourceListName].RootFolder, FirstWeb.Lists[CurrentInfo.TargetListName].RootFolder, AddedItemsIds, ModifiedItemsIds, ref IsPermissionErrorOcured);
+                    SP_RecursiveCopy(SourceWeb.Lists[CurrentInfo.SourceListName].RootFolder, TargetWeb.Lists[CurrentInfo.TargetListName].RootFolder, AddedItemsIds, ModifiedItemsIds, ref IsPermissionErrorOcured);
                     if (IsConsoleMode)
                     {
                         Console.WriteLine("Totals: " + SuccessItemsNum + " successfully processed," + RenamedItems + " renamed; " + FailedItems + " error(s); " + TotalItems + " total)");
@@ -1038,7 +1060,7 @@ namespace JaldaFen.ProceedureDialog
                         }
                     }
 
-                    FirstWeb.AllowUnsafeUpdates = false;
+                    TargetWeb.AllowUnsafeUpdates = false;
                     LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tUpload completed in " + (DateTime.Now - TimeOfFinish).TotalSeconds.ToString("0.##") + "seconds");
                 }
             }
@@ -1110,7 +1132,7 @@ namespace JaldaFen.ProceedureDialog
                     {
                         SourceCtx.Load(SourceSiteItems[i], I => I.DisplayName, I => I.HasUniqueRoleAssignments);
                         SourceCtx.ExecuteQuery();
-                        SourceFolders.Add(SourceSiteItems[i].DisplayName, SourceSiteItems[i]);
+                        SourceFolders.Add(SourceSiteItems[i]["FileRef"].ToString(), SourceSiteItems[i]);
                     }
                 }
 
@@ -1193,7 +1215,7 @@ namespace JaldaFen.ProceedureDialog
                         {
                             TargetCtx.Load(TargetSiteItems[i], I => I.DisplayName);
                             TargetCtx.ExecuteQuery();
-                            TargetFolders.Add(TargetSiteItems[i].DisplayName, TargetSiteItems[i]);
+                            TargetFolders.Add(TargetSiteItems[i]["FileRef"].ToString(), TargetSiteItems[i]);
                         }
                     }
 
