@@ -104,7 +104,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isImportTypeOfOperation = value;
-                SaveToRegistry(nameof(IsImportTypeOfOperation), value);
+                SaveToRegistry("IsImportTypeOfOperation", value);
             }
         }
         private bool isImportTypeOfOperation;
@@ -118,7 +118,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 dataContainerType = value;
-                SaveToRegistry(nameof(DataContainerType), value);
+                SaveToRegistry("DataContainerType", value);
             }
         }
         private DataTypes dataContainerType;
@@ -132,7 +132,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 fileDataContainerType = value;
-                SaveToRegistry(nameof(FileDataContainerType), value);
+                SaveToRegistry("FileDataContainerType", value);
             }
         }
         private FileDataContainerTypes fileDataContainerType;
@@ -146,7 +146,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 sourceOperationType = value;
-                SaveToRegistry(nameof(SourceOperationType), value);
+                SaveToRegistry("SourceOperationType", value);
             }
         }
         private OperationTypes sourceOperationType;
@@ -160,7 +160,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 targetOperationType = value;
-                SaveToRegistry(nameof(TargetOperationType), value);
+                SaveToRegistry("TargetOperationType", value);
             }
         }
         private OperationTypes targetOperationType;
@@ -174,7 +174,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 firstSiteUrl = value;
-                SaveToRegistry(nameof(FirstSiteUrl), value);
+                SaveToRegistry("FirstSiteUrl", value);
             }
         }
         private string firstSiteUrl;
@@ -188,7 +188,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 firstUserLogin = value;
-                SaveToRegistry(nameof(FirstUserLogin), value);
+                SaveToRegistry("FirstUserLogin", value);
             }
         }
         private string firstUserLogin;
@@ -202,7 +202,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isFirstCurrentUserSelected = value;
-                SaveToRegistry(nameof(IsFirstCurrentUserSelected), value);
+                SaveToRegistry("IsFirstCurrentUserSelected", value);
             }
         }
         private bool isFirstCurrentUserSelected;
@@ -216,7 +216,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 secondSiteUrl = value;
-                SaveToRegistry(nameof(SecondSiteUrl), value);
+                SaveToRegistry("SecondSiteUrl", value);
             }
         }
         private string secondSiteUrl;
@@ -230,7 +230,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 secondUserLogin = value;
-                SaveToRegistry(nameof(SecondUserLogin), value);
+                SaveToRegistry("SecondUserLogin", value);
             }
         }
         private string secondUserLogin;
@@ -244,7 +244,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isSecondCurrentUserSelected = value;
-                SaveToRegistry(nameof(IsSecondCurrentUserSelected), value);
+                SaveToRegistry("IsSecondCurrentUserSelected", value);
             }
         }
         private bool isSecondCurrentUserSelected;
@@ -258,7 +258,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 sourceListName = value;
-                SaveToRegistry(nameof(SourceListName), value);
+                SaveToRegistry("SourceListName", value);
             }
         }
         private string sourceListName;
@@ -272,7 +272,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 targetListName = value;
-                SaveToRegistry(nameof(TargetListName), value);
+                SaveToRegistry("TargetListName", value);
             }
         }
         private string targetListName;
@@ -286,7 +286,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isNewDestinationListShouldBeCreated = value;
-                SaveToRegistry(nameof(IsNewDestinationListShouldBeCreated), value);
+                SaveToRegistry("IsNewDestinationListShouldBeCreated", value);
             }
         }
         private bool isNewDestinationListShouldBeCreated;
@@ -300,7 +300,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 filePath = value;
-                SaveToRegistry(nameof(FilePath), value);
+                SaveToRegistry("FilePath", value);
             }
         }
         private string filePath;
@@ -314,7 +314,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 directoryForShare = value;
-                SaveToRegistry(nameof(DirectoryForShare), value);
+                SaveToRegistry("DirectoryForShare", value);
             }
         }
         private string directoryForShare;
@@ -328,7 +328,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 quote = value;
-                SaveToRegistry(nameof(Quote), value);
+                SaveToRegistry("Quote", value);
             }
         }
         private string quote;
@@ -342,7 +342,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 fieldSeparator = value;
-                SaveToRegistry(nameof(FieldSeparator), value);
+                SaveToRegistry("FieldSeparator", value);
             }
         }
         private string fieldSeparator;
@@ -356,7 +356,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isCSVFileContainsHeadings = value;
-                SaveToRegistry(nameof(IsCSVFileContainsHeadings), value);
+                SaveToRegistry("IsCSVFileContainsHeadings", value);
             }
         }
         private bool isCSVFileContainsHeadings;
@@ -370,7 +370,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 ifExistsAction = value;
-                SaveToRegistry(nameof(IfExistsAction), value);
+                SaveToRegistry("IfExistsAction", value);
             }
         }
         private string ifExistsAction;
@@ -384,7 +384,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isWorkflowsShouldBeSkipped = value;
-                SaveToRegistry(nameof(IsWorkflowsShouldBeSkipped), value);
+                SaveToRegistry("IsWorkflowsShouldBeSkipped", value);
             }
         }
         private bool isWorkflowsShouldBeSkipped;
@@ -398,7 +398,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isPreservePermissions = value;
-                SaveToRegistry(nameof(IsPreservePermissions), value);
+                SaveToRegistry("IsPreservePermissions", value);
             }
         }
         private bool isPreservePermissions;
@@ -412,7 +412,7 @@ namespace JaldaFen.ProceedureDialog
             set
             {
                 isAttchmentsSholdBeExported = value;
-                SaveToRegistry(nameof(IsAttchmentsSholdBeExported), value);
+                SaveToRegistry("IsAttchmentsSholdBeExported", value);
             }
         }
         private bool isAttchmentsSholdBeExported;
@@ -464,29 +464,29 @@ namespace JaldaFen.ProceedureDialog
             Utility.MyReg reg = new Utility.MyReg("FenmeBex\\" + ProgrammInfo.ProgrammName);
             InfoForShare info = new InfoForShare();
 
-            info.IsImportTypeOfOperation = ReadFromRegistry(reg, nameof(IsImportTypeOfOperation)) == bool.TrueString;
-            info.DataContainerType = ReadEnumFromRegistry<DataTypes>(reg, nameof(DataContainerType));
-            info.FileDataContainerType = ReadEnumFromRegistry<FileDataContainerTypes>(reg, nameof(FileDataContainerType));
-            info.SourceOperationType = ReadEnumFromRegistry<OperationTypes>(reg, nameof(SourceOperationType));
-            info.TargetOperationType = ReadEnumFromRegistry<OperationTypes>(reg, nameof(TargetOperationType));
-            info.FirstSiteUrl = ReadFromRegistry(reg, nameof(FirstSiteUrl)) ?? "";
-            info.FirstUserLogin = ReadFromRegistry(reg, nameof(FirstUserLogin));
-            info.IsFirstCurrentUserSelected = ReadFromRegistry(reg, nameof(IsFirstCurrentUserSelected)) == bool.TrueString;
-            info.SecondSiteUrl = ReadFromRegistry(reg, nameof(SecondSiteUrl)) ?? "";
-            info.SecondUserLogin = ReadFromRegistry(reg, nameof(SecondUserLogin));
-            info.IsSecondCurrentUserSelected = ReadFromRegistry(reg, nameof(IsSecondCurrentUserSelected)) == bool.TrueString;
-            info.SourceListName = ReadFromRegistry(reg, nameof(SourceListName));
-            info.TargetListName = ReadFromRegistry(reg, nameof(TargetListName));
-            info.IsNewDestinationListShouldBeCreated = ReadFromRegistry(reg, nameof(IsNewDestinationListShouldBeCreated)) == bool.TrueString;
-            info.FilePath = ReadFromRegistry(reg, nameof(FilePath));
-            info.DirectoryForShare = ReadFromRegistry(reg, nameof(DirectoryForShare));
-            info.Quote = ReadFromRegistry(reg, nameof(Quote));
-            info.FieldSeparator = ReadFromRegistry(reg, nameof(FieldSeparator));
-            info.IsCSVFileContainsHeadings = ReadFromRegistry(reg, nameof(IsCSVFileContainsHeadings)) == bool.TrueString;
-            info.IfExistsAction = ReadFromRegistry(reg, nameof(IfExistsAction));
-            info.IsWorkflowsShouldBeSkipped = ReadFromRegistry(reg, nameof(IsWorkflowsShouldBeSkipped)) == bool.TrueString;
-            info.IsPreservePermissions = ReadFromRegistry(reg, nameof(IsPreservePermissions)) == bool.TrueString;
-            info.IsAttchmentsSholdBeExported = ReadFromRegistry(reg, nameof(IsAttchmentsSholdBeExported)) == bool.TrueString;
+            info.IsImportTypeOfOperation = ReadFromRegistry(reg, "IsImportTypeOfOperation") == bool.TrueString;
+            info.DataContainerType = ReadEnumFromRegistry<DataTypes>(reg, "DataContainerType");
+            info.FileDataContainerType = ReadEnumFromRegistry<FileDataContainerTypes>(reg, "FileDataContainerType");
+            info.SourceOperationType = ReadEnumFromRegistry<OperationTypes>(reg, "SourceOperationType");
+            info.TargetOperationType = ReadEnumFromRegistry<OperationTypes>(reg, "TargetOperationType");
+            info.FirstSiteUrl = ReadFromRegistry(reg, "FirstSiteUrl") ?? "";
+            info.FirstUserLogin = ReadFromRegistry(reg, "FirstUserLogin");
+            info.IsFirstCurrentUserSelected = ReadFromRegistry(reg, "IsFirstCurrentUserSelected") == bool.TrueString;
+            info.SecondSiteUrl = ReadFromRegistry(reg, "SecondSiteUrl") ?? "";
+            info.SecondUserLogin = ReadFromRegistry(reg, "SecondUserLogin");
+            info.IsSecondCurrentUserSelected = ReadFromRegistry(reg, "IsSecondCurrentUserSelected") == bool.TrueString;
+            info.SourceListName = ReadFromRegistry(reg, "SourceListName");
+            info.TargetListName = ReadFromRegistry(reg, "TargetListName");
+            info.IsNewDestinationListShouldBeCreated = ReadFromRegistry(reg, "IsNewDestinationListShouldBeCreated") == bool.TrueString;
+            info.FilePath = ReadFromRegistry(reg, "FilePath");
+            info.DirectoryForShare = ReadFromRegistry(reg, "DirectoryForShare");
+            info.Quote = ReadFromRegistry(reg, "Quote");
+            info.FieldSeparator = ReadFromRegistry(reg, "FieldSeparator");
+            info.IsCSVFileContainsHeadings = ReadFromRegistry(reg, "IsCSVFileContainsHeadings") == bool.TrueString;
+            info.IfExistsAction = ReadFromRegistry(reg, "IfExistsAction");
+            info.IsWorkflowsShouldBeSkipped = ReadFromRegistry(reg, "IsWorkflowsShouldBeSkipped") == bool.TrueString;
+            info.IsPreservePermissions = ReadFromRegistry(reg, "IsPreservePermissions") == bool.TrueString;
+            info.IsAttchmentsSholdBeExported = ReadFromRegistry(reg, "IsAttchmentsSholdBeExported") == bool.TrueString;
 
             Dictionary<string, UrlsRegestryHelper.Credentials> urls = null;
             UrlsRegestryHelper.ReadUrlsFromReg(ref urls);

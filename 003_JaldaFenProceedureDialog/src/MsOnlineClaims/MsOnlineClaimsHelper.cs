@@ -133,10 +133,15 @@ namespace JaldaFen.ProceedureDialog.MsOnlineClaims
                 // The service refused the sign-in.
                 return null;
             }
-            catch (MessageSecurityException ex) when (ex.InnerException is FaultException)
+            catch (MessageSecurityException ex)
             {
-                // The service refused the sign-in with an unsecured fault.
-                return null;
+                // The service refused the sign-in with an unsecured fault; any other security
+                // failure goes on to the caller.
+                if (ex.InnerException is FaultException)
+                {
+                    return null;
+                }
+                throw;
             }
 
             XmlNamespaceManager namespaces = new XmlNamespaceManager(replyBody.NameTable);

@@ -5,7 +5,6 @@ namespace JaldaFen.ProceedureDialog.Web_Service
     /// the attachment calls the import uses. The caller sets Url, Credentials and, for claims
     /// sites, CookieContainer.
     /// </summary>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Web.Services.WebServiceBindingAttribute(Name="ListsSoap", Namespace="http://schemas.microsoft.com/sharepoint/soap/")]
