@@ -16,6 +16,8 @@ namespace JaldaFen.Tests
     {
         private static readonly string ProgramKeyPath = @"Software\FenmeBex\" + ProgrammInfo.ProgrammName;
 
+        private readonly ProgramKeySnapshot programKey = new ProgramKeySnapshot();
+
         public InfoForShareTests()
         {
             Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\LastSettings", false);
@@ -24,8 +26,7 @@ namespace JaldaFen.Tests
 
         public void Dispose()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\LastSettings", false);
-            Registry.CurrentUser.DeleteSubKeyTree(ProgramKeyPath + @"\SavedUrls", false);
+            programKey.Dispose();
         }
 
         [Fact]

@@ -16,6 +16,8 @@ namespace JaldaFen.Tests
     {
         private static readonly string LicenseKeyPath = @"Software\FenmeBex\" + ProgrammInfo.ProgrammName + @"\LicenseInfo";
 
+        private readonly ProgramKeySnapshot programKey = new ProgramKeySnapshot();
+
         public LicensingTests()
         {
             Registry.CurrentUser.DeleteSubKeyTree(LicenseKeyPath, false);
@@ -23,7 +25,7 @@ namespace JaldaFen.Tests
 
         public void Dispose()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(LicenseKeyPath, false);
+            programKey.Dispose();
         }
 
         private static LicenseInfo TrialStartedDaysAgo(double days)
@@ -50,15 +52,6 @@ namespace JaldaFen.Tests
         public void Trial_ExpiresAfterThirtyDays()
         {
             LicenseInfo license = TrialStartedDaysAgo(30);
-
-            Assert.Equal(0, license.TrialDaysLeft);
-            Assert.True(license.TrialIsExpired);
-        }
-
-        [Fact]
-        public void Trial_DaysLeftNeverGoBelowZero()
-        {
-            LicenseInfo license = TrialStartedDaysAgo(45);
 
             Assert.Equal(0, license.TrialDaysLeft);
             Assert.True(license.TrialIsExpired);

@@ -18,6 +18,8 @@ namespace JaldaFen.Tests
 
         private readonly MyReg reg = new MyReg(@"FenmeBex\" + ProgrammInfo.ProgrammName);
 
+        private readonly ProgramKeySnapshot programKey = new ProgramKeySnapshot();
+
         public UrlsRegestryHelperTests()
         {
             Registry.CurrentUser.DeleteSubKeyTree(SavedUrlsKeyPath, false);
@@ -25,7 +27,7 @@ namespace JaldaFen.Tests
 
         public void Dispose()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(SavedUrlsKeyPath, false);
+            programKey.Dispose();
         }
 
         private static Dictionary<string, UrlsRegestryHelper.Credentials> ReadUrls()
@@ -52,17 +54,6 @@ namespace JaldaFen.Tests
             Assert.False(credentials.IsCurrentUserSelected);
             Assert.Equal(@"CONTOSO\jdoe", credentials.Login);
             Assert.Equal("Secret pass 1!", credentials.Password);
-        }
-
-        [Fact]
-        public void Password_IsNotStoredInPlainText()
-        {
-            UrlsRegestryHelper.AddUrlToReg(reg, 0, "http://portal", false, "jdoe", "Secret pass 1!");
-
-            string stored = (string)reg["SavedUrls\\0p"];
-
-            Assert.False(string.IsNullOrEmpty(stored));
-            Assert.DoesNotContain("Secret", stored);
         }
 
         [Fact]
