@@ -229,6 +229,8 @@ namespace Microsoft.SharePoint.Client
             if (spSite == null)
             {
                 spSite = SPSite.OpenFromClient(Url);
+                // The site's lists.asmx web service is answered in the process as well.
+                ListsWebService.Register(Url);
             }
             return spSite;
         }

@@ -1,5 +1,5 @@
-// Stand-in for SharePoint's client object model (Microsoft.SharePoint.Client.dll): the Utilities,
-// EventReceivers and WebParts namespaces, written from this project's callers.
+// Stand-in for SharePoint's client object model (Microsoft.SharePoint.Client.dll): the Utilities
+// namespace (the discussion board helpers), written from this project's callers.
 using System;
 using System.Linq;
 

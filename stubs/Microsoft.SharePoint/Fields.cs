@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
+using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -16,13 +17,32 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A column of a list or content type, held as its schema XML.
     /// </summary>
+    [Serializable]
     public class SPField
     {
+        [NonSerialized]
         private XElement schema;
+
+        /// <summary>
+        /// The schema as text while the farm is stored (XElement cannot be serialized).
+        /// </summary>
+        private string storedSchema;
 
         internal SPField(XElement schema)
         {
             this.schema = schema;
+        }
+
+        [OnSerializing]
+        private void OnSerializing(StreamingContext context)
+        {
+            storedSchema = SchemaXml;
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            schema = XElement.Parse(storedSchema);
         }
 
         /// <summary>
@@ -83,6 +103,14 @@ namespace Microsoft.SharePoint
         public bool EnforceUniqueValues
         {
             get { return GetFlag("EnforceUniqueValues"); }
+        }
+
+        /// <summary>
+        /// True when the schema says outright that the field is optional (Required="FALSE").
+        /// </summary>
+        internal bool StatedOptional
+        {
+            get { return string.Equals((string)schema.Attribute("Required"), "FALSE", StringComparison.OrdinalIgnoreCase); }
         }
 
         /// <summary>
@@ -202,6 +230,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The fields of a list or of a content type.
     /// </summary>
+    [Serializable]
     public class SPFieldCollection : IEnumerable
     {
         private readonly List<SPField> fields = new List<SPField>();
@@ -330,6 +359,7 @@ namespace Microsoft.SharePoint
     /// Identifier of a content type: "0x" and hexadecimal digits; a child's ID starts with its
     /// parent's.
     /// </summary>
+    [Serializable]
     public struct SPContentTypeId
     {
         private readonly string id;
@@ -362,6 +392,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A content type of a site collection or list.
     /// </summary>
+    [Serializable]
     public class SPContentType
     {
         private readonly SPFieldCollection fields = new SPFieldCollection(null);
@@ -388,6 +419,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The content types of a site collection or list.
     /// </summary>
+    [Serializable]
     public class SPContentTypeCollection : IEnumerable
     {
         private readonly List<SPContentType> contentTypes = new List<SPContentType>();
@@ -431,6 +463,13 @@ namespace Microsoft.SharePoint
                     listField = field.Copy();
                     list.Fields.Add(listField);
                 }
+                else if (listField.Required && field.StatedOptional)
+                {
+                    // The content type leaves a required list field optional (a reply's Title):
+                    // the list's content type gets its own optional copy of the field.
+                    listField = listField.Copy();
+                    listField.Required = false;
+                }
                 listType.Fields.Add(listField);
             }
             contentTypes.Add(listType);
@@ -461,6 +500,8 @@ namespace Microsoft.SharePoint
             types.AddBuiltIn(SPBuiltInContentTypeId.Folder, "Folder", "ContentType", "FileLeafRef");
             types.AddBuiltIn(SPBuiltInContentTypeId.Discussion, "Discussion", "ContentType", "Title", "Body");
             types.AddBuiltIn(SPBuiltInContentTypeId.Message, "Message", "ContentType", "Title", "Body");
+            // A reply needs no title.
+            types.FindByName("Message").Fields.Find("Title").Required = false;
             return types;
         }
 
@@ -490,6 +531,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A view of a list.
     /// </summary>
+    [Serializable]
     public class SPView
     {
         private readonly SPViewCollection owner;
@@ -575,6 +617,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The views of a list.
     /// </summary>
+    [Serializable]
     public class SPViewCollection
     {
         /// <summary>
@@ -652,6 +695,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The field names a view shows.
     /// </summary>
+    [Serializable]
     public class SPViewFieldCollection
     {
         private readonly List<string> fieldNames = new List<string>();

@@ -12,6 +12,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A folder of a web or list.
     /// </summary>
+    [Serializable]
     public class SPFolder
     {
         private readonly SPWeb web;
@@ -119,6 +120,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The subfolders of a folder.
     /// </summary>
+    [Serializable]
     public class SPFolderCollection : IEnumerable
     {
         private readonly SPFolder owner;
@@ -219,6 +221,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A file in a folder; in a library it is also a list item.
     /// </summary>
+    [Serializable]
     public class SPFile
     {
         private readonly SPFolder folder;
@@ -271,6 +274,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The files of a folder.
     /// </summary>
+    [Serializable]
     public class SPFileCollection
     {
         /// <summary>
@@ -361,11 +365,12 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// Deletes the file with that name, and its list item.
+        /// Deletes the file that the name or URL (relative, server-relative or absolute) ends
+        /// with, and its list item.
         /// </summary>
         public void Delete(string urlOfFile)
         {
-            SPFile file = this[urlOfFile];
+            SPFile file = this[urlOfFile.Substring(urlOfFile.LastIndexOf('/') + 1)];
             if (file.item != null)
             {
                 owner.list.DeleteItem(file.item);

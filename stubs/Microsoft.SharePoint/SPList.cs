@@ -16,6 +16,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A list of an in-memory web. It keeps every item (folders included) in ID order.
     /// </summary>
+    [Serializable]
     public class SPList : SPSecurableObject
     {
         #region Fields
@@ -226,9 +227,9 @@ namespace Microsoft.SharePoint
 
         public bool EnableVersioning { get; set; }
 
-        public bool Hidden { get; }
+        public bool Hidden { get; private set; }
 
-        public bool IsApplicationList { get; }
+        public bool IsApplicationList { get; private set; }
 
         public bool MultipleDataList { get; set; }
 
@@ -376,6 +377,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A list that holds files.
     /// </summary>
+    [Serializable]
     public class SPDocumentLibrary : SPList
     {
         internal SPDocumentLibrary(SPWeb web, string title, string description, SPListTemplateType templateType)
@@ -393,6 +395,7 @@ namespace Microsoft.SharePoint
     /// ID, FileLeafRef, FileDirRef, FileRef, FSObjType, ContentType and Attachments come from
     /// where the item is.
     /// </summary>
+    [Serializable]
     public class SPListItem : SPSecurableObject
     {
         private readonly SPList list;

@@ -1,9 +1,12 @@
 // Stand-in for SharePoint's server object model (Microsoft.SharePoint.dll), written from this
 // project's callers: the in-memory farm's site collections (SPSite), user tokens, SPException and
 // the Administration classes. Nothing here touches the network: a site collection lives in this
-// process and is created the first time its URL is opened.
+// process and is created the first time its URL is opened. The farm is kept between runs in one
+// file under the user's local application data folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Workflow;
 
@@ -14,6 +17,7 @@ namespace Microsoft.SharePoint
     /// object that shares the stored site collection's webs, users and groups; only the user it
     /// runs as and the web the URL points at are its own.
     /// </summary>
+    [Serializable]
     public class SPSite : IDisposable
     {
         #region Farm state
@@ -22,6 +26,14 @@ namespace Microsoft.SharePoint
         /// The stored site collections of the farm, keyed by host, port and site path.
         /// </summary>
         private static readonly Dictionary<string, SPSite> FarmSites = new Dictionary<string, SPSite>();
+
+        /// <summary>
+        /// The file the farm's site collections are kept in between runs, by both programs and
+        /// both object models.
+        /// </summary>
+        private static readonly string FarmFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SharePointFarm.bin");
+
+        private static bool farmLoaded;
 
         /// <summary>
         /// ID the server gives its system account.
@@ -130,6 +142,7 @@ namespace Microsoft.SharePoint
             SPSite stored;
             lock (FarmSites)
             {
+                LoadFarm();
                 if (!FarmSites.TryGetValue(key, out stored))
                 {
                     stored = CreateSiteCollection(authority + sitePath, sitePath == "" ? "/" : sitePath);
@@ -147,6 +160,40 @@ namespace Microsoft.SharePoint
             systemAccount = stored.systemAccount;
             requestWebPath = string.Join("/", segments.ToArray());
             currentUser = userToken == null ? EnsureSiteUser(Environment.UserDomainName + "\\" + Environment.UserName) : EnsureSiteUser(userToken.LoginName);
+        }
+
+        /// <summary>
+        /// Reads the stored site collections the first time the farm is used, and has them written
+        /// back when the process exits.
+        /// </summary>
+        private static void LoadFarm()
+        {
+            if (farmLoaded)
+            {
+                return;
+            }
+            farmLoaded = true;
+            if (File.Exists(FarmFile))
+            {
+                using (FileStream stream = File.OpenRead(FarmFile))
+                {
+                    foreach (KeyValuePair<string, SPSite> stored in (Dictionary<string, SPSite>)new BinaryFormatter().Deserialize(stream))
+                    {
+                        FarmSites.Add(stored.Key, stored.Value);
+                    }
+                }
+            }
+            AppDomain.CurrentDomain.ProcessExit += delegate
+            {
+                lock (FarmSites)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(FarmFile));
+                    using (FileStream stream = File.Create(FarmFile))
+                    {
+                        new BinaryFormatter().Serialize(stream, FarmSites);
+                    }
+                }
+            };
         }
 
         /// <summary>

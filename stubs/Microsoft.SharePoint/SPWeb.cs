@@ -11,6 +11,7 @@ namespace Microsoft.SharePoint
     /// opening it gives a copy that shares the stored web's lists, folders and permissions and
     /// carries the opener's user.
     /// </summary>
+    [Serializable]
     public partial class SPWeb : SPSecurableObject, IDisposable
     {
         #region Fields
@@ -205,6 +206,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The lists and libraries of a web.
     /// </summary>
+    [Serializable]
     public class SPListCollection : IEnumerable
     {
         private readonly SPWeb web;

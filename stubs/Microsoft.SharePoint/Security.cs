@@ -13,6 +13,7 @@ namespace Microsoft.SharePoint
     /// An object that has permissions: either its own role assignments or, while it inherits,
     /// those of its first parent that has its own.
     /// </summary>
+    [Serializable]
     public abstract class SPSecurableObject
     {
         private SPRoleAssignmentCollection ownRoleAssignments;
@@ -132,6 +133,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A user or group of a site collection.
     /// </summary>
+    [Serializable]
     public class SPPrincipal
     {
         internal SPPrincipal(int id, string loginName, string name)
@@ -160,6 +162,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A user of a site collection.
     /// </summary>
+    [Serializable]
     public class SPUser : SPPrincipal
     {
         internal SPUser(int id, string loginName, string name)
@@ -179,10 +182,14 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A group of a site collection.
     /// </summary>
+    [Serializable]
     public class SPGroup : SPPrincipal
     {
-        internal SPGroup(int id, string name)
-            : base(id, name, name)
+        /// <summary>
+        /// No group is made in the farm; the class still needs a constructor that calls its base.
+        /// </summary>
+        private SPGroup()
+            : base(0, null, null)
         {
         }
     }
@@ -190,6 +197,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The users of a site collection.
     /// </summary>
+    [Serializable]
     public class SPUserCollection : IEnumerable
     {
         private readonly List<SPUser> users = new List<SPUser>();
@@ -265,6 +273,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The groups of a site collection.
     /// </summary>
+    [Serializable]
     public class SPGroupCollection : IEnumerable
     {
         internal readonly List<SPGroup> groups = new List<SPGroup>();
@@ -289,6 +298,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A permission level.
     /// </summary>
+    [Serializable]
     public class SPRoleDefinition
     {
         internal SPRoleDefinition(SPRoleType type, string name)
@@ -311,6 +321,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The permission levels of a site collection.
     /// </summary>
+    [Serializable]
     public class SPRoleDefinitionCollection
     {
         internal readonly List<SPRoleDefinition> definitions = new List<SPRoleDefinition>();
@@ -349,6 +360,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The permission levels a role assignment gives.
     /// </summary>
+    [Serializable]
     public class SPRoleDefinitionBindingCollection
     {
         private readonly List<SPRoleDefinition> bindings = new List<SPRoleDefinition>();
@@ -386,6 +398,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The permission levels a principal has on an object.
     /// </summary>
+    [Serializable]
     public class SPRoleAssignment
     {
         private readonly SPRoleDefinitionBindingCollection roleDefinitionBindings = new SPRoleDefinitionBindingCollection();
@@ -412,6 +425,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The role assignments of an object.
     /// </summary>
+    [Serializable]
     public class SPRoleAssignmentCollection
     {
         private readonly List<SPRoleAssignment> assignments = new List<SPRoleAssignment>();

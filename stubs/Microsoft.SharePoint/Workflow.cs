@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's server object model (Microsoft.SharePoint.dll), written from this
 // project's callers: workflow associations and the workflow manager. The in-memory farm runs no
 // workflow engine and makes no workflow associations, so a list's associations stay empty.
+using System;
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Workflow
@@ -15,18 +16,20 @@ namespace Microsoft.SharePoint.Workflow
     /// <summary>
     /// A workflow bound to a list, with the events it starts on.
     /// </summary>
+    [Serializable]
     public sealed class SPWorkflowAssociation
     {
-        public bool AutoStartChange { get; }
+        public bool AutoStartChange { get; private set; }
 
-        public bool AutoStartCreate { get; }
+        public bool AutoStartCreate { get; private set; }
 
-        public string AssociationData { get; }
+        public string AssociationData { get; private set; }
     }
 
     /// <summary>
     /// The workflow associations of a list.
     /// </summary>
+    [Serializable]
     public sealed class SPWorkflowAssociationCollection
     {
         internal readonly List<SPWorkflowAssociation> associations = new List<SPWorkflowAssociation>();
@@ -49,6 +52,7 @@ namespace Microsoft.SharePoint.Workflow
     /// <summary>
     /// Starts workflows on the items of a site collection.
     /// </summary>
+    [Serializable]
     public sealed class SPWorkflowManager
     {
         internal SPWorkflowManager()
