@@ -323,29 +323,7 @@ namespace JaldaFen.ProceedureDialog
 				// permission list.
 				if (listItems[li].HasUniqueRoleAssignments && CurrentInfo.IsPreservePermissions)
 				{
-					for (int i = 0; i < listItems[li].RoleAssignments.Count; i++)
-					{
-						// An assignment whose only binding is Guest, which is limited access, is
-						// dropped. For mixed bindings the Guest entries are left out.
-						if (listItems[li].RoleAssignments[i].RoleDefinitionBindings.Count > 0)
-						{
-							if (listItems[li].RoleAssignments[i].RoleDefinitionBindings.Count != 1 ||
-								listItems[li].RoleAssignments[i].RoleDefinitionBindings[0].Type != SPRoleType.Guest)
-							{
-								Permission permission = new Permission();
-								permissions.Add(permission);
-								permission.MemberName = listItems[li].RoleAssignments[i].Member.Name;
-								permission.RoleDefinitionBindingsTypes = new List<SPRoleType>();
-								for (int j = 0; j < listItems[li].RoleAssignments[i].RoleDefinitionBindings.Count; j++)
-								{
-									if (listItems[li].RoleAssignments[i].RoleDefinitionBindings[j].Type != SPRoleType.Guest)
-									{
-										permission.RoleDefinitionBindingsTypes.Add(listItems[li].RoleAssignments[i].RoleDefinitionBindings[j].Type);
-									}
-								}
-							}
-						}
-					}
+					permissions = SP_GetItemPermissions(listItems[li]);
 				}
 
 				// Folder content types other than the discussion type are grouped as folders,
@@ -376,6 +354,35 @@ namespace JaldaFen.ProceedureDialog
 			Indexes.AddRange(temp1);
 
 			return Indexes;
+		}
+
+		/// <summary>
+		/// The item's unique permissions without limited access: an assignment whose only role is
+		/// Guest is dropped, and Guest is left out of mixed roles. Used by the list reader above and
+		/// by the library export.
+		/// </summary>
+		internal static List<Permission> SP_GetItemPermissions(SPListItem Item)
+		{
+			List<Permission> ItemPermissions = new List<Permission>();
+			for (int i = 0; i < Item.RoleAssignments.Count; i++)
+			{
+				SPRoleAssignment CurAssignment = Item.RoleAssignments[i];
+				if (CurAssignment.RoleDefinitionBindings.Count > 0 && (CurAssignment.RoleDefinitionBindings.Count != 1 || CurAssignment.RoleDefinitionBindings[0].Type != SPRoleType.Guest))
+				{
+					Permission CurPermission = new Permission();
+					CurPermission.MemberName = CurAssignment.Member.Name;
+					CurPermission.RoleDefinitionBindingsTypes = new List<SPRoleType>();
+					for (int j = 0; j < CurAssignment.RoleDefinitionBindings.Count; j++)
+					{
+						if (CurAssignment.RoleDefinitionBindings[j].Type != SPRoleType.Guest)
+						{
+							CurPermission.RoleDefinitionBindingsTypes.Add(CurAssignment.RoleDefinitionBindings[j].Type);
+						}
+					}
+					ItemPermissions.Add(CurPermission);
+				}
+			}
+			return ItemPermissions;
 		}
 		#endregion
 	}

@@ -595,34 +595,7 @@ namespace JaldaFen.ProceedureDialog
             return FilesCount;
             }
         /// <summary>
-        /// The item's unique permissions without limited access: an assignment whose only role is
-        /// Guest is dropped, and Guest is left out of mixed roles.
-        /// </summary>
-        private List<Permission> SP_GetItemPermissions(SPListItem Item)
-            {
-            List<Permission> ItemPermissions = new List<Permission>();
-            for (int i = 0; i < Item.RoleAssignments.Count; i++)
-                {
-                SPRoleAssignment CurAssignment = Item.RoleAssignments[i];
-                if (CurAssignment.RoleDefinitionBindings.Count > 0 && (CurAssignment.RoleDefinitionBindings.Count != 1 || CurAssignment.RoleDefinitionBindings[0].Type != SPRoleType.Guest))
-                    {
-                    Permission CurPermission = new Permission();
-                    CurPermission.MemberName = CurAssignment.Member.Name;
-                    CurPermission.RoleDefinitionBindingsTypes = new List<SPRoleType>();
-                    for (int j = 0; j < CurAssignment.RoleDefinitionBindings.Count; j++)
-                        {
-                        if (CurAssignment.RoleDefinitionBindings[j].Type != SPRoleType.Guest)
-                            {
-                            CurPermission.RoleDefinitionBindingsTypes.Add(CurAssignment.RoleDefinitionBindings[j].Type);
-                            }
-                        }
-                    ItemPermissions.Add(CurPermission);
-                    }
-                }
-            return ItemPermissions;
-            }
-        /// <summary>
-        /// Client version of SP_GetItemPermissions; the role types are mapped to SPRoleType by name.
+        /// Client version of CommonExchangeMethods.SP_GetItemPermissions; the role types are mapped to SPRoleType by name.
         /// </summary>
         private List<Permission> CC_GetItemPermissions(ClientContext ctx, ListItem Item)
             {
@@ -674,7 +647,7 @@ namespace JaldaFen.ProceedureDialog
                 }
             if (CurrentInfo.IsPreservePermissions)
                 {
-                ItemXElement.Add(CreatePermissionsXElement(HasPermissions ? SP_GetItemPermissions(Item) : new List<Permission>()));
+                ItemXElement.Add(CreatePermissionsXElement(HasPermissions ? CommonExchangeMethods.SP_GetItemPermissions(Item) : new List<Permission>()));
                 }
             return ItemXElement;
             }

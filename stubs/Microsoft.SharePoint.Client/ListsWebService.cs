@@ -75,8 +75,7 @@ namespace Microsoft.SharePoint.Client
                         result.Add(folderUrl + fileName);
                         break;
                     case "DeleteAttachment":
-                        string url = (string)call.Element(Service + "url");
-                        item.Attachments.DeleteNow(url.Substring(url.LastIndexOf('/') + 1));
+                        item.Attachments.DeleteNow((string)call.Element(Service + "url"));
                         result = null;
                         break;
                 }
