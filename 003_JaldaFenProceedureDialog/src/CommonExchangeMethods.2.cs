@@ -240,12 +240,12 @@ namespace JaldaFen.ProceedureDialog
                         ct => ct.Id.ToString() == listItems[li]["ContentTypeId"].ToString()).Select(ct => ct.Name).First();
                 }
                 catch { }
-                string DirPath = listItems[li].FieldValues["FileDirRef"].ToString();
-                // Keeps only the part of FileDirRef after the list name and its separator. For
-                // example, "/sites/a/Docs/Sub/X" with list name "Docs" gives "Sub/X". A path that
-                // ends at the list name gives "".
-                DirPath = DirPath.Substring(DirPath.IndexOf(ListInternalName) + ListInternalName.Length) != "" ?
-                    DirPath.Substring(DirPath.IndexOf(ListInternalName) + ListInternalName.Length + 1) : "";
+                string DirPath = listItems[li].FieldValues["FileDirRef"].ToString().Trim('/');
+                // Keeps only the part of FileDirRef below the list's root folder. For example,
+                // "/sites/a/Docs/Sub/X" with root folder "/sites/a/Docs" gives "Sub/X". A path
+                // that ends at the root folder gives "".
+                string RootFolderUrl = CurList.RootFolder.ServerRelativeUrl.Trim('/');
+                DirPath = DirPath.Length > RootFolderUrl.Length ? DirPath.Substring(RootFolderUrl.Length + 1) : "";
 
                 itemFieldsData.ItemFieldsData.Insert(1, new StringFieldItem("FileDirRef", "FileDirRef", DirPath,
                     SPFieldType.Text, true));

@@ -125,6 +125,7 @@ namespace JaldaFen.ProceedureDialog {
                 }
                 SourceTitles = TargetListText;
 
+                ClientObject.Load(CurrentSPList.RootFolder);
                 ClientObject.Load(CurrentSPList.RootFolder.Folders);
                 ClientObject.ExecuteQuery();
                 // If no folder is named "Attachments", the index stays 0 and the first root folder

@@ -349,10 +349,11 @@ namespace JaldaFen.ProceedureDialog
                                     // grows with existing items times input items. An existing
                                     // item matches when every required column of the item's
                                     // content type, folder included, compares equal. The first
-                                    // match wins; k3 keeps its list item ID and p its position in
-                                    // the snapshot.
+                                    // match that no earlier input item has claimed wins; k3 keeps
+                                    // its list item ID and p its position in the snapshot.
                                     for (k = 0; k < OrigColumns.ElementAt(0).Value.Count; k++)
                                     {
+                                        if (ListItemIDToInputItemIDDictionary.ContainsKey(k)) continue;
                                         bool IsEqualItem = true;
                                         for (k1 = 0; k1 < RequiredColumns[con.ToString()].Count; k1++)
                                         {
@@ -797,12 +798,23 @@ namespace JaldaFen.ProceedureDialog
                             }));
                         }
 
-                        // The items are read again so that new items are present. Each result is
-                        // looked up at the collection position equal to its method ID, and Folders
-                        // is tried when that position is out of range.
+                        // The items are read again so that new items are present. An updated
+                        // item keeps the position equal to its method ID; new items follow
+                        // OrigCount in the order of the adds that succeeded, as a failed add
+                        // creates no item. Folders is tried when that position is out of range.
                         OrigList.Update();
                         OrigCollection = OrigList.GetItems(OrigQuery);
                         XElement xe = XElement.Parse(clearValue);
+                        Dictionary<int, int> ListItemIDToPositionDictionary = new Dictionary<int, int>();
+                        int NewItemPosition = OrigCount, ParsedResult;
+                        foreach (XElement ResultElement in xe.Elements())
+                        {
+                            int ResultID = int.Parse(ResultElement.Attribute("ID").Value);
+                            if (ResultID < OrigCount || ResultElement.Value == "" || int.TryParse(ResultElement.Value, out ParsedResult))
+                            {
+                                ListItemIDToPositionDictionary.Add(ResultID, ResultID < OrigCount ? ResultID : NewItemPosition++);
+                            }
+                        }
                         foreach (var item in xe.Nodes())
                         {
                             LastActionTime = System.DateTime.Now;
@@ -813,11 +825,11 @@ namespace JaldaFen.ProceedureDialog
                                 SPListItem SRLI = null;
                                 try
                                 {
-                                    SRLI = OrigCollection[ListItemID];
+                                    SRLI = OrigCollection[ListItemIDToPositionDictionary[ListItemID]];
                                 }
                                 catch (Exception ex)
                                 {
-                                    if (ex is ArgumentOutOfRangeException) SRLI = OrigList.Folders[ListItemID];
+                                    if (ex is ArgumentOutOfRangeException) SRLI = OrigList.Folders[ListItemIDToPositionDictionary[ListItemID]];
                                 }
                                 // An empty result for an updated item means the update succeeded.
                                 // Content type columns for which the input had no value are then
@@ -870,6 +882,7 @@ namespace JaldaFen.ProceedureDialog
 
                                 // Permissions is indexed by input position, so it must line up
                                 // with list.
+                                bool IsItemPermissionError = false;
                                 if (CurrentInfo.IsPreservePermissions)
                                 {
                                     int tmp = ListItemIDToInputItemIDDictionary[ListItemID];
@@ -900,22 +913,23 @@ namespace JaldaFen.ProceedureDialog
                                             }
                                             else
                                             {
-                                                IsPermissionErrorOcured = true;
+                                                IsPermissionErrorOcured = IsItemPermissionError = true;
                                                 LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "Can't find a user or group '" + Permissions[tmp][i1].MemberName + "' on the Sharepoint server. Not all SPPermissions were set correctly.");
                                             }
                                         }
                                         SRLI.Update();
                                     }
-                                    else
+                                    else if (Permissions != null)
                                     {
                                         // An item with no stored permissions is set back to
-                                        // inherit from its parent.
+                                        // inherit from its parent. A CSV carries no permissions,
+                                        // so its items are left as they are.
                                         SRLI.ResetRoleInheritance();
                                     }
                                 }
-                                // The permission flag is never reset inside this loop. After the
-                                // first missing principal, every later item is counted as failed.
-                                if (IsPermissionErrorOcured)
+                                // An item with a missing principal is counted as failed;
+                                // IsPermissionErrorOcured keeps the run-wide warning.
+                                if (IsItemPermissionError)
                                 {
                                     FailedItemsCount++;
                                 }
@@ -1083,9 +1097,9 @@ namespace JaldaFen.ProceedureDialog
                                     // and index 0 is removed each time.
                                     if (ListItemID < OrigCount)
                                     {
-                                        for (int n = OrigCollection[ListItemID].Attachments.Count, m = 0; m < n; m++)
+                                        for (int n = OrigCollection[ListItemIDToPositionDictionary[ListItemID]].Attachments.Count, m = 0; m < n; m++)
                                         {
-                                            OrigCollection[ListItemID].Attachments.DeleteNow(OrigCollection[ListItemID].Attachments[0]);
+                                            OrigCollection[ListItemIDToPositionDictionary[ListItemID]].Attachments.DeleteNow(OrigCollection[ListItemIDToPositionDictionary[ListItemID]].Attachments[0]);
                                         }
                                     }
                                     // The items are read again after every item, which is needed
@@ -1104,7 +1118,7 @@ namespace JaldaFen.ProceedureDialog
                                             {
                                                 try
                                                 {
-                                                    OrigCollection[ListItemID].Attachments.AddNow(SFI.Attachments[jjjjjj].Name, SFI.Attachments[jjjjjj].File);
+                                                    OrigCollection[ListItemIDToPositionDictionary[ListItemID]].Attachments.AddNow(SFI.Attachments[jjjjjj].Name, SFI.Attachments[jjjjjj].File);
                                                     HasSomeAttachment = true;
                                                 }
                                                 catch (Exception ex)
@@ -1385,11 +1399,11 @@ namespace JaldaFen.ProceedureDialog
                                             // left out.
                                             if (ListItemID >= OrigCount && AssociationsCollection[i].AutoStartCreate)
                                             {
-                                                NetWorkflowManager.StartWorkflow(OrigCollection[ListItemID], AssociationsCollection[i], AssociationsCollection[i].AssociationData, true);
+                                                NetWorkflowManager.StartWorkflow(OrigCollection[ListItemIDToPositionDictionary[ListItemID]], AssociationsCollection[i], AssociationsCollection[i].AssociationData, true);
                                             }
                                             else if (ListItemID < OrigCount && AssociationsCollection[i].AutoStartChange)
                                             {
-                                                NetWorkflowManager.StartWorkflow(OrigCollection[ListItemID], AssociationsCollection[i], AssociationsCollection[i].AssociationData, true);
+                                                NetWorkflowManager.StartWorkflow(OrigCollection[ListItemIDToPositionDictionary[ListItemID]], AssociationsCollection[i], AssociationsCollection[i].AssociationData, true);
                                             }
                                         }
                                     }

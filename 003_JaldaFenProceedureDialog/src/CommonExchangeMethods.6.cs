@@ -502,12 +502,14 @@ namespace JaldaFen.ProceedureDialog
 
                                             FinalItems[tempI].Item.Update();
                                         }
-                                        else
+                                        else if (Permissions != null)
                                         {
 
                                             // Items without saved permissions go back to
                                             // inheriting from the list. Otherwise they could keep
                                             // unique permissions they did not have at the source.
+                                            // A CSV carries no permissions, so its items are left
+                                            // as they are.
                                             FinalItems[tempI].Item.ResetRoleInheritance();
 
                                         }

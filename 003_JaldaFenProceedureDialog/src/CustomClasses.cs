@@ -712,6 +712,9 @@ namespace JaldaFen.ProceedureDialog
                     return true;
                 return false;
             }
+            // With the same base name and number, the full file name decides: "a.doc" < "a.txt".
+            if (fileName1.BaseFileName == fileName2.BaseFileName && fileName1.AppendedID == fileName2.AppendedID)
+                return fileName1.FileName.CompareTo(fileName2.FileName) > 0;
             // When neither name is numbered, only the base names decide, using culture-sensitive
             // string comparison.
             if (fileName1.AppendedID == -1 && fileName2.AppendedID == -1)
@@ -754,6 +757,8 @@ namespace JaldaFen.ProceedureDialog
                     return false;
                 return true;
             }
+            if (fileName1.BaseFileName == fileName2.BaseFileName && fileName1.AppendedID == fileName2.AppendedID)
+                return fileName1.FileName.CompareTo(fileName2.FileName) < 0;
             if (fileName1.AppendedID == -1 && fileName2.AppendedID == -1)
                 return fileName1.BaseFileName.CompareTo(fileName2.BaseFileName) < 0;
             // With the same base, the unnumbered name is the smaller one. Otherwise the numbers

@@ -361,7 +361,7 @@ namespace JaldaFen.ProceedureDialog
             }
         /// <summary>
         /// The list as CSV: the field titles as the heading row when IsCSVFileContainsHeadings
-        /// (also for an empty list), then one row per item other than a folder, cells joined with
+        /// (also for an empty list), then one row per item (ExportList leaves folders out), cells joined with
         /// FieldSeparator and rows with CRLF. The fixed ContentTypeId, FileDirRef, FileLeafRef
         /// (and ThreadIndex) entries at the front of each item are not written; CSV import has no
         /// place for them.
@@ -378,10 +378,6 @@ namespace JaldaFen.ProceedureDialog
                 List<StringFieldItem> Fields = Items[k].ItemFieldsData;
                 int FirstDataField = (Fields.Count > 3 && Fields[3].FieldInternalName == "ThreadIndex") ? 4 : 3;
                 List<string> Cells = new List<string>();
-                if (Convert.ToString(Fields[0].Item).StartsWith(SPBuiltInContentTypeId.Folder.ToString()))
-                    {
-                    continue;
-                    }
                 for (int i = FirstDataField; i < Fields.Count; i++)
                     {
                     Cells.Add(QuoteCSVValue(Fields[i].FieldItem));
@@ -430,6 +426,11 @@ namespace JaldaFen.ProceedureDialog
             if (LCT.ListType == 108 && CurrentInfo.FileDataContainerType == FileDataContainerTypes.CSV)
                 {
                 throw new Exception("Discussion board can be exported to lists or XML file only.");
+                }
+            if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.CSV)
+                {
+                // A CSV has no place for folders, so they are neither written nor counted.
+                Items.RemoveAll(I => Convert.ToString(I.ItemFieldsData[0].Item).StartsWith(SPBuiltInContentTypeId.Folder.ToString()));
                 }
             TotalItems = Items.Count;
             ShowMessage("Data from the list has been received: " + TotalItems + " items");

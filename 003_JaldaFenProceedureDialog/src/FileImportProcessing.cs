@@ -547,11 +547,11 @@ namespace JaldaFen.ProceedureDialog
                         // new and modified lists because no workflows are started here.
                         Microsoft.SharePoint.Client.ListItem ItemForUpdate = CurFolder.Files.Add(fci).ListItemAllFields;
                         CurFolder.Update();
+                        // The counters are updated once the query has run, so a refused file
+                        // is counted as failed only.
+                        ctx.ExecuteQuery();
                         CommonFileAddedActions();
                         FilesStatisticWritingActions();
-                        // The counters are updated before the query runs. If the upload fails
-                        // here, the file is counted as processed and also as failed.
-                        ctx.ExecuteQuery();
                         }
                     else if ((CurrentInfo.IfExistsAction == "Skip") || (CurrentInfo.IfExistsAction == "Append unique id"))
                         {
@@ -569,10 +569,10 @@ namespace JaldaFen.ProceedureDialog
                                 fci.Url = FileName;
                                 Microsoft.SharePoint.Client.ListItem ItemForUpdate = CurFolder.Files.Add(fci).ListItemAllFields;
                                 CurFolder.Update();
+                                ctx.ExecuteQuery();
                                 CurFilesInSourceFolder.Insert(j, CurFilesInSPFolder[i]);
                                 CommonFileAddedActions();
                                 FilesStatisticWritingActions();
-                                ctx.ExecuteQuery();
                                 CurFilesInSPFolder.RemoveAt(i);
                                 i--;
                                 break;
@@ -662,11 +662,11 @@ namespace JaldaFen.ProceedureDialog
                                     fci.Url = AppendedFileName;
                                     Microsoft.SharePoint.Client.ListItem ItemForUpdate = CurFolder.Files.Add(fci).ListItemAllFields;
                                     CurFolder.Update();
+                                    ctx.ExecuteQuery();
                                     CurFilesInSourceFolder.Insert(j, new ExtendedFile(AppendedFileName));
                                     RenamedItems++;
                                     CommonFileAddedActions();
                                     FilesStatisticWritingActions();
-                                    ctx.ExecuteQuery();
                                     break;
                                     }
                                 }
@@ -934,17 +934,9 @@ namespace JaldaFen.ProceedureDialog
                             {
                             }
                         Microsoft.SharePoint.SPListItem ItemForUpdate = CurFolder.Files.Add(FileName, System.IO.File.ReadAllBytes(ExtendedFilesInSPFolder[i].FullFileName), true).Item;
+                        // The existing file was deleted above, so the item is always new and gets
+                        // the package's permissions.
                         bool IsNewItem = true;
-                        // IsNewItem is true only when no server name matches exactly. It controls
-                        // whether permissions are applied.
-                        for (int exNum = 0; exNum < CurFilesInSourceFolder.Count; exNum++)
-                            {
-                            if (CurFilesInSourceFolder[exNum].FileName == FileName)
-                                {
-                                IsNewItem = false;
-                                break;
-                                }
-                            }
                         // Metadata and permissions are applied before the merge scan below, which
                         // only sorts the item into the added or modified list.
                         SP_FillItemInfoFromXML(ExtendedFilesInSPFolder[i].FileXElement, ItemForUpdate, CurFolder.ParentWeb, IsNewItem);
@@ -1153,7 +1145,22 @@ namespace JaldaFen.ProceedureDialog
                             var NewItem=CurFolder.SubFolders.Add(CurFolderName1).Item;
                             if (CurFolderInXML.Name.LocalName == "XFolder")
                                 {
-                                SP_FillItemInfoFromXML(CurFolderInXML, NewItem, CurFolder.ParentWeb, true);
+                                // A missing principal on the new folder is logged and counted, and
+                                // the import goes on, as for a file.
+                                try
+                                    {
+                                    SP_FillItemInfoFromXML(CurFolderInXML, NewItem, CurFolder.ParentWeb, true);
+                                    }
+                                catch (Exception FolderEx)
+                                    {
+                                    LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\tFolder \"" + NewItem.Url + "\" was not processed due to error (" + SuccessItemsNum + " of " + TotalItems + "). Error message: '" + FolderEx.Message + "'");
+                                    FailedItems++;
+                                    FilesStatisticWritingActions();
+                                    if (!IsErrorsSkipMode)
+                                        {
+                                        throw;
+                                        }
+                                    }
                                 }
                             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tFolder created on server " + NewItem.Url);
                             }
@@ -1410,10 +1417,9 @@ namespace JaldaFen.ProceedureDialog
                     {
                     if (CommonExchangeMethods.GetFolderByName(CurFolder.Folders, CurFolderName1) != null)
                         {
-                        // Existing folders are looked up by leaf name in the map built before the
-                        // copy. A folder missing from the map throws KeyNotFoundException, and the
-                        // copy stops there.
-                        CC_FillItemInfoFromXML(CurFolderInXML, ctx, TargetFolders[CurFolderName1], false);
+                        // Existing folders are looked up by server-relative URL in the map built
+                        // before the copy.
+                        CC_FillItemInfoFromXML(CurFolderInXML, ctx, TargetFolders[CommonExchangeMethods.GetFolderByName(CurFolder.Folders, CurFolderName1).ServerRelativeUrl], false);
                         }
                     else
                         {
@@ -1498,12 +1504,12 @@ namespace JaldaFen.ProceedureDialog
                                 // item.
                                 if (!ex.Message.Contains("Thread was being aborted."))
                                     {
-                                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                     // A missing user or group is not fatal. It is recorded as a
                                     // share error, and the upload goes on into the library that
                                     // was created.
                                     if (ex.Message.Contains("Can't find user or group at the server"))
                                         {
+                                        LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                         if (IsConsoleMode)
                                             {
                                             Console.WriteLine("Can't find user or group at the server. Not all permissions were transfered.");
@@ -1570,7 +1576,7 @@ namespace JaldaFen.ProceedureDialog
                             {
                             // ExportRoot is computed here but no later line in this method reads
                             // it.
-                            string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + Path.GetFileNameWithoutExtension(CurrentInfo.FilePath) + " Files";
+                            string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
                             SP_XMLRecursiveCopy(DocLibExportXML, TargetList.RootFolder, NewItems, ModifiedItems);
                             }
                         else if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.Folder)
@@ -1726,9 +1732,9 @@ namespace JaldaFen.ProceedureDialog
                             {
                             if (!ex.Message.Contains("Thread was being aborted."))
                                 {
-                                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                 if (ex.Message.Contains("Can't find user or group at the server"))
                                     {
+                                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                     if (IsConsoleMode)
                                         {
                                         Console.WriteLine("Can't find user or group at the server. Not all permissions were transfered.");
@@ -1789,9 +1795,9 @@ namespace JaldaFen.ProceedureDialog
                     ListItemCollection TargetListItems = TargetList.GetItems(CamlQuery.CreateAllItemsQuery());
                     OriginalClientContext.Load(TargetListItems);
                     OriginalClientContext.ExecuteQuery();
-                    // The map is keyed by folder display name only. Dictionary.Add throws if two
-                    // folders anywhere in the list share a name. CC_XMLRecursiveCopy looks up
-                    // existing folders here by leaf name.
+                    // The map is keyed by folder server-relative URL, so folders of the same
+                    // name in different places stay apart. CC_XMLRecursiveCopy looks up
+                    // existing folders here.
                     Dictionary<string, ListItem> TargetFolders = new Dictionary<string, ListItem>();
                     for (int i = 0; i < TargetListItems.Count; i++)
                         {
@@ -1801,12 +1807,12 @@ namespace JaldaFen.ProceedureDialog
                             // round trip per folder in the list.
                             OriginalClientContext.Load(TargetListItems[i], I => I.DisplayName);
                             OriginalClientContext.ExecuteQuery();
-                            TargetFolders.Add(TargetListItems[i].DisplayName, TargetListItems[i]);
+                            TargetFolders.Add(TargetListItems[i]["FileRef"].ToString(), TargetListItems[i]);
                             }
                         }
                     if (CurrentInfo.FileDataContainerType == FileDataContainerTypes.XML)
                         {
-                        string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + Path.GetFileNameWithoutExtension(CurrentInfo.FilePath) + " Files";
+                        string ExportRoot = Path.GetDirectoryName(CurrentInfo.FilePath) + "\\" + "Exported Files";
 
                         // The root folder name is passed down so that deeper levels can tell
                         // whether they are at the library root. Only the root's "Forms" folder is
@@ -1908,6 +1914,7 @@ namespace JaldaFen.ProceedureDialog
                             if (Progress.FilesCount != DefaultProgress.SuccessItems)
                                 {
                                 Progress.ProgressLogTextBox.Text += "\n" + (Progress.FilesCount - DefaultProgress.SuccessItems) + " files were not processed due to errors (see log file for details)..";
+                                Progress.ShareErrors.Add(new ShareErrorsResult(-1, (Progress.FilesCount - DefaultProgress.SuccessItems) + " files were not processed due to errors (see log file for details)."));
                                 Progress.updateFinished("Operation completed. There were some errors while processing.", Progress.ShareErrors);
                                 LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tOperation completed. There were some errors while processing.");
                                 Progress.ProgressLogTextBox.Text += "\n" + "Operation completed. There were some errors while processing.";

@@ -944,12 +944,12 @@ namespace JaldaFen.ProceedureDialog
                         {
                             if (!e.Message.Contains("Thread was being aborted."))
                             {
-                                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                 // A missing principal during library creation lets the copy go on.
                                 // Any other error is rethrown as "List creation problem", which
                                 // LibToLibProcess matches by message.
                                 if (e.Message.Contains("Can't find user or group at the server"))
                                 {
+                                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                     if (IsConsoleMode)
                                     { Console.WriteLine("Can't find user or group at the server. Not all permissions were transfered."); SharedErrors++; }
                                     else 
@@ -1177,9 +1177,9 @@ namespace JaldaFen.ProceedureDialog
                         {
                             if (!e.Message.Contains("Thread was being aborted."))
                             {
-                                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                 if (e.Message.Contains("Can't find user or group at the server"))
                                 {
+                                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCan't find user or group at the server. Not all permissions were transfered.");
                                     if (IsConsoleMode)
                                     { Console.WriteLine("Can't find user or group at the server. Not all permissions were transfered."); }
                                     else { Progress.ShareErrors.Add(new ShareErrorsResult(-1, "Can't find user or group at the server. Not all permissions were transfered.")); CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text += "\nCan't find user or group at the server. Not all permissions were transfered."; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
@@ -1313,6 +1313,7 @@ namespace JaldaFen.ProceedureDialog
                             if (Progress.FilesCount != DefaultProgress.SuccessItems)
                             {
                                 Progress.ProgressLogTextBox.Text += "\n" + (Progress.FilesCount - DefaultProgress.SuccessItems) + " errors occurred (see log file for details).";
+                                Progress.ShareErrors.Add(new ShareErrorsResult(-1, (Progress.FilesCount - DefaultProgress.SuccessItems) + " errors occurred (see log file for details)."));
                                 Progress.updateFinished("Operation completed. There are some errors are occured while processing.", Progress.ShareErrors);
                                 LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tOperation completed. There is some errors are occured while processing.");
                                 Progress.ProgressLogTextBox.Text += "\nOperation completed. There are some errors are occured while processing.";

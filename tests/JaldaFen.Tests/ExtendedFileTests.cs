@@ -31,16 +31,19 @@ namespace JaldaFen.Tests
         }
 
         [Fact]
-        public void Copies_SortPlainNameFirstThenByNumber_SentinelLast()
+        public void Copies_SortPlainNameFirstThenByNumber_SameBaseByFullName_SentinelLast()
         {
             List<ExtendedFile> files = new List<ExtendedFile>
             {
-                ExtendedFile.BiggestElement, new ExtendedFile("a(10).txt"), new ExtendedFile("a.txt"), new ExtendedFile("a(2).txt")
+                ExtendedFile.BiggestElement, new ExtendedFile("a(10).txt"), new ExtendedFile("a.txt"), new ExtendedFile("a(2).txt"), new ExtendedFile("a.doc")
             };
 
             files.Sort(ExtendedFile.FromLessToGreatestCompare);
 
-            Assert.Equal(new[] { "a.txt", "a(2).txt", "a(10).txt", null }, files.Select(f => f.FileName).ToArray());
+            Assert.Equal(new[] { "a.doc", "a.txt", "a(2).txt", "a(10).txt", null }, files.Select(f => f.FileName).ToArray());
+            // Same base name and number: the full name orders them, so the merge walks meet the clash.
+            Assert.True(new ExtendedFile("a.doc") < new ExtendedFile("a.txt"));
+            Assert.True(new ExtendedFile("a.txt") > new ExtendedFile("a.doc"));
         }
     }
 }

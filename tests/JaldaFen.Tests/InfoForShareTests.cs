@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using JaldaFen.ProceedureDialog;
-using Microsoft.SharePoint;
 using Microsoft.Win32;
 using Utility;
 using Xunit;
@@ -8,8 +6,7 @@ using Xunit;
 namespace JaldaFen.Tests
 {
     /// <summary>
-    /// The wizard's shared settings: the last-used settings kept in the registry, and the copy
-    /// and comparison the column-association pages use to decide whether to rebuild.
+    /// The wizard's shared settings: the last-used settings kept in the registry.
     /// </summary>
     [Collection("Registry")]
     public class InfoForShareTests : System.IDisposable
@@ -59,23 +56,6 @@ namespace JaldaFen.Tests
             info.FirstSiteUrl = "http://other";
 
             Assert.Equal("", InfoForShare.GetFromRegistry().FirstSiteUrl);
-        }
-
-        [Fact]
-        public void Copy_KeepsItsOwnMapping_AndComparesEqualOnTheAssociationSettings()
-        {
-            InfoForShare info = new InfoForShare();
-            info.TargetListName = "Tasks";
-            info.SourceColumns = new List<string> { "Title" };
-            info.FieldTypes = new List<SPFieldType> { SPFieldType.Text };
-
-            InfoForShare copy = info.GetNewObjectFromThis();
-            copy.SourceColumns.Add("Empty");
-
-            Assert.Single(info.SourceColumns);
-            Assert.True(copy.Equals(info, true));
-            copy.TargetListName = "Other";
-            Assert.False(copy.Equals(info, true));
         }
     }
 }

@@ -73,14 +73,9 @@ namespace JaldaFen.Tests
         }
 
         [Fact]
-        public void ValidateKey_RefusesUnknownKey()
+        public void UnknownKey_IsRefused_GivesNoLicenceAndIsNotStored()
         {
             Assert.Equal(KeyValidationTypes.Wrong, new LicenseInfo().ValidateKey("AAAA-BBBB-CCCC-DDDD"));
-        }
-
-        [Fact]
-        public void UnknownKey_GivesNoLicenceAndIsNotStored()
-        {
             LicenseInfo license = new LicenseInfo("AAAA-BBBB-CCCC-DDDD", DateTime.Now, new string[0]);
 
             Assert.Equal(LicenseType.None, license.Type);
