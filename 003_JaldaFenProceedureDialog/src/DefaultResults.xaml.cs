@@ -628,7 +628,7 @@ namespace JaldaFen.ProceedureDialog
                 string TextExplorerLink = "";
 
                 // Both branches use the same caption. Only the path differs: the export folder or
-                // the exported file.
+                // the exported file's folder.
                 if (cur_info.FileDataContainerType == FileDataContainerTypes.Folder)
                 {
                     TextExplorerLink = "Open folder with exported files";
@@ -637,7 +637,7 @@ namespace JaldaFen.ProceedureDialog
                 else
                 {
                     TextExplorerLink = "Open folder with exported files";
-                    Path = cur_info.FilePath;
+                    Path = System.IO.Path.GetDirectoryName(cur_info.FilePath);
                 }
 
                 p.Inlines.Add("\n");
@@ -646,11 +646,10 @@ namespace JaldaFen.ProceedureDialog
                 link_OpenExplorerWithFolder.NavigateUri = new Uri("http://www.google.com");
                 link_OpenExplorerWithFolder.RequestNavigate += (sender, e) =>
                 {
-                    // Path is captured by the lambda and read when the link is clicked.
-                    // GetDirectoryName returns the parent of the last segment. So a file path
-                    // "C:\out\a.xml" opens "C:\out", and a folder path "C:\out\files" also opens
-                    // "C:\out".
-                    Process.Start("explorer.exe", System.IO.Path.GetDirectoryName(Path));
+                    // Path is captured by the lambda and read when the link is clicked. A file path
+                    // "C:\out\a.xml" opens "C:\out", and a folder path "C:\out\files" opens
+                    // "C:\out\files".
+                    Process.Start("explorer.exe", Path);
                 };
                 p.Inlines.Add(link_OpenExplorerWithFolder);
             }

@@ -331,9 +331,9 @@ namespace JaldaFen.ProceedureDialog
             // not touched.
             if (this.Parent != null)
             {
-                // This assumes a selection exists whenever RestrictedListName is set.
-                // CheckIfLoadedCorrectly selects that very name when it sets it.
-                if (RestrictedListName != null && ExistingListNameCB.SelectedItem.ToString() == RestrictedListName)
+                // In existing-list mode this assumes a selection exists whenever RestrictedListName
+                // is set. CheckIfLoadedCorrectly selects that very name when it sets it.
+                if (RestrictedListName != null && !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated && ExistingListNameCB.SelectedItem.ToString() == RestrictedListName)
                 {
                     ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
                 }

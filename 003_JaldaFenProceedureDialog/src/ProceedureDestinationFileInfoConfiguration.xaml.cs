@@ -662,8 +662,12 @@ namespace JaldaFen.ProceedureDialog
                     isLoading=true;
                     Component_LoadSettings();
                     // Runs the Next logic during loading, so a missing target folder can bring up
-                    // the create-directory prompt here.
-                    this.NextButtonClicked_Handler();
+                    // the create-directory prompt here. A refused Next fails the load.
+                    if (!this.NextButtonClicked_Handler())
+                    {
+                        ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
+                        Result = false;
+                    }
                     isLoading = false;
                 
                     // The selection handlers were suppressed while loading, so the panel

@@ -696,13 +696,24 @@ namespace JaldaFen.ProceedureDialog
         }
 
         /// <summary>
+        /// Export into a new list: the one mode that needs no list selected in the combo box.
+        /// </summary>
+        private bool IsExportIntoNewList
+        {
+            get
+            {
+                return !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation && ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated;
+            }
+        }
+
+        /// <summary>
         /// Copies the final target name and type into CurrentInfo on export, and the target type
         /// on import into a new list. It returns false
         /// without changes when nothing is selected in the combo box, except in "create new" mode on export.
         /// </summary>
         public bool NextButtonClicked_Handler()
         {
-            if (SecondListCB.SelectedItem == null && (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation || !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated))
+            if (SecondListCB.SelectedItem == null && !IsExportIntoNewList)
             {
                 return false;
             }
@@ -734,7 +745,7 @@ namespace JaldaFen.ProceedureDialog
             {
                 if (!isCheckingSPSiteAccess && !isLoading)
                 {
-                    if (SecondListCB.SelectedItem != null || !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation && ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated)
+                    if (SecondListCB.SelectedItem != null || IsExportIntoNewList)
                     {
                         if (!isCheckingSPSiteAccessGranted)
                         {
@@ -744,7 +755,7 @@ namespace JaldaFen.ProceedureDialog
                         {
                             // A placeholder name from CheckIfLoadedCorrectly can be displayed but
                             // never continued with, unless a new list is created instead.
-                            if (RestrictedListName != null && (ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsImportTypeOfOperation || !ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsNewDestinationListShouldBeCreated) && SecondListCB.SelectedItem.ToString() == RestrictedListName)
+                            if (RestrictedListName != null && !IsExportIntoNewList && SecondListCB.SelectedItem.ToString() == RestrictedListName)
                             {
                                 ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
                             }

@@ -112,7 +112,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                 while (!IsAllGrouped)
                 {
                     int StartQuoteIndex = GroupedByColumnList[i].IndexOf(Quote, StartSearchIndex);
-                    if (StartQuoteIndex >= 0)
+                    if (StartQuoteIndex >= 0 && GroupedByColumnList[i].IndexOf("\r\n", StartSearchIndex, StartQuoteIndex - StartSearchIndex) < 0)
                     {
                         // Searching starts past the opening quote. ShiftIndex moves the start past
                         // an escaped quote pair that was already collapsed, so that pair is not
@@ -172,9 +172,9 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                     }
                     else
                     {
-                        // The text was split only on the field separator, so an unquoted piece can
-                        // still hold a row break. The part before CRLF ends the current row and
-                        // the rest becomes the first cell of a new row.
+                        // The text was split only on the field separator, so an unquoted piece, or the
+                        // text before a quote, can still hold a row break. The part before CRLF ends
+                        // the current row and the rest becomes the first cell of a new row.
                         int NewLineIndex = GroupedByColumnList[i].IndexOf("\r\n", StartSearchIndex);
                         if (NewLineIndex >= 0)
                         {
@@ -452,7 +452,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                 #endregion
 
                 TargetListReadingData();
-                StartListFieldsTypes = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes;
+                StartListFieldsTypes = new List<sh.SPFieldType>(ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes);
                 // "Empty" is always the last source name. Its index equals the column count, one
                 // past the end of SampleDataList, so it shows no sample. CheckIfSaveFileIsCorrect
                 // expects exactly this +1.

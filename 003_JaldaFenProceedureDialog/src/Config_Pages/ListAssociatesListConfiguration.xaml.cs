@@ -175,10 +175,18 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                                             TargetListNessesaryFields.Add(field.Title);
                                     }
 
-                                    // Sample comes from the first list item. An empty list has no
-                                    // item 0, and the exception reaches the catch in
-                                    // AnalyzeAndSetData.
-                                    object DataValue = CurrentWeb.Lists[ProceedureDialog.ProceedureDialogObject.CurrentInfo.SourceListName].Items[0][field.Title];
+                                    // Sample comes from the first list item. A missing item gives
+                                    // an empty sample instead of failing the page, as on the
+                                    // client model.
+                                    object DataValue;
+                                    try
+                                    {
+                                        DataValue = CurrentWeb.Lists[ProceedureDialog.ProceedureDialogObject.CurrentInfo.SourceListName].Items[0][field.Title];
+                                    }
+                                    catch
+                                    {
+                                        DataValue = null;
+                                    }
                                     
                                     // A null field value shows as an empty sample, so
                                     // SampleDataList stays aligned with the name lists.
@@ -489,9 +497,9 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                 // Target Table analyzing
                 TargetListReadingData();
             
-                // Same list object as CurrentInfo.FieldTypes at this point. It keeps one type per
-                // target row, in target name order.
-                StartListFieldsTypes = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes;
+                // A copy of CurrentInfo.FieldTypes, which GatherDataFromGUI overwrites by row. It keeps
+                // one type per target row, in target name order.
+                StartListFieldsTypes = new List<SPFieldType>(ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes);
 
                 // Add one empty item to Source column table (At the END per all Target Tables)
                 StartSourceListFieldsInternalNames.Add("Empty");

@@ -332,7 +332,7 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
                     return;
                 }
                 TargetListReadingData();
-                StartTargetListFieldsTypes = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes;
+                StartTargetListFieldsTypes = new List<SPFieldType>(ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldTypes);
 
                 // "Empty" must be appended after every per-field list, so that its index equals
                 // SampleDataList.Count and it has no sample value. It goes into both the display
