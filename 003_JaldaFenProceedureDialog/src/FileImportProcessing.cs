@@ -1803,10 +1803,6 @@ namespace JaldaFen.ProceedureDialog
                         {
                         if (TargetListItems[i].FileSystemObjectType == FileSystemObjectType.Folder)
                             {
-                            // DisplayName is loaded one item at a time, so this costs one server
-                            // round trip per folder in the list.
-                            OriginalClientContext.Load(TargetListItems[i], I => I.DisplayName);
-                            OriginalClientContext.ExecuteQuery();
                             TargetFolders.Add(TargetListItems[i]["FileRef"].ToString(), TargetListItems[i]);
                             }
                         }

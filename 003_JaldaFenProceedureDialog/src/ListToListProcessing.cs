@@ -1213,8 +1213,6 @@ namespace JaldaFen.ProceedureDialog
                     {
                         if (TargetSiteItems[i].FileSystemObjectType == FileSystemObjectType.Folder)
                         {
-                            TargetCtx.Load(TargetSiteItems[i], I => I.DisplayName);
-                            TargetCtx.ExecuteQuery();
                             TargetFolders.Add(TargetSiteItems[i]["FileRef"].ToString(), TargetSiteItems[i]);
                         }
                     }
