@@ -302,9 +302,9 @@ namespace TelviVio
                 }
                 else
                 {
-                    // With no domain in the login, the domain comes from the process's default
-                    // credentials for this URL.
-                    userDomain = CredentialCache.DefaultCredentials.GetCredential(new Uri(SiteCollectionUrl), "Basic").Domain;
+                    // With no domain in the login, the domain is that of the account running the
+                    // process.
+                    userDomain = Environment.UserDomainName;
                 }
                 SPUserToken UserToken = null;
                 using (SPSite site = new SPSite(SiteCollectionUrl))
