@@ -159,9 +159,9 @@ namespace TelviVio
                        dialog.StartProcess();
                    }
                }
-               catch
+               catch (Exception ex)
                {
-                   Console.WriteLine("Incorrect command line");
+                   Console.WriteLine("Error: " + ex.Message);
                }
            }
            else
