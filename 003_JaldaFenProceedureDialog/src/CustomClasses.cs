@@ -836,8 +836,8 @@ namespace JaldaFen.ProceedureDialog
         /// <returns>-1, 0, 1</returns>
         public static int FromLessToGreatestCompare(ExtendedFile fileName1, ExtendedFile fileName2)
         {
-            // Null sorts first. After that, > and == decide the order, and every other case counts
-            // as less. This gives ascending order with the sentinel last.
+            // Null sorts first. After that, > and == decide the order, and names that neither
+            // separates are ordered by FileName. This gives ascending order with the sentinel last.
             if (fileName1 == null)
             {
                 if (fileName2 == null)
@@ -852,7 +852,9 @@ namespace JaldaFen.ProceedureDialog
             // sentinels.
             if (fileName1 == fileName2)
                 return 0;
-            return -1;
+            if (fileName2 > fileName1)
+                return -1;
+            return System.Math.Sign(string.CompareOrdinal(fileName1.FileName, fileName2.FileName));
         }
     }
 
