@@ -672,9 +672,9 @@ namespace JaldaFen.ProceedureDialog
                 {
                     try
                     {
-                        // The indexer can throw for an unknown name, which drops that field from
-                        // the new view.
-                        if (L.Fields[ViewsTemplates[i].ViewFields[j]] != null)
+                        // GetFieldByInternalName can throw for an unknown name, which drops that
+                        // field from the new view.
+                        if (L.Fields.GetFieldByInternalName(ViewsTemplates[i].ViewFields[j]) != null)
                         {
                             newViewFields.Add(ViewsTemplates[i].ViewFields[j]);
                         }
