@@ -786,6 +786,10 @@ namespace JaldaFen.ProceedureDialog
             ProceedureDialog.ProceedureDialogObject.CurrentInfo.TargetOperationType = ProceedureDialog.ProceedureDialogObject.CurrentInfo.SourceOperationType;
             // For file targets the folder to check is the parent of the file path.
             var folder = ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType == FileDataContainerTypes.Folder ? ProceedureDialog.ProceedureDialogObject.CurrentInfo.DirectoryForShare : Path.GetDirectoryName(ProceedureDialog.ProceedureDialogObject.CurrentInfo.FilePath);
+            if (string.IsNullOrEmpty(folder))
+            {
+                return false;
+            }
             if (!Directory.Exists(folder))
             {
                 // Cancel is the default button. On OK the folder is created and the page may
