@@ -488,6 +488,7 @@ namespace JaldaFen.ProceedureDialog
                                                         ProceedureDialog.ProceedureDialogObject.CurrentInfo.TargetListName;
             bool isBindingListExistedInLists = false;
             bool isNeedToWorkWithCurrentList = true;
+            string SavedIfExistsAction = ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction;
 
             // A list that will be created on export is not expected to exist yet, so it skips the
             // existence check below.
@@ -604,11 +605,11 @@ namespace JaldaFen.ProceedureDialog
                                             // A saved action that the current option set does not
                                             // offer is appended and flagged, not silently
                                             // replaced, so the user sees it and must choose again.
-                                            if (!string.IsNullOrEmpty(ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction) &&
-                                                (string)IfExistsCB.SelectedItem != ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction)
+                                            if (!string.IsNullOrEmpty(SavedIfExistsAction) &&
+                                                (string)IfExistsCB.SelectedItem != SavedIfExistsAction)
                                             {
-                                                ((List<string>)IfExistsCB.ItemsSource).Add(ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction);
-                                                IfExistsCB.SelectedItem = ProceedureDialog.ProceedureDialogObject.CurrentInfo.IfExistsAction;
+                                                ((List<string>)IfExistsCB.ItemsSource).Add(SavedIfExistsAction);
+                                                IfExistsCB.SelectedItem = SavedIfExistsAction;
                                                 IfExistsWarningImage.Visibility = Visibility.Visible;
                                                 ProceedureDialog.ProceedureDialogObject.MakeNextButDisabled();
                                                 Result = false;
