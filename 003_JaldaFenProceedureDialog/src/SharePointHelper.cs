@@ -22,9 +22,9 @@ namespace JaldaFen.ProceedureDialog
                     using (SPWeb spWeb = spSite.OpenWeb())
                     {
                         StringBuilder batch = BuildBatchDeleteCommand(spWeb.Lists[list]);
-                        // The batch is run on the root web while the list is taken from OpenWeb();
+                        // The batch is run on the same web that OpenWeb() returned the list from;
                         // the list ID in each Method selects the target list.
-                        spSite.RootWeb.ProcessBatchData(batch.ToString());
+                        spWeb.ProcessBatchData(batch.ToString());
                     }
                 }
             }
@@ -35,7 +35,7 @@ namespace JaldaFen.ProceedureDialog
                     using (SPWeb spWeb = spSite.OpenWeb())
                     {
                         StringBuilder batch = BuildBatchDeleteCommand(spWeb.Lists[list]);
-                        spSite.RootWeb.ProcessBatchData(batch.ToString());
+                        spWeb.ProcessBatchData(batch.ToString());
                     }
                 }
             }
@@ -55,7 +55,7 @@ namespace JaldaFen.ProceedureDialog
                 {
                     using (SPWeb spWeb = spSite.OpenWeb())
                     {
-                        ReturnString = spSite.RootWeb.ProcessBatchData(Batch);
+                        ReturnString = spWeb.ProcessBatchData(Batch);
                     }
                 }
             }
@@ -64,7 +64,7 @@ namespace JaldaFen.ProceedureDialog
                 using (SPSite spSite = new SPSite(site, token))
                 using (SPWeb spWeb = spSite.OpenWeb())
                 {
-                    ReturnString = spSite.RootWeb.ProcessBatchData(Batch);
+                    ReturnString = spWeb.ProcessBatchData(Batch);
                 }
             }
 

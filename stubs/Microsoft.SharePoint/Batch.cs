@@ -22,7 +22,7 @@ namespace Microsoft.SharePoint
         /// an empty result for a successful update or delete, <c>&lt;ID&gt;new item ID&lt;/ID&gt;</c>
         /// for a successful New, and <c>&lt;ErrorText&gt;</c> with a non-zero Code for a failed
         /// method. With OnError="Continue" a failure does not stop the batch; otherwise it does.
-        /// The list of each method is found by its SetList ID anywhere in the site collection.
+        /// The list of each method is found by its SetList ID among this web's lists.
         /// </summary>
         public string ProcessBatchData(string strBatchData)
         {
@@ -71,7 +71,7 @@ namespace Microsoft.SharePoint
                 string name = setVar.GetAttribute("Name");
                 variables[name.StartsWith(FieldVariablePrefix, StringComparison.Ordinal) ? name.Substring(FieldVariablePrefix.Length) : name] = setVar.InnerText;
             }
-            SPList list = FindSiteList(new Guid(method["SetList"].InnerText.Trim()));
+            SPList list = FindWebList(new Guid(method["SetList"].InnerText.Trim()));
             string command;
             string itemId;
             string value;
@@ -137,17 +137,14 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// The list with that ID in any web of the site collection.
+        /// The list with that ID in this web.
         /// </summary>
-        private SPList FindSiteList(Guid id)
+        private SPList FindWebList(Guid id)
         {
-            foreach (SPWeb web in Site.AllWebs)
+            SPList list = Lists.Find(id);
+            if (list != null)
             {
-                SPList list = web.Lists.Find(id);
-                if (list != null)
-                {
-                    return list;
-                }
+                return list;
             }
             throw new SPException("List does not exist.\n\nThe page you selected contains a list that does not exist.  It may have been deleted by another user.");
         }

@@ -263,20 +263,6 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>
-        /// Every stored web of the site collection.
-        /// </summary>
-        internal IEnumerable<SPWeb> AllWebs
-        {
-            get
-            {
-                lock (webs)
-                {
-                    return new List<SPWeb>(webs.Values);
-                }
-            }
-        }
-
         #endregion
 
         #region Properties
