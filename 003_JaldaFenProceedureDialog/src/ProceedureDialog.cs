@@ -1323,10 +1323,9 @@ namespace JaldaFen.ProceedureDialog {
                     p_login = p_login.Substring(p_login.IndexOf('\\') + 1, p_login.Length - p_login.IndexOf('\\') - 1);
                 }
                 else {
-                    // Without a backslash, the domain is taken from the process's default
-                    // credentials for this URL.
-                    p_domain = System.Net.CredentialCache.DefaultCredentials.GetCredential(
-                                    new Uri(p_siteURL), "Basic").Domain;
+                    // Without a backslash, the domain is that of the account running the
+                    // process.
+                    p_domain = Environment.UserDomainName;
                 }
 
 
