@@ -1607,7 +1607,6 @@ namespace JaldaFen.ProceedureDialog.Config_Pages
             }
         }
 
-	    // BugTracker #1911
         public void Component_SaveLoadedSettings()
         {
             // Dropping the snapshot makes the next SetData do a full rebuild.
