@@ -292,13 +292,13 @@ namespace JaldaFen.ProceedureDialog
 
                 // These dictionaries are keyed by the item's index in the input list, so skipped
                 // items leave gaps and the loops below go over the keys.
-                var IbjectsCollection = new Dictionary<int, ExceptionHandlingScope>();
+                var Scopes = new Dictionary<int, ExceptionHandlingScope>();
                 var FinalItems = new Dictionary<int, SP_CCListItemWithId>();
                 int SkippedItemsCount = 0;
 
                 // A false result ends the method without throwing or sending anything. Permissions
                 // and attachments are then not touched.
-                if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, items, list, IsList, false, ref IsClalbackQueryGenerated, ref IbjectsCollection, ref FinalItems, ref SkippedItemsCount, 0))
+                if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, items, list, IsList, false, ref IsClalbackQueryGenerated, ref Scopes, ref FinalItems, ref SkippedItemsCount, 0))
                     return;
 
                 if (IsList)
@@ -328,7 +328,7 @@ namespace JaldaFen.ProceedureDialog
                             ctx.Load(ReplyListItemCollection);
                             ctx.ExecuteQuery();
 
-                            if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, ReplyListItemCollection, ListItem, IsList, true, ref IsClalbackQueryGenerated, ref IbjectsCollection, ref FinalItems, ref SkippedItemsCount, i))
+                            if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, ReplyListItemCollection, ListItem, IsList, true, ref IsClalbackQueryGenerated, ref Scopes, ref FinalItems, ref SkippedItemsCount, i))
                                 return;
                         }
                     }
@@ -434,12 +434,12 @@ namespace JaldaFen.ProceedureDialog
 
                     int IndexOfItemInList = 0;
 
-                    foreach (int tempI in IbjectsCollection.Keys)
+                    foreach (int tempI in Scopes.Keys)
                     {
                         LastActionTime = DateTime.Now;
                         // A ServerErrorCode of -1 means the item's scope finished without a server
                         // error. Only those items get permissions and attachments.
-                        if (IbjectsCollection[tempI].ServerErrorCode == -1)
+                        if (Scopes[tempI].ServerErrorCode == -1)
                         {
                             // An ID of -1 is taken from the item after the batch, so the ASMX
                             // calls below get the server-assigned id.
@@ -773,44 +773,44 @@ namespace JaldaFen.ProceedureDialog
                             // The item's own server error is counted as a failure. Its message
                             // goes into the same repeat limiter as the other errors.
                             FailedItems++;
-                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tIt was impossible to upload Item N '" + tempI + "' to the sharepoint server. Error message from sharepoint server: '" + IbjectsCollection[tempI].ErrorMessage + "' server error value: '" + IbjectsCollection[tempI].ServerErrorValue + "'");
+                            LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tIt was impossible to upload Item N '" + tempI + "' to the sharepoint server. Error message from sharepoint server: '" + Scopes[tempI].ErrorMessage + "' server error value: '" + Scopes[tempI].ServerErrorValue + "'");
 
-                            if (AttachmentsErrors.ErrorsMessages.IndexOf(IbjectsCollection[tempI].ErrorMessage) < 0)
+                            if (AttachmentsErrors.ErrorsMessages.IndexOf(Scopes[tempI].ErrorMessage) < 0)
                             {
-                                AttachmentsErrors.ErrorsMessages.Add(IbjectsCollection[tempI].ErrorMessage);
+                                AttachmentsErrors.ErrorsMessages.Add(Scopes[tempI].ErrorMessage);
                                 AttachmentsErrors.ErrorsCount.Add(0);
                                 AttachmentsErrors.IsErrorsLogsDisabled.Add(false);
                             }
 
-                            AttachmentsErrors.ErrorsCount[AttachmentsErrors.ErrorsMessages.IndexOf(IbjectsCollection[tempI].ErrorMessage)]++;
+                            AttachmentsErrors.ErrorsCount[AttachmentsErrors.ErrorsMessages.IndexOf(Scopes[tempI].ErrorMessage)]++;
 
-                            if ((AttachmentsErrors.ErrorsCount[AttachmentsErrors.ErrorsMessages.IndexOf(IbjectsCollection[tempI].ErrorMessage)] < 50) && (!AttachmentsErrors.IsErrorsLogsDisabled[AttachmentsErrors.ErrorsMessages.IndexOf(IbjectsCollection[tempI].ErrorMessage)]))
+                            if ((AttachmentsErrors.ErrorsCount[AttachmentsErrors.ErrorsMessages.IndexOf(Scopes[tempI].ErrorMessage)] < 50) && (!AttachmentsErrors.IsErrorsLogsDisabled[AttachmentsErrors.ErrorsMessages.IndexOf(Scopes[tempI].ErrorMessage)]))
                             {
                                 if (IsConsoleMode)
                                 {
-                                    Console.WriteLine("It was impossible to upload Item N '" + IndexOfItemInList + "' to the sharepoint server. Error message from sharepoint server: '" + IbjectsCollection[tempI].ErrorMessage + "' server error value: '" + IbjectsCollection[tempI].ServerErrorValue + "'");
+                                    Console.WriteLine("It was impossible to upload Item N '" + IndexOfItemInList + "' to the sharepoint server. Error message from sharepoint server: '" + Scopes[tempI].ErrorMessage + "' server error value: '" + Scopes[tempI].ServerErrorValue + "'");
                                     SharedErrors++;
                                 }
                                 else
                                 {
-                                    Progress.ShareErrors.Add(new ShareErrorsResult(IndexOfItemInList, "It was impossible to upload this listItem to the sharepoint server. Error message from sharepoint server: '" + IbjectsCollection[tempI].ErrorMessage + "' server error value: '" + IbjectsCollection[tempI].ServerErrorValue + "'"));
+                                    Progress.ShareErrors.Add(new ShareErrorsResult(IndexOfItemInList, "It was impossible to upload this listItem to the sharepoint server. Error message from sharepoint server: '" + Scopes[tempI].ErrorMessage + "' server error value: '" + Scopes[tempI].ServerErrorValue + "'"));
 
                                     CurDispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate { });
                                 }
                             }
                             else
                             {
-                                if (!AttachmentsErrors.IsErrorsLogsDisabled[AttachmentsErrors.ErrorsMessages.IndexOf(IbjectsCollection[tempI].ErrorMessage)])
+                                if (!AttachmentsErrors.IsErrorsLogsDisabled[AttachmentsErrors.ErrorsMessages.IndexOf(Scopes[tempI].ErrorMessage)])
                                 {
-                                    AttachmentsErrors.IsErrorsLogsDisabled[AttachmentsErrors.ErrorsMessages.IndexOf(IbjectsCollection[tempI].ErrorMessage)] = true;
+                                    AttachmentsErrors.IsErrorsLogsDisabled[AttachmentsErrors.ErrorsMessages.IndexOf(Scopes[tempI].ErrorMessage)] = true;
                                     if (IsConsoleMode)
                                     {
-                                        Console.WriteLine("There are too many errors like \"It was impossible to upload this listItem to the sharepoint server. Error message from sharepoint server: '" + IbjectsCollection[tempI].ErrorMessage + "' server error value: '" + IbjectsCollection[tempI].ServerErrorValue + "'\". It's useless to write them anymore");
+                                        Console.WriteLine("There are too many errors like \"It was impossible to upload this listItem to the sharepoint server. Error message from sharepoint server: '" + Scopes[tempI].ErrorMessage + "' server error value: '" + Scopes[tempI].ServerErrorValue + "'\". It's useless to write them anymore");
                                         SharedErrors++;
                                     }
                                     else
                                     {
-                                        Progress.ShareErrors.Add(new ShareErrorsResult(-1, "There are too many errors like \"It was impossible to upload this listItem to the sharepoint server. Error message from sharepoint server: '" + IbjectsCollection[tempI].ErrorMessage + "' server error value: '" + IbjectsCollection[tempI].ServerErrorValue + "'\". It's useless to write them anymore"));
+                                        Progress.ShareErrors.Add(new ShareErrorsResult(-1, "There are too many errors like \"It was impossible to upload this listItem to the sharepoint server. Error message from sharepoint server: '" + Scopes[tempI].ErrorMessage + "' server error value: '" + Scopes[tempI].ServerErrorValue + "'\". It's useless to write them anymore"));
 
                                         CurDispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate { });
                                     }

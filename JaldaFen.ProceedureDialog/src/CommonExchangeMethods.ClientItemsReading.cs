@@ -35,8 +35,8 @@ namespace JaldaFen.ProceedureDialog
             bool isReply, int ItemFieldsDataRelativeParentItemId, bool isDiscussionBoardTemplate)
         {
             List<int> Indexes = new List<int>();
-            List<int> temp = new List<int>();
-            List<int> temp1 = new List<int>();
+            List<int> folderIndexes = new List<int>();
+            List<int> itemIndexes = new List<int>();
 
             List<ListItemData> folders = new List<ListItemData>();
             List<ListItemData> items = new List<ListItemData>();
@@ -330,13 +330,13 @@ namespace JaldaFen.ProceedureDialog
                 {
                     folders.Add(itemFieldsData);
                     folderPermissions.Add(permissions);
-                    temp.Add(li);
+                    folderIndexes.Add(li);
                 }
                 else
                 {
                     items.Add(itemFieldsData);
                     itemPermissions.Add(permissions);
-                    temp1.Add(li);
+                    itemIndexes.Add(li);
                 }
             }
 
@@ -348,8 +348,8 @@ namespace JaldaFen.ProceedureDialog
             Permissions.AddRange(folderPermissions);
             Permissions.AddRange(itemPermissions);
 
-            Indexes.AddRange(temp);
-            Indexes.AddRange(temp1);
+            Indexes.AddRange(folderIndexes);
+            Indexes.AddRange(itemIndexes);
 
             return Indexes;
         }

@@ -276,29 +276,29 @@ namespace JaldaFen.ProceedureDialog
                     // This relies on all items sharing the same field order.
                     if (list.Count > 0)
                     {
-                        for (int jjjjj = 0; jjjjj < list[0].ItemFieldsData.Count; jjjjj++)
+                        for (int FieldIndex = 0; FieldIndex < list[0].ItemFieldsData.Count; FieldIndex++)
                         {
-                            if (list[0].ItemFieldsData[jjjjj].FieldType == SPFieldType.User)
+                            if (list[0].ItemFieldsData[FieldIndex].FieldType == SPFieldType.User)
                             {
-                                for (int jjjjj1 = 0; jjjjj1 < list.Count; jjjjj1++)
+                                for (int ItemIndex = 0; ItemIndex < list.Count; ItemIndex++)
                                 {
-                                    string SWebBuff = list[jjjjj1].ItemFieldsData[jjjjj].FieldItem;
+                                    string UsersValue = list[ItemIndex].ItemFieldsData[FieldIndex].FieldItem;
 
                                     // Multi-user values come as "login;#login". Each login is
                                     // resolved, which can add the user to the site, and the value
                                     // is rebuilt as "ID;#login". For example, "a;#b" with IDs 7
                                     // and 9 becomes "7;#a;#9;#b".
-                                    string[] AllUsers = SWebBuff.Split(new string[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
-                                    for (int jjjjj2 = 0; jjjjj2 < AllUsers.Length; jjjjj2++)
+                                    string[] AllUsers = UsersValue.Split(new string[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
+                                    for (int UserIndex = 0; UserIndex < AllUsers.Length; UserIndex++)
                                     {
-                                        SPUser TmpUser = SWeb.EnsureUser(AllUsers[jjjjj2]);
-                                        if (jjjjj2 == 0)
+                                        SPUser TmpUser = SWeb.EnsureUser(AllUsers[UserIndex]);
+                                        if (UserIndex == 0)
                                         {
-                                            list[jjjjj1].ItemFieldsData[jjjjj].FieldItem = TmpUser.ID + ";#" + AllUsers[jjjjj2];
+                                            list[ItemIndex].ItemFieldsData[FieldIndex].FieldItem = TmpUser.ID + ";#" + AllUsers[UserIndex];
                                         }
                                         else
                                         {
-                                            list[jjjjj1].ItemFieldsData[jjjjj].FieldItem += ";#" + TmpUser.ID + ";#" + AllUsers[jjjjj2];
+                                            list[ItemIndex].ItemFieldsData[FieldIndex].FieldItem += ";#" + TmpUser.ID + ";#" + AllUsers[UserIndex];
                                         }
                                     }
 
@@ -309,12 +309,12 @@ namespace JaldaFen.ProceedureDialog
                             // per-content-type dictionaries are keyed by that ID.
                             // A name with no match (CSV carries none) takes the list's first
                             // content type, as the client version does.
-                            if (list[0].ItemFieldsData[jjjjj].FieldType == SPFieldType.ContentTypeId)
+                            if (list[0].ItemFieldsData[FieldIndex].FieldType == SPFieldType.ContentTypeId)
                             {
-                                for (int jjjjj1 = 0; jjjjj1 < list.Count; jjjjj1++)
+                                for (int ItemIndex = 0; ItemIndex < list.Count; ItemIndex++)
                                 {
-                                    SPContentTypeId matches = GetContentType(list[jjjjj1].ItemFieldsData[jjjjj].FieldItem, OrigList.ContentTypes);
-                                    list[jjjjj1].ItemFieldsData[jjjjj].Item = matches.Equals(SPContentTypeId.Empty) ? OrigList.ContentTypes[0].Id : matches;
+                                    SPContentTypeId matches = GetContentType(list[ItemIndex].ItemFieldsData[FieldIndex].FieldItem, OrigList.ContentTypes);
+                                    list[ItemIndex].ItemFieldsData[FieldIndex].Item = matches.Equals(SPContentTypeId.Empty) ? OrigList.ContentTypes[0].Id : matches;
                                 }
                             }
                         }
@@ -1114,18 +1114,18 @@ namespace JaldaFen.ProceedureDialog
                                         // WithoutAttachmentsItemsNum instead of SuccessItemsNum.
                                         if (SFI.FieldType == SPFieldType.Attachments && SFI.Attachments != null)
                                         {
-                                            for (int jjjjjj = 0; jjjjjj < SFI.Attachments.Count; jjjjjj++)
+                                            for (int AttachmentIndex = 0; AttachmentIndex < SFI.Attachments.Count; AttachmentIndex++)
                                             {
                                                 try
                                                 {
-                                                    OrigCollection[ListItemIDToPositionDictionary[ListItemID]].Attachments.AddNow(SFI.Attachments[jjjjjj].Name, SFI.Attachments[jjjjjj].File);
+                                                    OrigCollection[ListItemIDToPositionDictionary[ListItemID]].Attachments.AddNow(SFI.Attachments[AttachmentIndex].Name, SFI.Attachments[AttachmentIndex].File);
                                                     HasSomeAttachment = true;
                                                 }
                                                 catch (Exception ex)
                                                 {
                                                     if (!ex.Message.Contains("Thread was being aborted."))
                                                     {
-                                                        LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "It was impossible to attach File '" + SFI.Attachments[jjjjjj].Name + "' to the Item N '" + (ListItemIDToInputItemIDDictionary[ListItemID] + 1) + "' ID '" + ListItemID + "' . Error message: '" + ex.Message + "'");
+                                                        LogSystem.LogSystemObject.WriteLogMessage(System.DateTime.Now.ToShortDateString() + "\t" + System.DateTime.Now.ToLongTimeString() + "\t" + "It was impossible to attach File '" + SFI.Attachments[AttachmentIndex].Name + "' to the Item N '" + (ListItemIDToInputItemIDDictionary[ListItemID] + 1) + "' ID '" + ListItemID + "' . Error message: '" + ex.Message + "'");
                                                         HasError = true;
                                                         if (AttachmentsErrors.ErrorsMessages.IndexOf(ex.Message) < 0)
                                                         {
@@ -1138,15 +1138,15 @@ namespace JaldaFen.ProceedureDialog
                                                         {
                                                             if (IsConsoleMode)
                                                             {
-                                                                System.Console.WriteLine("It was impossible to attach File '" + SFI.Attachments[jjjjjj].Name + "' to the Item N " + (ListItemIDToInputItemIDDictionary[ListItemID] + 1) + ". Error message: '" + ex.Message + "'");
+                                                                System.Console.WriteLine("It was impossible to attach File '" + SFI.Attachments[AttachmentIndex].Name + "' to the Item N " + (ListItemIDToInputItemIDDictionary[ListItemID] + 1) + ". Error message: '" + ex.Message + "'");
                                                                 SharedErrors++;
                                                             }
                                                             else
                                                             {
-                                                                Progress.ShareErrors.Add(new ShareErrorsResult(ListItemIDToInputItemIDDictionary[ListItemID], "It was impossible to attach File '" + SFI.Attachments[jjjjjj].Name + "'. Error message: '" + ex.Message + "'"));
+                                                                Progress.ShareErrors.Add(new ShareErrorsResult(ListItemIDToInputItemIDDictionary[ListItemID], "It was impossible to attach File '" + SFI.Attachments[AttachmentIndex].Name + "'. Error message: '" + ex.Message + "'"));
                                                                 CurDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                                                                 {
-                                                                    Progress.SyncMessage = "It was impossible to attach File '" + SFI.Attachments[jjjjjj].Name + "'. Error message: '" + ex.Message + "'";
+                                                                    Progress.SyncMessage = "It was impossible to attach File '" + SFI.Attachments[AttachmentIndex].Name + "'. Error message: '" + ex.Message + "'";
                                                                 }));
                                                             }
                                                         }

@@ -760,10 +760,10 @@ namespace JaldaFen.ProceedureDialog
                 {
                 // An InternalName found at index k in SourceColumns is written to TargetColumns[k], so
                 // both lists must stay aligned. Unmapped fields are ignored.
-                int chosenSock = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("InternalName", "")).Value);
-                if (chosenSock >= 0)
+                int chosenColumnIndex = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("InternalName", "")).Value);
+                if (chosenColumnIndex >= 0)
                     {
-                    item[CurrentInfo.TargetColumns[chosenSock]] = Cell.Value;
+                    item[CurrentInfo.TargetColumns[chosenColumnIndex]] = Cell.Value;
                     }
                 }
             if (IsNewItem && CurrentInfo.IsPreservePermissions)
@@ -823,10 +823,10 @@ namespace JaldaFen.ProceedureDialog
             LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tCC_FillItemInfoFromXML started. File.Name = " + FileXElement.Element(System.Xml.Linq.XName.Get("Name")).Value + "; IsNewItem = " + IsNewItem);
             foreach (var Cell in FileXElement.Elements(System.Xml.Linq.XName.Get("Field", "")))
                 {
-                int chosenSock = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("InternalName", "")).Value);
-                if (chosenSock >= 0)
+                int chosenColumnIndex = CurrentInfo.SourceColumns.IndexOf(Cell.Attribute(System.Xml.Linq.XName.Get("InternalName", "")).Value);
+                if (chosenColumnIndex >= 0)
                     {
-                    item[CurrentInfo.TargetColumns[chosenSock]] = Cell.Value;
+                    item[CurrentInfo.TargetColumns[chosenColumnIndex]] = Cell.Value;
                     }
                 }
             item.Update();

@@ -316,10 +316,10 @@ namespace JaldaFen.ProceedureDialog
 
         public bool NextButtonClicked_Handler()
         {
-            var invfo = ProceedureDialog.ProceedureDialogObject.CurrentInfo;
+            var info = ProceedureDialog.ProceedureDialogObject.CurrentInfo;
             // In existing-list mode this throws if nothing is selected. Callers reach it only
             // after a selection has been verified.
-            invfo.TargetListName = invfo.IsNewDestinationListShouldBeCreated
+            info.TargetListName = info.IsNewDestinationListShouldBeCreated
                                     ? NewListNameTB.Text
                                     : ExistingListNameCB.SelectedItem.ToString();
             return true;
