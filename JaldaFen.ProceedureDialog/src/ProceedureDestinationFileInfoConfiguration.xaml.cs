@@ -574,7 +574,7 @@ namespace JaldaFen.ProceedureDialog
                         DestinationTypeCB.ItemsSource = new List<string>() { "*.xml", "*.csv" };
                         DestinationTypeLab.Content = "Choose a type of output File:";
                         PathLab.Content = "Path to a destination File:";
-                        SaveAttachmentsCheckBox.IsChecked = (bool)ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsAttchmentsSholdBeExported;
+                        SaveAttachmentsCheckBox.IsChecked = ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsAttchmentsSholdBeExported;
                         SaveAttachmentsCheckBox_Click(this, null);
                         switch (ProceedureDialog.ProceedureDialogObject.CurrentInfo.FileDataContainerType)
                         {
@@ -632,7 +632,7 @@ namespace JaldaFen.ProceedureDialog
                         // change handler to store the value.
                         SetFieldSeparator(ProceedureDialog.ProceedureDialogObject.CurrentInfo.FieldSeparator);
                         SetFieldDataDelimiter(ProceedureDialog.ProceedureDialogObject.CurrentInfo.Quote);
-                        HasColumnNamesCheckBox.IsChecked = (bool)ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsCSVFileContainsHeadings;
+                        HasColumnNamesCheckBox.IsChecked = ProceedureDialog.ProceedureDialogObject.CurrentInfo.IsCSVFileContainsHeadings;
                         HasColumnNamesCheckBox_Click(this, null);
                     }
                     break;
