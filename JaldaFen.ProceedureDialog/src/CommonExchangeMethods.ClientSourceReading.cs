@@ -76,7 +76,7 @@ namespace JaldaFen.ProceedureDialog {
                 LCT = new ListCustomTemplate(ClientObject, CurrentSPList, CurrentInfo.IsPreservePermissions);
                 // List template 108 is a discussion board; only then are replies read from inside
                 // each discussion folder.
-                bool IsWorkflow = (LCT.ListType == 108);
+                bool IsDiscussionBoard = (LCT.ListType == (int)SPListTemplateType.DiscussionBoard);
                 // Fix, in case when We will Work with Host List, internal name should be read for source list.
                 List<string> TargetColumns;
                 List<string> Columns;
@@ -156,8 +156,8 @@ namespace JaldaFen.ProceedureDialog {
                 var items = CurrentSPList.GetItems(ItemQuery);
                 ClientObject.Load(items);
                 ClientObject.ExecuteQuery();
-                List<int> ItemsWhereNeedReread = CC_GetItemsData(ref resultList, items, CurrentSPList, ClientObject, DefaultFormURL, AttachmentsFolderID, CurrentInfo, ref Permissions, TargetListText, TargetColumns, Columns, FieldTypes, column_required_option, false, -1, IsWorkflow);
-                if (IsWorkflow) {
+                List<int> ItemsWhereNeedReread = CC_GetItemsData(ref resultList, items, CurrentSPList, ClientObject, DefaultFormURL, AttachmentsFolderID, CurrentInfo, ref Permissions, TargetListText, TargetColumns, Columns, FieldTypes, column_required_option, false, -1, IsDiscussionBoard);
+                if (IsDiscussionBoard) {
                     for (int i = 0; i < resultList.Count; i++) {
                         // In the discussion-board case, field 0 of each entry is assumed to hold
                         // the content type id.
@@ -179,7 +179,7 @@ namespace JaldaFen.ProceedureDialog {
                             // Replies are appended to resultList while the loop runs, so the loop
                             // bound grows; the flag true and parent index i tie each reply to its
                             // discussion.
-                            CC_GetItemsData(ref resultList, DiscussionItems, CurrentSPList, ClientObject, DefaultFormURL, AttachmentsFolderID, CurrentInfo, ref Permissions, TargetListText, TargetColumns, Columns, FieldTypes, column_required_option, true, i, IsWorkflow);
+                            CC_GetItemsData(ref resultList, DiscussionItems, CurrentSPList, ClientObject, DefaultFormURL, AttachmentsFolderID, CurrentInfo, ref Permissions, TargetListText, TargetColumns, Columns, FieldTypes, column_required_option, true, i, IsDiscussionBoard);
                         }
 
                     }

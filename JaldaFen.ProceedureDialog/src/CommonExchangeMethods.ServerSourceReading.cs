@@ -71,7 +71,7 @@ namespace JaldaFen.ProceedureDialog
 					LCT = new ListCustomTemplate(CurrentSPList, CurrentInfo.IsPreservePermissions);
 					// List template 108 is a discussion board; only then are replies read from
 					// inside each discussion folder.
-					bool IsDiscussionBoard = (LCT.ListType == 108);
+					bool IsDiscussionBoard = (LCT.ListType == (int)SPListTemplateType.DiscussionBoard);
 					List<string> TargetColumns;
 					List<string> Columns;
 					List<SPFieldType> FieldTypes;

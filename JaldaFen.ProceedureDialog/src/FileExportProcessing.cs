@@ -332,7 +332,7 @@ namespace JaldaFen.ProceedureDialog
         /// </summary>
         private void WriteListXML(List<ListItemData> Items, List<List<Permission>> Permissions, ListCustomTemplate LCT)
             {
-            XElement RootXElement = new XElement("ListExport", new XAttribute("TypeOfOperation", LCT.ListType == 108 ? "DiscussionBoard" : "List"));
+            XElement RootXElement = new XElement("ListExport", new XAttribute("TypeOfOperation", LCT.ListType == (int)SPListTemplateType.DiscussionBoard ? "DiscussionBoard" : "List"));
             RootXElement.Add(LCT.CreateXml());
             for (int k = 0; k < Items.Count; k++)
                 {
@@ -423,7 +423,7 @@ namespace JaldaFen.ProceedureDialog
                     Items = CommonExchangeMethods.CommonExchangeMethodsObject.CC_GetDataFromSourceSite(true, CurrentInfo, IsCurrentSiteHasGenericType, IsCurrentSiteHasGenericType, CurrentUserCredentials, CurrentUserCredentials, ref LastActionTime, out Permissions, out LCT);
                     break;
                 }
-            if (LCT.ListType == 108 && CurrentInfo.FileDataContainerType == FileDataContainerTypes.CSV)
+            if (LCT.ListType == (int)SPListTemplateType.DiscussionBoard && CurrentInfo.FileDataContainerType == FileDataContainerTypes.CSV)
                 {
                 throw new Exception("Discussion board can be exported to lists or XML file only.");
                 }

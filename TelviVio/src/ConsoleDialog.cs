@@ -962,7 +962,7 @@ namespace TelviVio
                                         List currentList = clientContextOne.Web.Lists.GetByTitle(CurrentInfo.SourceListName);
                                         clientContextOne.Load(currentList, L => L.BaseTemplate);
                                         clientContextOne.ExecuteQuery();
-                                        if (currentList.BaseTemplate == 108 && FirstSiteConnectionType != ConnectionTypes.ClientContext)
+                                        if (currentList.BaseTemplate == (int)SPListTemplateType.DiscussionBoard && FirstSiteConnectionType != ConnectionTypes.ClientContext)
                                         {
                                             CheckAccessToServer(true, true);
                                         }
@@ -1012,7 +1012,7 @@ namespace TelviVio
                                     clientContextTwo.ExecuteQuery();
                                     // Both sides are switched when needed, because a list-to-list
                                     // run needs both sites on the same connection kind.
-                                    if (currentList.BaseTemplate == 108)
+                                    if (currentList.BaseTemplate == (int)SPListTemplateType.DiscussionBoard)
                                     {
                                         if (FirstSiteConnectionType != ConnectionTypes.ClientContext)
                                         {
