@@ -215,7 +215,7 @@ namespace JaldaFen.ProceedureDialog
 
                 // Only discussion boards take the two-pass path further down: threads first, then
                 // replies placed into their thread folders. A CSV file carries no list template.
-                bool IsList = LCT != null && LCT.ListType == (int)SPListTemplateType.DiscussionBoard;
+                bool IsDiscussionBoard = LCT != null && LCT.ListType == (int)SPListTemplateType.DiscussionBoard;
                 bool IsErrorHappend = false;
 
                 // All items are assumed to share list[0]'s field layout. The field type is checked
@@ -298,10 +298,10 @@ namespace JaldaFen.ProceedureDialog
 
                 // A false result ends the method without throwing or sending anything. Permissions
                 // and attachments are then not touched.
-                if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, items, list, IsList, false, ref IsClalbackQueryGenerated, ref Scopes, ref FinalItems, ref SkippedItemsCount, 0))
+                if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, items, list, IsDiscussionBoard, false, ref IsClalbackQueryGenerated, ref Scopes, ref FinalItems, ref SkippedItemsCount, 0))
                     return;
 
-                if (IsList)
+                if (IsDiscussionBoard)
                 {
                     for (int i = 0; i < list.Count; i++)
                     {
@@ -328,14 +328,14 @@ namespace JaldaFen.ProceedureDialog
                             ctx.Load(ReplyListItemCollection);
                             ctx.ExecuteQuery();
 
-                            if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, ReplyListItemCollection, ListItem, IsList, true, ref IsClalbackQueryGenerated, ref Scopes, ref FinalItems, ref SkippedItemsCount, i))
+                            if (!CC_BulkQuerryGeneration(CurrentInfo, CurDispatcher, Progress, IsConsoleMode, IsErrorSkipMode, ref SkippedItems, ref SharedErrors, ctx, l, ReplyListItemCollection, ListItem, IsDiscussionBoard, true, ref IsClalbackQueryGenerated, ref Scopes, ref FinalItems, ref SkippedItemsCount, i))
                                 return;
                         }
                     }
                 }
 
 
-                if (IsList && !IsErrorHappend)
+                if (IsDiscussionBoard && !IsErrorHappend)
                 {
                     if (IsConsoleMode)
                         Console.WriteLine("Totally, " + SkippedItemsCount + " items were skipped");
