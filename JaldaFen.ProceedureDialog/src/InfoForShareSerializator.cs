@@ -505,7 +505,7 @@ namespace JaldaFen.ProceedureDialog
                         if (element.Value.Trim() != "")
                             objectFromDeSerializer.IfExistsAction = element.Value.Trim();
                         else
-                            throw new Exception("Invalid input File");
+                            objectFromDeSerializer.IfExistsAction = null;
                         break;
                     case "SourceColumns":
                         currentNumberOfItemsInArray = int.Parse(element.Attributes().ToList()[0].Value);
