@@ -1788,10 +1788,11 @@ namespace JaldaFen.ProceedureDialog
                             }
                         }
                     Microsoft.SharePoint.Client.List TargetList = OriginalClientContext.Web.Lists.GetByTitle(CurrentInfo.TargetListName);
-                    // The root folder, its subfolders and its files are loaded in one round trip.
-                    // The recursive copy reads CurFolder.Files and CurFolder.Folders without
-                    // loading them again.
-                    OriginalClientContext.Load(TargetList, L => L.RootFolder, L => L.RootFolder.Folders, L => L.RootFolder.Files);
+                    // The root folder, its subfolders, its files and its parent's name are loaded
+                    // in one round trip. The recursive copy reads CurFolder.Files,
+                    // CurFolder.Folders and, to spot the root "Forms" folder,
+                    // CurFolder.ParentFolder.Name without loading them again.
+                    OriginalClientContext.Load(TargetList, L => L.RootFolder, L => L.RootFolder.Folders, L => L.RootFolder.Files, L => L.RootFolder.ParentFolder.Name);
                     ListItemCollection TargetListItems = TargetList.GetItems(CamlQuery.CreateAllItemsQuery());
                     OriginalClientContext.Load(TargetListItems);
                     OriginalClientContext.ExecuteQuery();
