@@ -1643,8 +1643,9 @@ namespace JaldaFen.ProceedureDialog
                                 }
                             catch (Exception ex)
                                 {
-                                // Any workflow failure ends the whole loop. Only a thread abort is
-                                // reported; any other exception is dropped here.
+                                // Any workflow failure ends the whole loop. A thread abort is
+                                // reported as a cancel; any other exception is logged and
+                                // recorded as a share error.
                                 if (ex.Message.Contains("Thread was being aborted."))
                                     {
                                     if (IsConsoleMode)
@@ -1656,6 +1657,24 @@ namespace JaldaFen.ProceedureDialog
                                         CurDispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                                             {
                                             Progress.ProgressLogTextBox.Text += "\n" + "You have canceled data transer. Some information may be added incorrectly.";
+                                            Progress.ProgressLogScrollViewer.ScrollToBottom();
+                                            }));
+                                        }
+                                    }
+                                else
+                                    {
+                                    LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tIt was impossible to start workflow. Error message: '" + ex.Message + "'");
+                                    if (IsConsoleMode)
+                                        {
+                                        Console.WriteLine("It was impossible to start workflow. Error message: '" + ex.Message + "'");
+                                        SharedErrors++;
+                                        }
+                                    else
+                                        {
+                                        Progress.ShareErrors.Add(new ShareErrorsResult(-1, "It was impossible to start workflow. Error message: '" + ex.Message + "'"));
+                                        CurDispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                                            {
+                                            Progress.ProgressLogTextBox.Text += "\n" + "It was impossible to start workflow. Error message: '" + ex.Message + "'";
                                             Progress.ProgressLogScrollViewer.ScrollToBottom();
                                             }));
                                         }

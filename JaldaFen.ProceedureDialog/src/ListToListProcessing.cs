@@ -1027,8 +1027,7 @@ namespace JaldaFen.ProceedureDialog
                         try
                         {
                             // New items start workflows set to start on create, and changed items
-                            // start those set to start on change. Errors other than a cancel are
-                            // silently ignored here.
+                            // start those set to start on change.
                             for (int i = 0; i < AddedItemsIds.Count; i++)
                             {
                                 for (int j = 0; j < SPWorkflowAssociationCollectionObject.Count; j++)
@@ -1056,6 +1055,12 @@ namespace JaldaFen.ProceedureDialog
                             {
                                 if (IsConsoleMode) { Console.WriteLine("You have canceled data transer. Some information may be added incorrectly."); }
                                 else { CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text += "\nYou have canceled data transer. Some information may be added incorrectly."; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
+                            }
+                            else
+                            {
+                                LogSystem.LogSystemObject.WriteLogMessage(DateTime.Now.ToShortDateString() + "\t" + DateTime.Now.ToLongTimeString() + "\tIt was impossible to start workflow. Error message: '" + e.Message + "'");
+                                if (IsConsoleMode) { Console.WriteLine("It was impossible to start workflow. Error message: '" + e.Message + "'"); SharedErrors++; }
+                                else { Progress.ShareErrors.Add(new ShareErrorsResult(-1, "It was impossible to start workflow. Error message: '" + e.Message + "'")); CurDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { Progress.ProgressLogTextBox.Text += "\nIt was impossible to start workflow. Error message: '" + e.Message + "'"; Progress.ProgressLogScrollViewer.ScrollToBottom(); })); }
                             }
                         }
                     }
